@@ -1,0 +1,5 @@
+/// <summary>
+/// normalDifficulty is zero, so an unset difficulty reads as normal.
+/// </summary>
+public enum GameDifficulty {normalDifficulty, advancedDifficulty,
+	masterDifficulty, chilloutDifficulty}
