@@ -1,0 +1,93 @@
+// Stand-in for the engine's UnityEngine.SceneManagement: scenes by name, loading (a load destroys what DontDestroyOnLoad did not keep),
+// the scene-changed events. A scene's content is what the host registered for its name; a scene with none loads empty.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+	public enum LoadSceneMode { Single, Additive }
+
+	public struct Scene
+	{
+		internal string sceneName;
+		internal int index;
+
+		public string name { get { return sceneName; } }
+		public int buildIndex { get { return index; } }
+		public bool isLoaded { get { return sceneName != null; } }
+		public bool IsValid() { return sceneName != null; }
+
+		public GameObject[] GetRootGameObjects()
+		{
+			string n = sceneName;
+			return Object.live.OfType<GameObject>().Where(g => !g.destroyed && g.transform.parent == null && g.scene.sceneName == n).ToArray();
+		}
+
+		public static bool operator ==(Scene a, Scene b) { return a.sceneName == b.sceneName; }
+		public static bool operator !=(Scene a, Scene b) { return a.sceneName != b.sceneName; }
+		public override bool Equals(object o) { return o is Scene && (Scene)o == this; }
+		public override int GetHashCode() { return (sceneName ?? "").GetHashCode(); }
+	}
+
+	public static class SceneManager
+	{
+		internal static readonly Scene dontDestroyScene = new Scene { sceneName = "DontDestroyOnLoad", index = -1 };
+		static Scene active = new Scene { sceneName = "", index = 0 };
+		static readonly List<KeyValuePair<string, AsyncOperation>> pending = new List<KeyValuePair<string, AsyncOperation>>();
+
+		public static event UnityAction<Scene, Scene> activeSceneChanged;
+		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
+		public static int sceneCount { get { return 1; } }
+		public static Scene GetActiveScene() { return active; }
+		public static Scene GetSceneAt(int index) { return active; }
+
+		public static void LoadScene(string sceneName) { LoadSceneAsync(sceneName).allowSceneActivation = true; }
+		public static void LoadScene(int sceneBuildIndex) { LoadScene(EngineHost.SceneName(sceneBuildIndex)); }
+		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(EngineHost.SceneName(sceneBuildIndex)); }
+
+		public static AsyncOperation LoadSceneAsync(string sceneName)
+		{
+			AsyncOperation op = new AsyncOperation();
+			pending.Add(new KeyValuePair<string, AsyncOperation>(sceneName, op));
+			return op;
+		}
+
+		// Loads advance one step a frame; one held back by allowSceneActivation stays at 0.9.
+		internal static void RunPendingLoads()
+		{
+			foreach (var load in pending.ToList())
+			{
+				AsyncOperation op = load.Value;
+				op.progressValue = Mathf.Min(0.9f, op.progressValue + 0.3f);
+				if (op.progressValue < 0.9f || !op.allowSceneActivation) continue;
+				pending.Remove(load);
+				Load(load.Key);
+				op.Complete();
+			}
+		}
+
+		static void Load(string sceneName)
+		{
+			foreach (GameObject go in Object.live.OfType<GameObject>().Where(g => !g.destroyed && g.transform.parent == null && g.scene != dontDestroyScene).ToList())
+				go.DestroyNow();
+			Scene previous = active;
+			active = new Scene { sceneName = sceneName, index = EngineHost.SceneIndex(sceneName) };
+			Time.LevelLoaded();
+			Action build;
+			if (EngineHost.scenes.TryGetValue(sceneName, out build)) build();
+			if (sceneLoaded != null) sceneLoaded(active, LoadSceneMode.Single);
+			if (activeSceneChanged != null) activeSceneChanged(previous, active);
+		}
+
+		internal static void Reset()
+		{
+			pending.Clear();
+			active = new Scene { sceneName = "", index = 0 };
+			activeSceneChanged = null;
+			sceneLoaded = null;
+		}
+	}
+}
