@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.IO;
+using MIDIParserEngine;
+using Xunit;
+
+public class MIDIParserTests
+{
+	// A format-0 file with 480 ticks a quarter: tempo, time signature and three notes.
+	static readonly byte[] track = {
+		0x00, 0xFF, 0x51, 0x03, 0x07, 0xA1, 0x20,       // 500000 us a quarter (120 BPM)
+		0x00, 0xFF, 0x58, 0x04, 0x03, 0x02, 0x18, 0x08, // 3/4
+		0x00, 0x90, 0x3C, 0x64,                         // C4 on at 0
+		0x83, 0x60, 0x80, 0x3C, 0x40,                   // off after 480 ticks (500 ms)
+		0x00, 0x90, 0x3E, 0x50,                         // D4 on at 500 ms
+		0x81, 0x70, 0x80, 0x3E, 0x40,                   // off after 240 ticks (250 ms)
+		0x00, 0x90, 0x3C, 0x64,                         // C4 again at 750 ms
+		0x87, 0x40, 0x80, 0x3C, 0x40,                   // off after 960 ticks (1000 ms)
+		0x00, 0xFF, 0x2F, 0x00 };
+
+	static string WriteFile(byte[] trackBytes)
+	{
+		var bytes = new List<byte> { 0x4D, 0x54, 0x68, 0x64, 0, 0, 0, 6, 0, 0, 0, 1, 0x01, 0xE0, 0x4D, 0x54, 0x72, 0x6B, 0, 0, 0, (byte)trackBytes.Length };
+		bytes.AddRange(trackBytes);
+		string path = Path.GetTempFileName();
+		File.WriteAllBytes(path, bytes.ToArray());
+		return path;
+	}
+
+	[Fact]
+	public void ReadsEventsNotesAndUniqueNotes()
+	{
+		var parser = new MIDIParser();
+		Assert.True(parser.ProcessMIDI(WriteFile(track), 100));
+
+		Assert.Equal(8, parser.NumEvents);
+		Assert.Equal(0x51, parser.eventList[0].uCommand);
+		Assert.Equal(500000, parser.eventList[0].note);
+		Assert.Equal(new byte[] { 3, 4, 0x18, 8 }, parser.eventList[1].acData);
+
+		Assert.Equal(3, parser.NumNoteDurations);
+		Assert.Equal(new[] { 0, 500, 750 }, parser.noteDurations.ConvertAll(n => n.startTimeMS));
+		Assert.Equal(new[] { 500, 250, 1000 }, parser.noteDurations.ConvertAll(n => n.durationMS));
+		Assert.Equal(0x50, parser.noteDurations[1].velocity);
+
+		Assert.Equal(2, parser.NumUniqueNotes);
+		Assert.Equal(new byte[] { 0x3C, 0x3E }, parser.uniqueNotes.ConvertAll(n => n.note));
+	}
+
+	[Fact]
+	public void WithoutTempoEventTheDefaultBPMTimesTheNotes()
+	{
+		var parser = new MIDIParser();
+		Assert.True(parser.ProcessMIDI(WriteFile(new byte[] { 0x00, 0x90, 0x3C, 0x64, 0x83, 0x60, 0x80, 0x3C, 0x40, 0x00, 0xFF, 0x2F, 0x00 }), 60));
+		Assert.Equal(1000, parser.noteDurations[0].durationMS);
+	}
+
+	[Fact]
+	public void ATruncatedTrackIsRefused()
+	{
+		var parser = new MIDIParser();
+		Assert.False(parser.ProcessMIDI(WriteFile(new byte[] { 0x00, 0x90, 0x3C }), 120));
+	}
+}
