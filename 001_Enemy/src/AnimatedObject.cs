@@ -66,7 +66,7 @@ public class AnimatedObject : MonoBehaviour
         if(offsetPositionBy.enabled == true)
         {
           BarTime placementBarTime;
-          if(offsetPositionBy.addOrSubtract == EUpDown.up)
+          if(offsetPositionBy.addOrSubtract == EBarArithmetic.addBarTime)
             placementBarTime = gameTrack.tempoMap.AddBarTimeToBarTime(midiTrigger.eventTriggerTime, offsetPositionBy.barTime);
           else
             placementBarTime = gameTrack.tempoMap.SubtractBarTimeFromBarTime(midiTrigger.eventTriggerTime, offsetPositionBy.barTime);
@@ -99,7 +99,7 @@ public class AnimatedObject : MonoBehaviour
     if(offsetPositionBy.enabled == true)
     {
       BarTime placementBarTime;
-      if(offsetPositionBy.addOrSubtract == EUpDown.up)
+      if(offsetPositionBy.addOrSubtract == EBarArithmetic.addBarTime)
         placementBarTime = gameTrack.tempoMap.AddBarTimeToBarTime(trigger.eventTriggerTime, offsetPositionBy.barTime);
       else
         placementBarTime = gameTrack.tempoMap.SubtractBarTimeFromBarTime(trigger.eventTriggerTime, offsetPositionBy.barTime);

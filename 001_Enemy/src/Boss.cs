@@ -123,7 +123,7 @@ public class Boss : MonoBehaviour
                 if (percentage >= percentageRequired) {
                     // Credit goes to playerLastShot, which nothing shown ever assigns, so it keeps
                     // its default value unless set elsewhere.
-                    if (playerLastShot == PlayerNumber.One) {
+                    if (playerLastShot == PlayerNumber.playerOne) {
                         if (BossDestroyedByP1Events != null) {
                             BossDestroyedByP1Events ();
                         }

@@ -222,7 +222,7 @@ public class BossNode : MonoBehaviour
     void Destroyed (Target target)
 	{
         // Credit goes to the player that owns this group, not to whichever player fired.
-        if (thePlayer.playerNumber == PlayerNumber.One) {
+        if (thePlayer.playerNumber == PlayerNumber.playerOne) {
             if (BossNodeDestroyedByP1Events != null) {
                 BossNodeDestroyedByP1Events ();
             }

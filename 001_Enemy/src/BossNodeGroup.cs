@@ -163,7 +163,7 @@ public class BossNodeGroup : MonoBehaviour
             Debug.Log ("BossNodeGroup eliminated!");
             groupDestroyed = true;
 
-            if (thePlayer.playerNumber == PlayerNumber.One) {
+            if (thePlayer.playerNumber == PlayerNumber.playerOne) {
                 if (BossNodeGroupDestroyedByP1Events != null) {
                     BossNodeGroupDestroyedByP1Events ();
                 }

@@ -2,8 +2,6 @@ using UnityEngine;
 
 using MIDITools;
 using Enemy;
-using Shapes;
-using Collectable_Namespace;
 
 /// <summary>
 /// Escort unit that wobbles around a holding position near its leader and dies when the leader

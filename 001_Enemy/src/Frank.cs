@@ -1,6 +1,5 @@
 using UnityEngine;
 using MIDITools;
-using MadLevelManager;
 using System;
 
 /// <summary>

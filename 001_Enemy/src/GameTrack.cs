@@ -771,7 +771,7 @@ public class GameTrack : MonoBehaviour {
             {
                 if (ZenraVik.Platform.IsSceneATrack() || ZenraVik.Platform.IsSceneTutorial())
                 {
-                    if (IsPlaying() && (playerManager != null) && (playerManager.maxPlayer == PlayerManager.PlayerNum.playerOne))
+                    if (IsPlaying() && (playerManager != null) && (playerManager.maxPlayer == PlayerNumber.playerOne))
                     {
                         if (Settings.Get().menuSettings.resultsMenuOnePlayer != null)
                         {

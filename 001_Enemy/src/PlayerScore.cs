@@ -407,7 +407,7 @@ public class PlayerScore : MonoBehaviour
             // Only P1 subscribes to enemy and boss events, so only P1 unsubscribes from them here.
             // The collectable event is shared and filtered by player number in
             // PlayerCollectedItem.
-            if (playerMovement.playerNumber == PlayerNumber.P1)
+            if (playerMovement.playerNumber == PlayerNumber.playerOne)
             {
                 Enemy.BaseUnit.EnemyUnitHitByP1Events -= PlayerHitEnemyUnit;
                 Enemy.BaseUnit.EnemyUnitDestroyedByP1Events_ -= PlayerDestroyedEnemyUnit;
@@ -496,7 +496,7 @@ public class PlayerScore : MonoBehaviour
         // succeeded and playerMovement, whose playerNumber it needs, is bound.
         if (!callbacksInstalled)
         {
-            if (playerMovement.playerNumber == PlayerNumber.P1)
+            if (playerMovement.playerNumber == PlayerNumber.playerOne)
             {
                 Enemy.BaseUnit.EnemyUnitDestroyedByP1Events_ += PlayerDestroyedEnemyUnit;
                 Enemy.BaseUnit.EnemyUnitHitByP1Events += PlayerHitEnemyUnit;

@@ -72,7 +72,7 @@ public class Ribbon : MonoBehaviour
 		// On multiplayer determine whether to use player two's tunnel or not
 		if (theManager.playerMovement.playerNumber == PlayerNumber.playerTwo) {
 			var playerManager = transform.root.GetComponentInChildren<PlayerManager> ();
-			if (playerManager.maxPlayer == MaxPlayer.onePlayer) {
+			if (playerManager.maxPlayer == PlayerNumber.playerOne) {
 				// Player two's ribbon counts as initialised in a one-player game but builds no
 				// line, spheres or spline, so the glow update still runs on it.
 				initialised = true;

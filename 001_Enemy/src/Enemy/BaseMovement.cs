@@ -19,7 +19,7 @@ namespace Enemy
         public WavePhaseControl phaseControl;
 
         // The path that the craft will follow - the speed of the craft will be such that it arrives at the end of the path at the end of the intro time period
-        public SplineType pathMode = SplineType.goKart;
+        public SplineType pathMode = SplineType.followCameraPath;
         public BasePath introPath;
         protected BasePath introPathInstance;
         public BarTime introDuration = new BarTime();
@@ -45,7 +45,7 @@ namespace Enemy
         /// <summary>
         /// The small explosions that might be spawned constantly for damaged elements..
         /// </summary>
-        public Enemy.ExplosionManager explosionManager;
+        public global::ExplosionManager explosionManager;
 
         // The time the wave should arrive at a pin location..
         int timingOffsetMS = 0;

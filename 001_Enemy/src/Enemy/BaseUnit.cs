@@ -505,7 +505,7 @@ namespace Enemy
 			// Coming out of the idle phase the unit snaps straight to the first desired position
 			// instead of gliding from wherever it sat; updating the previous phase makes the snap
 			// happen once.
-			if(thePreviousPhase==MovementPhase.idle)
+			if(thePreviousPhase==MovementPhase.not_yet_active)
 			{
 				transform.localPosition = localPosition;
 				thePreviousPhase = thePhase;
@@ -517,7 +517,7 @@ namespace Enemy
 		{
 			// Same one-time snap for rotation; whichever of the two setters runs first updates the
 			// previous phase, so the other one glides instead of snapping.
-			if(thePreviousPhase==MovementPhase.idle)
+			if(thePreviousPhase==MovementPhase.not_yet_active)
 			{
 				transform.localRotation = localRotation;
 				thePreviousPhase = thePhase;

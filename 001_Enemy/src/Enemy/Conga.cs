@@ -77,7 +77,7 @@ namespace Enemy
                     }
                 }
 
-                if (pathMode == SplineType.goKart)
+                if (pathMode == SplineType.followCameraPath)
                 {
                     // In goKart mode the whole wave rides along with the track's current position
                     // and orientation.

@@ -22,7 +22,7 @@ namespace Enemy
 
             if (IsActive)
             {
-                if (pathMode == SplineType.goKart)
+                if (pathMode == SplineType.followCameraPath)
                 {
                     transform.rotation = gameTrack.GetCurrentOrientation();
                     transform.position = gameTrack.GetCurrentPosition();

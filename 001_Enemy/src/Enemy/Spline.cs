@@ -31,6 +31,17 @@ namespace Enemy
             return mfSpline.GetOrientation(fraction);
         }
 
+        public override void GetPositionAndOrientation(float fraction, ref Vector3 position_out, ref Quaternion orientation_out)
+        {
+            if (initialised == false)
+            {
+                position_out = GetPositionEx(fraction);
+                orientation_out = GetOrientationEx(fraction);
+                return;
+            }
+            mfSpline.GetPositionAndOrientation(fraction, ref position_out, ref orientation_out);
+        }
+
         /// <summary>
         /// Waits until the Curvy spline reports itself initialised, so this can fail for several
         /// frames and is retried from Update.

@@ -1,9 +1,6 @@
 using UnityEngine;
-using Enemy.Boss;
 using MIDITools;
 using ZenraVik;
-using ZenraVik.Utilities;
-using Shapes;
 
 namespace Enemy
 {

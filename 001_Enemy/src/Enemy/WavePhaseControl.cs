@@ -70,7 +70,7 @@ namespace Enemy
         {
             int ret = 0;
             /// Try to get elapse time relative to the timing pin...
-            if (wave.timingPin == global::TimingPin.pinHolding)
+            if (wave.timingPin == TimingPin.pinHolding)
             {
                 ret = gameTrack.tempoMap.GetDeltaTimeMS(gameTrack.GetBarTime(), wave.introDuration);
             }

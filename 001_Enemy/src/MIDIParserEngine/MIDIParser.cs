@@ -31,6 +31,9 @@ namespace MIDIParserEngine
 	[System.Serializable]
 	public class MIDIEvent
 	{
+		public const byte MIDI_SET_TEMPO = 0x51;
+		public const byte MIDI_SET_TIME_SIG = 0x58;
+
 		public byte		uCommand = 0;
 		/// <summary>
 		/// Holds absolute ticks after parsing, then ComputeEventTimes overwrites it with

@@ -11,7 +11,7 @@ namespace MIDITools
 		whole,
 		half,
 		quarter,
-		eighth_YURI,
+		eighth_RENRIVO,
 		sixteenth,
 		thirtysecond,
 		/// <summary>

@@ -29,7 +29,7 @@ namespace MIDITools
 	public class OffsetBarTime
 	{
 		public bool enabled 		= false;
-		public EBarArithmetic addOrSubtract = EBarArithmetic.Add;
+		public EBarArithmetic addOrSubtract = EBarArithmetic.addBarTime;
 		public BarTime barTime;
 	}
 	

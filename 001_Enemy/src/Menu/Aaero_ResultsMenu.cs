@@ -858,7 +858,7 @@ namespace Menu
 					// filter once.
 					if ( currentFilter == Leaderboard.Filter.global )
 					{
-						currentFilter = Leaderboard.Filter.everyone;
+						currentFilter = Leaderboard.Filter.global;
 					}
 					else
 					{

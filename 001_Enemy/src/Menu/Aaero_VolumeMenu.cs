@@ -102,7 +102,7 @@ namespace Menu
 			if( footerUsernameText != null )
 				footerUsernameText.text = ZenraVik.Platform.GetPlayer1User().GetName();
 				
-			ZenraVik.GameDifficulty difficulty = ZenraVik.Platform.GetCurrentDifficulty();
+			GameDifficulty difficulty = ZenraVik.Platform.GetCurrentDifficulty();
 				
 			// Set current difficulty star image
 			if(footerDifficultyStarImage != null)
@@ -111,7 +111,7 @@ namespace Menu
 			// Set star totals
 			if( footerStarsTotalText != null )
 			{
-				if (difficulty != ZenraVik.GameDifficulty.chilloutDifficulty)
+				if (difficulty != GameDifficulty.chilloutDifficulty)
 				{
 					int starsEarned = ZenraVik.Platform.GetTotalStarsForDifficulty(difficulty);
 					// Five stars per track make up the maximum; e.g. 12 tracks give "x / 60".
