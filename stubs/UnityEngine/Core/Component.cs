@@ -115,6 +115,7 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+			InitSerializedFields(so, 0);
 			EngineLoop.Call(so, "Awake", null);
 			EngineLoop.Call(so, "OnEnable", null);
 			return so;

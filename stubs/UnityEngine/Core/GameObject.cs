@@ -86,6 +86,7 @@ namespace UnityEngine
 		internal Component AddComponentInternal(Type componentType)
 		{
 			Component c = (Component)Activator.CreateInstance(componentType, true);
+			if (c is MonoBehaviour) InitSerializedFields(c, 0);
 			c.owner = this;
 			components.Add(c);
 			return c;

@@ -221,6 +221,30 @@ namespace UnityEngine
 			return copy;
 		}
 
+		// Fields the engine serializes are never null on a new script: strings are empty, arrays and lists empty,
+		// serializable classes made.
+		internal static void InitSerializedFields(object o, int depth)
+		{
+			if (depth > 7) return;
+			for (Type t = o.GetType(); t != null && Array.IndexOf(engineBases, t) < 0 && t != typeof(object); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(o) != null) continue;
+					Type ft = f.FieldType;
+					object value = null;
+					if (ft == typeof(string)) value = "";
+					else if (ft.IsArray && ft.GetArrayRank() == 1) value = Array.CreateInstance(ft.GetElementType(), 0);
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(ft);
+					else if (ft.IsClass && ft.IsSerializable && !ft.IsAbstract && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)
+						&& !ft.IsGenericType && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+					{
+						value = Activator.CreateInstance(ft, true);
+						InitSerializedFields(value, depth + 1);
+					}
+					if (value != null) f.SetValue(o, value);
+				}
+		}
+
 		static object CreateUninitialized(Type type)
 		{
 			object o = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
