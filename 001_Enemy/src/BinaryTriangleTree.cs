@@ -528,7 +528,7 @@ public class BinaryTriangleTree {
         rightChild.tfC = node.tfA;
 
         leftChildLeft.L = rightChildLeft;
-        leftChildLeft.R = leftChild;
+        leftChildLeft.R = rightChild;
         leftChildLeft.B = leftNode.L;
 
         leftChildLeft.vA = newApex;

@@ -214,6 +214,7 @@ public class GlobProjectile : MonoBehaviour
         float toleranceSqr = rangeTolerance * (float)Screen.height * rangeTolerance * (float)Screen.height;
         if (screenRangeSqr < toleranceSqr)
         {
+            hitPlayer = true;
             // Damage Player
             if(!thePlayer.IsDestroyed)
             {

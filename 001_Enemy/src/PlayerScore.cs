@@ -1092,10 +1092,6 @@ public class PlayerScore : MonoBehaviour
      * Decrements multiplier by some proportion */
     public void LostBonus()
     {
-        // Progress is cleared before the volume is worked out, so at x2 to x7 the volume comes
-        // only from the multiplier term. At x8, Progress always reports 1 regardless.
-        this.multiplierScoreProgress = 0.0f;
-
         if (this.settings != null && this.settings.scoreSettings.multiplierDroppedSound != null)
         {
             // The volume is taken from the state before the drop. Any multiplier above x1 already
@@ -1105,6 +1101,7 @@ public class PlayerScore : MonoBehaviour
             this.settings.scoreSettings.multiplierDroppedSound.volume = volume;
             this.settings.scoreSettings.multiplierDroppedSound.Play();
         }
+        this.multiplierScoreProgress = 0.0f;
 
         multiplierDecreaseAnimTimer = multiplierAnimDuration;
         scoreIncreaseAnimTimer = 0.0f;

@@ -392,7 +392,7 @@ public class Projectile : MonoBehaviour {
 		if (vectorSquare < thresholdSquare && !thePlayer.IsDestroyed)
 		{
 			thePlayer.ShipDestroyed();
-			Destroyed(target);
+			isAHit = true;
 		}
 
 		return isAHit;
@@ -652,8 +652,6 @@ public class Projectile : MonoBehaviour {
 						break;
 						
 					case ProjectilePhase.attack:
-						// IsAHit always returns false; a hit within range is handled inside it,
-						// which already calls Destroyed.
 						if (IsAHit())
 						{
 							Destroyed(GetComponent<Target>());

@@ -217,10 +217,8 @@ public class RibbonGuide: MonoBehaviour
 		int animFrameRow = animFrame / animColumns;
 		float uvLeft = animFrameColumn * singleUvWidth;
 		float uvRight = uvLeft + singleUvWidth;
-		// uvTop for row 0 is 1 + singleUvHeight, which lies above 1. How it samples depends on the
-		// texture's wrap mode.
-		float uvBottom = 1.0f - (animFrameRow * singleUvHeight);
-		float uvTop = uvBottom + singleUvHeight;
+		float uvTop = 1.0f - (animFrameRow * singleUvHeight);
+		float uvBottom = uvTop - singleUvHeight;
 
 		arrowTriangleVertices = new int[6];
 				

@@ -398,14 +398,12 @@ public class Target : MonoBehaviour {
 			
 			//total the hits to the last one
 			int totalHits = 0;
-			// The loop walks down to index 0 and then returns only hitLevels[0], the hull count,
-			// so totalHits is accumulated but never returned.
 			while(shieldIndex > 0)
 			{
 				totalHits += hitLevels[shieldIndex--];	
 			}
 			
-			return hitLevels[shieldIndex];
+			return totalHits + hitLevels[shieldIndex];
 		}
 		
 		return 0;

@@ -92,9 +92,7 @@ namespace GameRouteEngine
 
         public void SetActiveSegmentIndex(int index)
         {
-            // Index 0 is never accepted here, so the first segment can only become active through
-            // the clamp in ActiveSegment.
-            if (index > 0 && segmentList != null && (index < segmentList.Count))
+            if (index >= 0 && segmentList != null && (index < segmentList.Count))
             {
                 activeSegmentIndex = index;
             }

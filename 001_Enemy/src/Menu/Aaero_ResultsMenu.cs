@@ -686,8 +686,7 @@ namespace Menu
 				trackStars[ i ].sprite = starType;
 			}
 			int numStars = playerMovement.GetStars();
-			// Each check turns stars off and never back on. A count of 0 or 1 hides the first two
-			// stars as well.
+			// Each check turns stars off and never back on.
 			if ( numStars < 5 )
 			{
 				trackStars[ 4 ].enabled = false;
@@ -703,6 +702,9 @@ namespace Menu
 			if ( numStars < 2 )
 			{
 				trackStars[ 1 ].enabled = false;
+			}
+			if ( numStars < 1 )
+			{
 				trackStars[ 0 ].enabled = false;
 			}
 
