@@ -1,0 +1,261 @@
+// Stand-in for the InControl input library: one attached device whose controls follow the keyboard through UnityEngine.Input.GetKey, updated once per frame (Time.frameCount) when first read. A test can set any control's value (InputControl.SetValue) and attach/detach devices.
+// Keyboard mapping of the stand-in device:
+//   Arrow keys        DPadUp/Down/Left/Right and LeftStickUp/Down/Left/Right
+//   W / S / A / D     RightStickUp / Down / Left / Right
+//   Return            Action1 (select)
+//   Escape            Action2 (back) and Back
+//   X / Y             Action3 / Action4
+//   Space             RightTrigger (fire)
+//   Left Shift        LeftTrigger (disengage)
+//   Q / E             LeftBumper / RightBumper
+//   P                 Start and Menu
+//   Tab               Select and View
+//   O                 Options
+//   Z / C             LeftStickButton / RightStickButton
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using UnityEngine;
+
+namespace InControl
+{
+	public enum InputControlType
+	{
+		None,
+		LeftStickUp, LeftStickDown, LeftStickLeft, LeftStickRight, LeftStickButton,
+		RightStickUp, RightStickDown, RightStickLeft, RightStickRight, RightStickButton,
+		DPadUp, DPadDown, DPadLeft, DPadRight,
+		LeftTrigger, RightTrigger, LeftBumper, RightBumper,
+		Action1, Action2, Action3, Action4,
+		Back, Start, Select, Options, Menu, Share, View, TouchPadTap
+	}
+
+	public class InputControl
+	{
+		public static readonly InputControl Null = new InputControl(null, InputControlType.None, false, false);
+
+		readonly InputDevice device;
+		internal KeyCode[] keys = new KeyCode[0];
+		float value, lastValue;
+		float? setValue;
+
+		public InputControlType Target { get; private set; }
+		public bool IsButton { get; private set; }
+		public bool IsAnalog { get; private set; }
+
+		internal InputControl(InputDevice device, InputControlType target, bool isButton, bool isAnalog)
+		{
+			this.device = device;
+			Target = target;
+			IsButton = isButton;
+			IsAnalog = isAnalog;
+		}
+
+		void Poll()
+		{
+			if (device != null)
+			{
+				device.UpdateIfNeeded();
+			}
+		}
+
+		public float Value { get { Poll(); return value; } }
+		public float RawValue { get { return Value; } }
+		public float LastValue { get { Poll(); return lastValue; } }
+		public bool IsPressed { get { return Value > 0.5f; } }
+		public bool WasPressed { get { return IsPressed && lastValue <= 0.5f; } }
+		public bool WasReleased { get { return !IsPressed && lastValue > 0.5f; } }
+		public bool HasChanged { get { return Value != lastValue; } }
+
+		// For tests: holds the control at this value (0..1) from now on, over the keyboard; WasPressed/WasReleased compare with the previous frame.
+		public void SetValue(float v)
+		{
+			Poll();
+			setValue = v;
+			value = v;
+		}
+
+		// For tests: hands the control back to the keyboard from the next frame.
+		public void ClearValue()
+		{
+			setValue = null;
+		}
+
+		internal void Update(float sampled)
+		{
+			lastValue = value;
+			value = setValue ?? sampled;
+		}
+
+		internal float Sample()
+		{
+			foreach (KeyCode k in keys)
+			{
+				if (Input.GetKey(k))
+				{
+					return 1f;
+				}
+			}
+			return 0f;
+		}
+
+		public static implicit operator bool(InputControl control)
+		{
+			return control.IsPressed;
+		}
+	}
+
+	public class InputDevice
+	{
+		public static readonly InputDevice Null = new InputDevice("None");
+
+		readonly Dictionary<InputControlType, InputControl> controls = new Dictionary<InputControlType, InputControl>();
+		int lastFrame = -1;
+
+		public string Name { get; protected set; }
+		public string Meta { get; protected set; }
+		public bool IsAttached { get; internal set; }
+		public float LeftMotor { get; private set; }
+		public float RightMotor { get; private set; }
+		public InputControl AnyButton { get; private set; }
+
+		public InputDevice(string name)
+		{
+			Name = name;
+			Meta = name;
+			AnyButton = new InputControl(this, InputControlType.None, true, false);
+		}
+
+		// Adds a control, followed by the keys given (names of UnityEngine.KeyCode members).
+		public InputControl AddControl(InputControlType target, bool isAnalog, params string[] keyNames)
+		{
+			InputControl c = new InputControl(this, target, !isAnalog, isAnalog);
+			List<KeyCode> keys = new List<KeyCode>();
+			foreach (string n in keyNames)
+			{
+				KeyCode k;
+				if (Enum.TryParse(n, out k))
+				{
+					keys.Add(k);
+				}
+			}
+			c.keys = keys.ToArray();
+			controls[target] = c;
+			return c;
+		}
+
+		public InputControl GetControl(InputControlType controlType)
+		{
+			InputControl c;
+			return controls.TryGetValue(controlType, out c) ? c : InputControl.Null;
+		}
+
+		public InputControl Action1 { get { return GetControl(InputControlType.Action1); } }
+		public InputControl Action2 { get { return GetControl(InputControlType.Action2); } }
+		public InputControl Action3 { get { return GetControl(InputControlType.Action3); } }
+		public InputControl Action4 { get { return GetControl(InputControlType.Action4); } }
+		public InputControl LeftBumper { get { return GetControl(InputControlType.LeftBumper); } }
+		public InputControl RightBumper { get { return GetControl(InputControlType.RightBumper); } }
+
+		public void Vibrate(float leftMotor, float rightMotor)
+		{
+			LeftMotor = leftMotor;
+			RightMotor = rightMotor;
+		}
+
+		public void StopVibration()
+		{
+			Vibrate(0f, 0f);
+		}
+
+		// Samples every control once per frame; AnyButton is held while any button control is.
+		internal void UpdateIfNeeded()
+		{
+			int frame = Time.frameCount;
+			if (frame == lastFrame)
+			{
+				return;
+			}
+			lastFrame = frame;
+			bool any = false;
+			foreach (InputControl c in controls.Values)
+			{
+				c.Update(c.Sample());
+				any |= c.IsButton && c.IsPressed;
+			}
+			AnyButton.Update(any ? 1f : 0f);
+		}
+
+		internal static InputDevice Keyboard()
+		{
+			InputDevice d = new InputDevice("Keyboard");
+			d.AddControl(InputControlType.DPadUp, false, "UpArrow");
+			d.AddControl(InputControlType.DPadDown, false, "DownArrow");
+			d.AddControl(InputControlType.DPadLeft, false, "LeftArrow");
+			d.AddControl(InputControlType.DPadRight, false, "RightArrow");
+			d.AddControl(InputControlType.LeftStickUp, true, "UpArrow");
+			d.AddControl(InputControlType.LeftStickDown, true, "DownArrow");
+			d.AddControl(InputControlType.LeftStickLeft, true, "LeftArrow");
+			d.AddControl(InputControlType.LeftStickRight, true, "RightArrow");
+			d.AddControl(InputControlType.RightStickUp, true, "W");
+			d.AddControl(InputControlType.RightStickDown, true, "S");
+			d.AddControl(InputControlType.RightStickLeft, true, "A");
+			d.AddControl(InputControlType.RightStickRight, true, "D");
+			d.AddControl(InputControlType.Action1, false, "Return");
+			d.AddControl(InputControlType.Action2, false, "Escape");
+			d.AddControl(InputControlType.Back, false, "Escape");
+			d.AddControl(InputControlType.Action3, false, "X");
+			d.AddControl(InputControlType.Action4, false, "Y");
+			d.AddControl(InputControlType.RightTrigger, true, "Space");
+			d.AddControl(InputControlType.LeftTrigger, true, "LeftShift");
+			d.AddControl(InputControlType.LeftBumper, false, "Q");
+			d.AddControl(InputControlType.RightBumper, false, "E");
+			d.AddControl(InputControlType.Start, false, "P");
+			d.AddControl(InputControlType.Menu, false, "P");
+			d.AddControl(InputControlType.Select, false, "Tab");
+			d.AddControl(InputControlType.View, false, "Tab");
+			d.AddControl(InputControlType.Options, false, "O");
+			d.AddControl(InputControlType.LeftStickButton, false, "Z");
+			d.AddControl(InputControlType.RightStickButton, false, "C");
+			return d;
+		}
+	}
+
+	public static class InputManager
+	{
+		static readonly List<InputDevice> devices = new List<InputDevice>();
+
+		public static event Action<InputDevice> OnDeviceDetached;
+
+		static InputManager()
+		{
+			AttachDevice(InputDevice.Keyboard());
+		}
+
+		public static ReadOnlyCollection<InputDevice> Devices { get { return devices.AsReadOnly(); } }
+
+		// The last attached device; InputDevice.Null (not attached) when there is none.
+		public static InputDevice ActiveDevice { get { return devices.Count > 0 ? devices[devices.Count - 1] : InputDevice.Null; } }
+
+		public static void AttachDevice(InputDevice device)
+		{
+			if (!devices.Contains(device))
+			{
+				device.IsAttached = true;
+				devices.Add(device);
+			}
+		}
+
+		public static void DetachDevice(InputDevice device)
+		{
+			if (devices.Remove(device))
+			{
+				device.IsAttached = false;
+				if (OnDeviceDetached != null)
+				{
+					OnDeviceDetached(device);
+				}
+			}
+		}
+	}
+}
