@@ -32,21 +32,19 @@ namespace InControl
 
 	public class InputControl
 	{
-		public static readonly InputControl Null = new InputControl(null, InputControlType.None, false, false);
+		public static readonly InputControl Null = new InputControl(null, false, false);
 
 		readonly InputDevice device;
 		internal KeyCode[] keys = new KeyCode[0];
 		float value, lastValue;
 		float? setValue;
 
-		public InputControlType Target { get; private set; }
 		public bool IsButton { get; private set; }
 		public bool IsAnalog { get; private set; }
 
-		internal InputControl(InputDevice device, InputControlType target, bool isButton, bool isAnalog)
+		internal InputControl(InputDevice device, bool isButton, bool isAnalog)
 		{
 			this.device = device;
-			Target = target;
 			IsButton = isButton;
 			IsAnalog = isAnalog;
 		}
@@ -65,7 +63,6 @@ namespace InControl
 		public bool IsPressed { get { return Value > 0.5f; } }
 		public bool WasPressed { get { return IsPressed && lastValue <= 0.5f; } }
 		public bool WasReleased { get { return !IsPressed && lastValue > 0.5f; } }
-		public bool HasChanged { get { return Value != lastValue; } }
 
 		// For tests: holds the control at this value (0..1) from now on, over the keyboard; WasPressed/WasReleased compare with the previous frame.
 		public void SetValue(float v)
@@ -123,23 +120,14 @@ namespace InControl
 		{
 			Name = name;
 			Meta = name;
-			AnyButton = new InputControl(this, InputControlType.None, true, false);
+			AnyButton = new InputControl(this, true, false);
 		}
 
-		// Adds a control, followed by the keys given (names of UnityEngine.KeyCode members).
-		public InputControl AddControl(InputControlType target, bool isAnalog, params string[] keyNames)
+		// Adds a control that follows the keys given.
+		public InputControl AddControl(InputControlType target, bool isAnalog, params KeyCode[] keys)
 		{
-			InputControl c = new InputControl(this, target, !isAnalog, isAnalog);
-			List<KeyCode> keys = new List<KeyCode>();
-			foreach (string n in keyNames)
-			{
-				KeyCode k;
-				if (Enum.TryParse(n, out k))
-				{
-					keys.Add(k);
-				}
-			}
-			c.keys = keys.ToArray();
+			InputControl c = new InputControl(this, !isAnalog, isAnalog);
+			c.keys = keys;
 			controls[target] = c;
 			return c;
 		}
@@ -151,9 +139,6 @@ namespace InControl
 		}
 
 		public InputControl Action1 { get { return GetControl(InputControlType.Action1); } }
-		public InputControl Action2 { get { return GetControl(InputControlType.Action2); } }
-		public InputControl Action3 { get { return GetControl(InputControlType.Action3); } }
-		public InputControl Action4 { get { return GetControl(InputControlType.Action4); } }
 		public InputControl LeftBumper { get { return GetControl(InputControlType.LeftBumper); } }
 		public InputControl RightBumper { get { return GetControl(InputControlType.RightBumper); } }
 
@@ -189,34 +174,34 @@ namespace InControl
 		internal static InputDevice Keyboard()
 		{
 			InputDevice d = new InputDevice("Keyboard");
-			d.AddControl(InputControlType.DPadUp, false, "UpArrow");
-			d.AddControl(InputControlType.DPadDown, false, "DownArrow");
-			d.AddControl(InputControlType.DPadLeft, false, "LeftArrow");
-			d.AddControl(InputControlType.DPadRight, false, "RightArrow");
-			d.AddControl(InputControlType.LeftStickUp, true, "UpArrow");
-			d.AddControl(InputControlType.LeftStickDown, true, "DownArrow");
-			d.AddControl(InputControlType.LeftStickLeft, true, "LeftArrow");
-			d.AddControl(InputControlType.LeftStickRight, true, "RightArrow");
-			d.AddControl(InputControlType.RightStickUp, true, "W");
-			d.AddControl(InputControlType.RightStickDown, true, "S");
-			d.AddControl(InputControlType.RightStickLeft, true, "A");
-			d.AddControl(InputControlType.RightStickRight, true, "D");
-			d.AddControl(InputControlType.Action1, false, "Return");
-			d.AddControl(InputControlType.Action2, false, "Escape");
-			d.AddControl(InputControlType.Back, false, "Escape");
-			d.AddControl(InputControlType.Action3, false, "X");
-			d.AddControl(InputControlType.Action4, false, "Y");
-			d.AddControl(InputControlType.RightTrigger, true, "Space");
-			d.AddControl(InputControlType.LeftTrigger, true, "LeftShift");
-			d.AddControl(InputControlType.LeftBumper, false, "Q");
-			d.AddControl(InputControlType.RightBumper, false, "E");
-			d.AddControl(InputControlType.Start, false, "P");
-			d.AddControl(InputControlType.Menu, false, "P");
-			d.AddControl(InputControlType.Select, false, "Tab");
-			d.AddControl(InputControlType.View, false, "Tab");
-			d.AddControl(InputControlType.Options, false, "O");
-			d.AddControl(InputControlType.LeftStickButton, false, "Z");
-			d.AddControl(InputControlType.RightStickButton, false, "C");
+			d.AddControl(InputControlType.DPadUp, false, KeyCode.UpArrow);
+			d.AddControl(InputControlType.DPadDown, false, KeyCode.DownArrow);
+			d.AddControl(InputControlType.DPadLeft, false, KeyCode.LeftArrow);
+			d.AddControl(InputControlType.DPadRight, false, KeyCode.RightArrow);
+			d.AddControl(InputControlType.LeftStickUp, true, KeyCode.UpArrow);
+			d.AddControl(InputControlType.LeftStickDown, true, KeyCode.DownArrow);
+			d.AddControl(InputControlType.LeftStickLeft, true, KeyCode.LeftArrow);
+			d.AddControl(InputControlType.LeftStickRight, true, KeyCode.RightArrow);
+			d.AddControl(InputControlType.RightStickUp, true, KeyCode.W);
+			d.AddControl(InputControlType.RightStickDown, true, KeyCode.S);
+			d.AddControl(InputControlType.RightStickLeft, true, KeyCode.A);
+			d.AddControl(InputControlType.RightStickRight, true, KeyCode.D);
+			d.AddControl(InputControlType.Action1, false, KeyCode.Return);
+			d.AddControl(InputControlType.Action2, false, KeyCode.Escape);
+			d.AddControl(InputControlType.Back, false, KeyCode.Escape);
+			d.AddControl(InputControlType.Action3, false, KeyCode.X);
+			d.AddControl(InputControlType.Action4, false, KeyCode.Y);
+			d.AddControl(InputControlType.RightTrigger, true, KeyCode.Space);
+			d.AddControl(InputControlType.LeftTrigger, true, KeyCode.LeftShift);
+			d.AddControl(InputControlType.LeftBumper, false, KeyCode.Q);
+			d.AddControl(InputControlType.RightBumper, false, KeyCode.E);
+			d.AddControl(InputControlType.Start, false, KeyCode.P);
+			d.AddControl(InputControlType.Menu, false, KeyCode.P);
+			d.AddControl(InputControlType.Select, false, KeyCode.Tab);
+			d.AddControl(InputControlType.View, false, KeyCode.Tab);
+			d.AddControl(InputControlType.Options, false, KeyCode.O);
+			d.AddControl(InputControlType.LeftStickButton, false, KeyCode.Z);
+			d.AddControl(InputControlType.RightStickButton, false, KeyCode.C);
 			return d;
 		}
 	}
