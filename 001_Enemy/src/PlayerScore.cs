@@ -407,7 +407,7 @@ public class PlayerScore : MonoBehaviour
             // Only P1 subscribes to enemy and boss events, so only P1 unsubscribes from them here.
             // The collectable event is shared and filtered by player number in
             // PlayerCollectedItem.
-            if (playerMovement.playerNumber == PlayerNumber.P1)
+            if (playerMovement.playerNumber == PlayerNumber.playerOne)
             {
                 Enemy.BaseUnit.EnemyUnitHitByP1Events -= PlayerHitEnemyUnit;
                 Enemy.BaseUnit.EnemyUnitDestroyedByP1Events_ -= PlayerDestroyedEnemyUnit;
@@ -496,7 +496,7 @@ public class PlayerScore : MonoBehaviour
         // succeeded and playerMovement, whose playerNumber it needs, is bound.
         if (!callbacksInstalled)
         {
-            if (playerMovement.playerNumber == PlayerNumber.P1)
+            if (playerMovement.playerNumber == PlayerNumber.playerOne)
             {
                 Enemy.BaseUnit.EnemyUnitDestroyedByP1Events_ += PlayerDestroyedEnemyUnit;
                 Enemy.BaseUnit.EnemyUnitHitByP1Events += PlayerHitEnemyUnit;
@@ -1092,10 +1092,6 @@ public class PlayerScore : MonoBehaviour
      * Decrements multiplier by some proportion */
     public void LostBonus()
     {
-        // Progress is cleared before the volume is worked out, so at x2 to x7 the volume comes
-        // only from the multiplier term. At x8, Progress always reports 1 regardless.
-        this.multiplierScoreProgress = 0.0f;
-
         if (this.settings != null && this.settings.scoreSettings.multiplierDroppedSound != null)
         {
             // The volume is taken from the state before the drop. Any multiplier above x1 already
@@ -1105,6 +1101,7 @@ public class PlayerScore : MonoBehaviour
             this.settings.scoreSettings.multiplierDroppedSound.volume = volume;
             this.settings.scoreSettings.multiplierDroppedSound.Play();
         }
+        this.multiplierScoreProgress = 0.0f;
 
         multiplierDecreaseAnimTimer = multiplierAnimDuration;
         scoreIncreaseAnimTimer = 0.0f;
