@@ -131,6 +131,7 @@ namespace UnityEngine.UI
 
 	public class Button : Selectable, ISubmitHandler
 	{
+		[Serializable]
 		public class ButtonClickedEvent : UnityEvent { }
 
 		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();

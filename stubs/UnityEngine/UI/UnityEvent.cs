@@ -1,13 +1,13 @@
-// Stand-in for the engine's UnityEngine.Events: UnityAction and UnityEvent, a list of runtime listeners invoked in order.
+// Stand-in for the engine's UnityEngine.Events.UnityEvent: runtime listeners invoked in order (serializable, so a copied component gets its own list).
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-	public delegate void UnityAction();
-
+	[Serializable]
 	public class UnityEvent
 	{
-		readonly List<UnityAction> listeners = new List<UnityAction>();
+		List<UnityAction> listeners = new List<UnityAction>();
 
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
