@@ -1,9 +1,7 @@
 using BepInEx;
-using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
 using ZenraVik;
-using quickSOFT.Dstring;
 using UnityEngine;
 
 namespace AaeroResolutionUnlocker
@@ -57,10 +55,10 @@ namespace AaeroResolutionUnlocker
 
         [HarmonyPatch(typeof(DynamicRenderSize), "SetNewDimensions")]
         [HarmonyPostfix]
-        public static void DynamicRenderSize_SetNewDimensions(DynamicRenderSize __instance, int width, int height)
+        public static void DynamicRenderSize_SetNewDimensions(DynamicRenderSize __instance, int w, int h)
         {
             Plugin.Logger.LogInfo("Patching Dynamic Render Size");
-            // Postfix overwrites whatever size the original computed from width and height.
+            // Postfix overwrites whatever size the original computed from w and h.
             __instance.width = 1920;
             __instance.height = 1080;
         }
