@@ -82,6 +82,11 @@ namespace UnityEngine
 			values.Set(id, true);
 		}
 
+		public void SetBool(string name, bool value)
+		{
+			SetBool(StringToHash(name), value);
+		}
+
 		public void SetBool(int id, bool value)
 		{
 			values.Set(id, value);
