@@ -80,6 +80,7 @@ namespace Menu
 				if( ! hasRequestedPlay )
 				{
 					hasRequestedPlay = true;
+					theMovie.Initialise(string.Empty);
 					theMovie.Stop();
 					theMovie.Play();
 					keepPlaying = true;
