@@ -52,10 +52,10 @@ namespace UnityEngine
 			set { position = clip != null && clip.frequency > 0 ? (double)value / clip.frequency : 0; }
 		}
 
-		// Plays on from the current position (kept by Pause, rewound by Stop and at the clip's end).
+		// Plays on from the current position (kept by Pause, rewound by Stop and at the clip's end); a disabled source does not play.
 		public void Play()
 		{
-			playing = clip != null;
+			playing = clip != null && isActiveAndEnabled;
 		}
 
 		public void Pause()

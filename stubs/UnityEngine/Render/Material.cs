@@ -7,11 +7,6 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
 
-		public bool isSupported
-		{
-			get { return true; }
-		}
-
 		// Every name finds a shader; the same name finds the same one.
 		public static Shader Find(string name)
 		{

@@ -39,11 +39,6 @@ namespace UnityEngine
 			System.Array.Copy(colors, pixels, System.Math.Min(colors.Length, pixels.Length));
 		}
 
-		public Color[] GetPixels()
-		{
-			return (Color[])pixels.Clone();
-		}
-
 		// Uploading to the GPU: nothing to do, the pixels are already kept.
 		public void Apply()
 		{
