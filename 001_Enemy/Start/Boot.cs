@@ -21,15 +21,27 @@ public static class Boot
 	public static BaseMenu Start(string dir)
 	{
 		EngineHost.SetQualityLevels(Enumerable.Range(1, 5).SelectMany(n => new[] { "Level " + n, "Level " + n + " VSync" }).ToArray());
-		EngineHost.SetResource("TrackDatabase", TrackDatabasePrefab(Path.Combine(dir, "Resources/TrackDatabase.txt")));
+		TrackDatabase db = TrackDatabasePrefab(Path.Combine(dir, "Resources/TrackDatabase.txt"));
+		EngineHost.SetResource("TrackDatabase", db.gameObject);
 		Chainloader.LoadPlugins(Path.Combine(dir, "BepInEx/plugins"));
 		new GameObject("Platform").AddComponent<Platform>();
 		EngineHost.SetScene(Platform.GetFrontendSceneName(), () => FrontEnd(false));
+		// The tutorial (Aaero_MainMenu.StartTutorial) and the tracks load as scenes holding only their view.
+		foreach (string scene in db.entries.Select(e => e.trackSceneName).Concat(new[] { "T000_Stage1" }))
+		{
+			EngineHost.SetScene(scene, () =>
+			{
+				View();
+				ActivateRoots();
+			});
+		}
 		FrontEnd(true);
 		for (int i = 0; i < 1200 && OpenMenu() is Aaero_SplashVideo_PC && !Application.isQuitting; i++)
 		{
 			EngineHost.RunFrame();
 		}
+		// A few frames more, in which the menu selects its default option.
+		EngineHost.RunFrames(10);
 		return OpenMenu();
 	}
 
@@ -50,7 +62,7 @@ public static class Boot
 	}
 
 	// The prefab Platform loads: a TrackDatabase whose entries are the lines of the data file.
-	static GameObject TrackDatabasePrefab(string file)
+	static TrackDatabase TrackDatabasePrefab(string file)
 	{
 		TrackDatabase db = Child(Holder("Resources", true), "TrackDatabase").AddComponent<TrackDatabase>();
 		db.entries = File.ReadAllLines(file).Where(l => l.Trim().Length > 0 && !l.StartsWith("#")).Select((line, i) =>
@@ -62,7 +74,7 @@ public static class Boot
 				starsForNormal = int.Parse(f[4]), starsForAdvanced = int.Parse(f[5]), starsForMaster = int.Parse(f[6]), secrets = new TrackDatabase.TrackSecret[0]
 			};
 		}).ToArray();
-		return db.gameObject;
+		return db;
 	}
 
 	// The front end scene. Everything is built inactive and wired, then the roots are activated, as a scene load wakes
@@ -73,11 +85,7 @@ public static class Boot
 		// Back navigation in the menus waits for player one's movement component; its HUD is off in the front end.
 		Root<PlayerMovement>("Player").gameObject.AddComponent<HUD_Switch>();
 		Root<TestPlatform>("TestPlatform");
-		Camera camera = Root<Camera>("Main Camera");
-		camera.tag = "MainCamera";
-		camera.targetTexture = new RenderTexture(1920, 1080, 24, RenderTextureFormat.ARGB32);
-		Transform canvas = Root<Canvas>("Canvas").transform;
-		Ui<RawImage>(canvas, "SceneRenderImage");
+		Transform canvas = View();
 		EventSystem events = Ui<EventSystem>(canvas, "Menus");
 		events.gameObject.AddComponent<ZenraVikInputModule>();
 		Transform menus = events.transform;
@@ -149,8 +157,11 @@ public static class Boot
 		difficulty.masterOption = modes[2];
 		difficulty.chilloutOption = modes[3];
 
-		// Track select makes a row from the button prefab for each track of the database.
+		// Track select makes a row from the button prefab for each track of the database and shows only the rows placed
+		// within the middle of the screen, around the row its vertical offset puts at mid-height.
 		tracks.eventSystem = events;
+		tracks.verticalOffset = Screen.height / 2f;
+		tracks.trackPreviewScore = Ui<Text>(tracks.transform, "PreviewScore");
 		tracks.panelToAddButtonsTo = Ui<RectTransform>(tracks.transform, "TrackList").gameObject;
 		tracks.buttonPrefab = Child(Holder("Prefabs", false), "TrackButton");
 		tracks.buttonPrefab.AddComponent<Image>();
@@ -161,6 +172,22 @@ public static class Boot
 		ships.theShips = Buttons(ships, Enumerable.Range(0, (int)ShipIDs.MAX_VALUE).Select(id => (((ShipIDs)id).ToString(), (UnityAction)(() => ships.SelectShip(id)))).ToArray())
 			.Select((b, id) => new Aaero_ShipSelectMenu.ShipOption { button = b, shipID = (ShipIDs)id }).ToArray();
 
+		ActivateRoots();
+	}
+
+	// What every scene has for DynamicRenderSize: the main camera drawing into a texture and the image showing it.
+	static Transform View()
+	{
+		Camera camera = Root<Camera>("Main Camera");
+		camera.tag = "MainCamera";
+		camera.targetTexture = new RenderTexture(1920, 1080, 24, RenderTextureFormat.ARGB32);
+		Transform canvas = Root<Canvas>("Canvas").transform;
+		Ui<RawImage>(canvas, "SceneRenderImage");
+		return canvas;
+	}
+
+	static void ActivateRoots()
+	{
 		foreach (GameObject root in roots)
 		{
 			root.SetActive(true);

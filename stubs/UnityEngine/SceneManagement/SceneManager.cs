@@ -78,8 +78,9 @@ namespace UnityEngine.SceneManagement
 			Time.LevelLoaded();
 			Action build;
 			if (EngineHost.scenes.TryGetValue(sceneName, out build)) build();
-			if (sceneLoaded != null) sceneLoaded(active, LoadSceneMode.Single);
-			if (activeSceneChanged != null) activeSceneChanged(previous, active);
+			// A handler's exception is logged and ends that event's call, as in the engine, not the frame.
+			try { if (sceneLoaded != null) sceneLoaded(active, LoadSceneMode.Single); } catch (Exception e) { EngineLoop.Report(e); }
+			try { if (activeSceneChanged != null) activeSceneChanged(previous, active); } catch (Exception e) { EngineLoop.Report(e); }
 		}
 
 		internal static void Reset()
