@@ -3,6 +3,7 @@
 // event system and the front end (splash, main menu and the menus it opens), each menu with only the children and
 // buttons its code looks up or its handlers need; the onClick listeners a scene would hold are added here.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -16,8 +17,8 @@ using ZenraVik;
 
 public static class Boot
 {
-	/// Builds the boot objects from the data in dir and runs frames until the splash has handed over to its following
-	/// menu (20 seconds at most); returns the menu then open.
+	// Builds the boot objects from the data in dir and runs frames until the splash has handed over to its following
+	// menu (20 seconds at most); returns the menu then open.
 	public static BaseMenu Start(string dir)
 	{
 		EngineHost.SetQualityLevels(Enumerable.Range(1, 5).SelectMany(n => new[] { "Level " + n, "Level " + n + " VSync" }).ToArray());
@@ -50,7 +51,7 @@ public static class Boot
 		return UnityEngine.Object.FindObjectOfType<BaseMenu>();
 	}
 
-	/// KeyCode names, and Up, Down, Left and Right for the arrow keys.
+	// KeyCode names, and Up, Down, Left and Right for the arrow keys.
 	public static bool TryKey(string name, out KeyCode key)
 	{
 		name = name.Trim();
@@ -82,8 +83,8 @@ public static class Boot
 	static void FrontEnd(bool withSplash)
 	{
 		Settings settings = Root<Settings>("Settings");
-		// Back navigation in the menus waits for player one's movement component; its HUD is off in the front end.
-		Root<PlayerMovement>("Player").gameObject.AddComponent<HUD_Switch>();
+		// The menus go back on the controller's Back only once they find player one's movement component.
+		Root<PlayerMovement>("Player");
 		Root<TestPlatform>("TestPlatform");
 		Transform canvas = View();
 		EventSystem events = Ui<EventSystem>(canvas, "Menus");
@@ -195,7 +196,7 @@ public static class Boot
 		roots.Clear();
 	}
 
-	static readonly System.Collections.Generic.List<GameObject> roots = new System.Collections.Generic.List<GameObject>();
+	static readonly List<GameObject> roots = new List<GameObject>();
 
 	// A scene root, activated once the whole scene is built.
 	static T Root<T>(string name) where T : Component
