@@ -1,0 +1,113 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+using ZenraVik;
+
+// The smallest scene a track plays in: platform, settings, camera, the track (song, tempo map, route) and a ship on it.
+public static class Play
+{
+	public static GameTrack track;
+	public static PlayerMovement ship;
+
+	// 120 BPM in 4/4: a beat is 500 ms, a bar 2000 ms.
+	static string TempoMIDI()
+	{
+		byte[] t = { 0x00, 0xFF, 0x51, 0x03, 0x07, 0xA1, 0x20, 0x00, 0xFF, 0x58, 0x04, 0x04, 0x02, 0x18, 0x08, 0x00, 0xFF, 0x2F, 0x00 };
+		var bytes = new List<byte> { 0x4D, 0x54, 0x68, 0x64, 0, 0, 0, 6, 0, 0, 0, 1, 0x01, 0xE0, 0x4D, 0x54, 0x72, 0x6B, 0, 0, 0, (byte)t.Length };
+		bytes.AddRange(t);
+		string path = Path.GetTempFileName();
+		File.WriteAllBytes(path, bytes.ToArray());
+		return path;
+	}
+
+	public static T Add<T>(string name, Transform parent = null) where T : Component
+	{
+		var go = new GameObject(name);
+		go.transform.parent = parent;
+		return go.AddComponent<T>();
+	}
+
+	public static AudioSource Sound(string name, float seconds)
+	{
+		var s = Add<AudioSource>(name);
+		s.clip = AudioClip.Create(name, (int)(44100 * seconds), 2, 44100, false);
+		return s;
+	}
+
+	// Builds the scene and starts the song; the first frame runs the objects' Start.
+	public static GameTrack Start(int seconds = 20)
+	{
+		var database = new GameObject("TrackDatabase");
+		database.AddComponent<TrackDatabase>();
+		EngineHost.SetResource("TrackDatabase", database);
+		Add<Platform>("Platform").gameObject.AddComponent<TestPlatform>();
+		var settings = Add<Settings>("Settings");
+		settings.playFieldSettings = new[] { new PlayfieldSettings() };
+		settings.playerOne.explosionManager = Add<ExplosionManager>("Explosions");
+		var camera = Add<Camera>("Main_Camera");
+		camera.tag = "MainCamera";
+		camera.targetTexture = new RenderTexture(1920, 1080, 24, RenderTextureFormat.ARGB32);
+		Add<UnityEngine.UI.RawImage>("SceneRenderImage");
+		Add<HUD>("HUD");
+
+		track = Add<GameTrack>("Environment");
+		track.theMainTrack = Sound("Song", seconds);
+		var parser = new MIDIParserEngine.MIDIParser();
+		parser.ProcessMIDI(TempoMIDI(), 120);
+		track.tempoMap = new MIDITools.TempoMap();
+		track.tempoMap.Create(parser.eventList, 120);
+		var route = track.myRoute = new GameRouteEngine.Route(track);
+		route.CreateFirstSegment_EDITOR();
+		for (int i = 1; i < seconds * 2; i++)
+		{
+			var segment = new GameRouteEngine.RouteSegment(track, route.routeSpline, route.segmentList[i - 1], 500000);
+			segment.AddToSpline(route.routeSpline);
+			segment.UpdateEnd(route.routeSpline);
+			route.segmentList.Add(segment);
+		}
+
+		var root = Add<TrackSplineFollower>("Player");
+		var go = new GameObject("Ship");
+		go.SetActive(false);
+		go.transform.parent = root.transform;
+		ship = go.AddComponent<PlayerMovement>();
+		go.AddComponent<ElectricArc>();
+		ship.shipExplosion = Sound("Explosion", 1);
+		ship.theReticle = Add<Reticle>("Reticle");
+		Add<PlayerScore>("Score", go.transform);
+		go.SetActive(true);
+		camera.gameObject.AddComponent<TrackingCamera>();
+
+		track.StartTrack();
+		EngineHost.RunFrame();
+		return track;
+	}
+}
+
+public class PlayTests : EngineTest
+{
+	[Fact]
+	public void TheSongClocksBeatsAndTheShipFliesTheRouteUnderTheStick()
+	{
+		var track = Play.Start();
+		int quarters = 0, bars = 0;
+		GameTrack.InstallEventHandler(MIDITools.EBarFraction.quarter, () => quarters++);
+		GameTrack.InstallEventHandler(MIDITools.EBarFraction.whole, () => bars++);
+		EngineHost.RunSeconds(5);
+		Assert.InRange(track.musicTime, 4950, 5050);
+		Assert.Equal(10, quarters);
+		Assert.Equal(3, bars);
+		Assert.Equal(3, track.GetCurrentBarTime().bar);
+
+		var root = Play.ship.transform.parent;
+		Assert.InRange(root.position.z, 76f, 84f);
+		Assert.Equal(0f, Play.ship.transform.localPosition.x);
+		EngineHost.PressKey(KeyCode.RightArrow);
+		EngineHost.RunSeconds(1);
+		Assert.InRange(Play.ship.transform.localPosition.x, 0.4f, 0.53f);
+		Assert.InRange(root.position.z, 92f, 100f);
+		Assert.InRange((Camera.main.transform.position - root.position).magnitude, 0.5f, 1.5f);
+		Assert.Empty(EngineHost.Errors);
+	}
+}
