@@ -35,6 +35,25 @@ public static class Play
 		return s;
 	}
 
+	// A ribbon along the tunnel at the given point of its rim (x, y in radii), from startMS for durationMS.
+	public static Ribbon Ribbon(int startMS, int durationMS, float x, float y)
+	{
+		var manager = Object.FindObjectOfType<RibbonManager>() ?? Add<RibbonManager>("Ribbons");
+		manager.lineMaterial = new Material((Shader)null);
+		var go = new GameObject("Ribbon");
+		go.SetActive(false);
+		go.transform.parent = manager.transform;
+		var spline = go.AddComponent<CurvySpline>();
+		for (int i = 0; i < 5; i++)
+		{
+			spline.Add(new Vector3(x, y, i / 4f));
+		}
+		var ribbon = go.AddComponent<Ribbon>();
+		ribbon.musicTimeMS = startMS;
+		ribbon.durationMS = durationMS;
+		return ribbon;
+	}
+
 	// Builds the scene and starts the song; the first frame runs the objects' Start.
 	public static GameTrack Start(int seconds = 20)
 	{
@@ -108,6 +127,50 @@ public class PlayTests : EngineTest
 		Assert.InRange(Play.ship.transform.localPosition.x, 0.4f, 0.53f);
 		Assert.InRange(root.position.z, 92f, 100f);
 		Assert.InRange((Camera.main.transform.position - root.position).magnitude, 0.5f, 1.5f);
+		Assert.Empty(EngineHost.Errors);
+	}
+}
+
+public class PlayRibbonTests : EngineTest
+{
+	[Fact]
+	public void OnTheRibbonScoresAndOffItDrainsTheCapacitorAndCostsAShield()
+	{
+		Play.Ribbon(1000, 6000, 1, 0);
+		var track = Play.Start();
+		EngineHost.PressKey(KeyCode.RightArrow);
+		EngineHost.RunSeconds(3);
+		Assert.True(Play.ship.Accuracy > 0.5f);
+		Assert.True(Play.ship.GetScore() > 0);
+		Assert.False(Play.ship.IsDestroyed);
+
+		EngineHost.ReleaseKey(KeyCode.RightArrow);
+		EngineHost.PressKey(KeyCode.LeftArrow);
+		EngineHost.RunSeconds(0.5f);
+		Assert.True(Play.ship.ShieldLossCapacitorIsActive());
+		Assert.False(Play.ship.IsDestroyed);
+		EngineHost.RunSeconds(2);
+		Assert.True(Play.ship.IsDestroyed);
+		Assert.False(track.IsGameOver());
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void EveryArrowFrameOfTheRibbonGuideLiesInsideTheTexture()
+	{
+		Play.Add<Camera>("Camera").tag = "MainCamera";
+		var guide = Play.Add<RibbonGuide>("Guide");
+		guide.ringMaterial = guide.arrowMaterial = new Material((Shader)null);
+		for (int frame = 0; frame < 17; frame++)
+		{
+			EngineHost.RunFrame();
+			Vector2[] uv = guide.GetComponent<MeshFilter>().mesh.uv;
+			for (int i = uv.Length - 4; i < uv.Length; i++)
+			{
+				Assert.InRange(uv[i].x, 0f, 1f);
+				Assert.InRange(uv[i].y, 0f, 1f);
+			}
+		}
 		Assert.Empty(EngineHost.Errors);
 	}
 }

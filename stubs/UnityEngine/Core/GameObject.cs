@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -85,7 +86,11 @@ namespace UnityEngine
 
 		internal Component AddComponentInternal(Type componentType)
 		{
-			Component c = (Component)Activator.CreateInstance(componentType, true);
+			// A script without a parameterless constructor is made as the engine does: only its bases' constructors run.
+			Type made = componentType;
+			while (made.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) made = made.BaseType;
+			Component c = (Component)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(componentType);
+			made.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(c, null);
 			if (c is MonoBehaviour) InitSerializedFields(c, 0);
 			c.owner = this;
 			components.Add(c);
