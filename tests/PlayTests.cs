@@ -54,6 +54,21 @@ public static class Play
 		return ribbon;
 	}
 
+	// A target standing on the route where the ship will be at timeMS.
+	public static Target Target(int timeMS, params int[] shields)
+	{
+		var target = Add<Target>("Target");
+		target.transform.position = track.myRoute.GetPosition_INGAME(timeMS);
+		target.shieldHitLevels = shields;
+		return target;
+	}
+
+	// Holds the weapon stick a touch off centre, which wakes the reticle at the middle of the screen.
+	public static void Aim()
+	{
+		InControl.InputManager.ActiveDevice.GetControl(InControl.InputControlType.RightStickDown).SetValue(0.05f);
+	}
+
 	// Builds the scene and starts the song; the first frame runs the objects' Start.
 	public static GameTrack Start(int seconds = 20)
 	{
@@ -93,11 +108,14 @@ public static class Play
 		ship = go.AddComponent<PlayerMovement>();
 		go.AddComponent<ElectricArc>();
 		ship.shipExplosion = Sound("Explosion", 1);
-		ship.theReticle = Add<Reticle>("Reticle");
+		var reticle = ship.theReticle = Add<Reticle>("Reticle", go.transform);
+		var image = reticle.reticleTexture = reticle.outerWhite = reticle.outerBlack = reticle.radarSweepTexture = reticle.allMissilesAllocatedTexture = new Texture2D(64, 64);
+		reticle.reticleMissileSlots = new Texture[] { image, image, image, image, image, image, image, image };
 		Add<PlayerScore>("Score", go.transform);
 		go.SetActive(true);
 		camera.gameObject.AddComponent<TrackingCamera>();
 
+		EngineHost.RunFrame();
 		track.StartTrack();
 		EngineHost.RunFrame();
 		return track;
@@ -171,6 +189,50 @@ public class PlayRibbonTests : EngineTest
 				Assert.InRange(uv[i].y, 0f, 1f);
 			}
 		}
+		Assert.Empty(EngineHost.Errors);
+	}
+}
+
+public class PlayTargetTests : EngineTest
+{
+	[Fact]
+	public void ATargetLocksOnTheBeatAndTheShotDestroysIt()
+	{
+		Play.Start();
+		var target = Play.Target(4000);
+		bool destroyed = false;
+		target.DestroyedByPlayerEvents += t => destroyed = true;
+		Play.Aim();
+		EngineHost.RunSeconds(0.5f);
+		Assert.Equal(Target.TargetState.locked, target.State);
+		Assert.Equal(1, Play.ship.CountLocks(target));
+
+		EngineHost.TapKey(KeyCode.Space);
+		Assert.Equal(Target.TargetState.waitingForExplosion, target.State);
+		Assert.Equal(1, Play.ship.DeathRowCount);
+		EngineHost.RunSeconds(0.5f);
+		Assert.True(destroyed);
+		Assert.Equal(Target.TargetState.destroyed, target.State);
+		Assert.Equal(0, Play.ship.DeathRowCount);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void AShieldedTargetStacksALockForEveryHitAndOneVolleyBreaksShieldAndHull()
+	{
+		Play.Start();
+		var target = Play.Target(5000, 2);
+		int shieldsBroken = 0;
+		target.ShieldsHitAndRemovedEvents += t => shieldsBroken++;
+		Play.Aim();
+		EngineHost.RunSeconds(1.5f);
+		Assert.Equal(3, Play.ship.CountLocks(target));
+		Assert.Equal(Target.TargetState.locked, target.State);
+
+		EngineHost.TapKey(KeyCode.Space);
+		EngineHost.RunSeconds(0.5f);
+		Assert.Equal(1, shieldsBroken);
+		Assert.Equal(Target.TargetState.destroyed, target.State);
 		Assert.Empty(EngineHost.Errors);
 	}
 }
