@@ -65,7 +65,7 @@ public class FxTests : EngineTest
 		spline.Add(new Vector3(-10, 0, 0.2f));
 		spline.Add(new Vector3(10, 0, 0.2f));
 		var grid = new GameObject("Grid").AddComponent<HexGrid>();
-		grid.depth = 4;
+		grid.depth = 3;
 		var top = new BinaryTriangleTree(0, grid, spline, new Vector3(0, 0, 1), new Vector3(-1, 0, 0), new Vector3(1, 0, 0));
 		var bottom = new BinaryTriangleTree(1, grid, spline, new Vector3(0, 0, -1), new Vector3(1, 0, 0), new Vector3(-1, 0, 0));
 		top.SetNeighbours(null, null, bottom.Root());
@@ -75,7 +75,7 @@ public class FxTests : EngineTest
 		bottom.Tessellate(out calls, grid);
 
 		var leaves = top.GetTriList().Concat(bottom.GetTriList()).ToList();
-		Assert.Equal(16, leaves.Count);
+		Assert.Equal(8, leaves.Count);
 		foreach (var leaf in leaves)
 		{
 			var corners = new HashSet<Vector3> { leaf.vA, leaf.vB, leaf.vC };

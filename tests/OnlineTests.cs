@@ -150,6 +150,7 @@ public class OnlineTests : PlatformTest
 	public void AddOnTracksLoadOnlyWhenTheAddOnIsOwned()
 	{
 		var appID = new AppId_t(990016);
+		SteamApps.StandIn_SetDlcInstalled(appID, false);
 		WriteDLC(Path.Combine(folder, "Extra.DLC"), appID.m_AppId);
 		var preview = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
 		EngineHost.SetAssetBundleReader(bytes =>
