@@ -53,7 +53,7 @@ public class SecretsFound
 
     /// <summary>
     /// Sets bit 0 on every slot holding this secret. The platform flag is raised only on the first
-    /// discovery, and never for NO_SECRET.
+    /// discovery, and never for invalid.
     /// </summary>
     public void SecretFound(TrackDatabase.TrackSecret theSecret)
         {
@@ -66,7 +66,6 @@ public class SecretsFound
 					 {
 					 ZenraVik.Platform.SetSecretsFoundFlag();
 					 }
-				// Runs even for NO_SECRET, so those slots get their flag bit set too.
 				secretArray[f] |= (short)1; // discovered flag				
 				}
 			}
