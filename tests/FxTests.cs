@@ -53,6 +53,28 @@ public class FxTests : EngineTest
 		Assert.Equal(0.15f, line.endWidth, 3);
 	}
 
+	static float[] Facing(Faces faces)
+	{
+		var box = new GameObject("Bar").AddComponent<HUD_Box>();
+		box.width = 2;
+		box.whichFaces = faces;
+		EngineHost.RunFrame();
+		var mesh = box.GetComponentInChildren<MeshFilter>().mesh;
+		var v = mesh.vertices;
+		var t = mesh.triangles;
+		var middle = new Vector3(1, 0.5f, 0);
+		return Enumerable.Range(0, t.Length / 3).Select(i => Vector3.Dot(Vector3.Cross(v[t[3 * i + 1]] - v[t[3 * i]], v[t[3 * i + 2]] - v[t[3 * i]]), v[t[3 * i]] + v[t[3 * i + 1]] + v[t[3 * i + 2]] - 3 * middle)).ToArray();
+	}
+
+	[Fact]
+	public void AHudBoxFacesOutwardsInwardsOrBoth()
+	{
+		Assert.All(Facing(Faces.outsideFaces), d => Assert.True(d > 0));
+		Assert.All(Facing(Faces.insideFaces), d => Assert.True(d < 0));
+		var both = Facing(Faces.allFaces);
+		Assert.Equal(new[] { 12, 12 }, new[] { both.Count(d => d > 0), both.Count(d => d < 0) });
+	}
+
 	static BinaryTriangleTree.TriNode[] Sides(BinaryTriangleTree.TriNode n)
 	{
 		return new[] { n.L, n.R, n.B };

@@ -87,6 +87,28 @@ public class OnlineTests : PlatformTest
 	}
 
 	[Fact]
+	public void TheSampleBoardFillsOneRowPerPlayer()
+	{
+		var layout = new GameObject("Layout", typeof(RectTransform));
+		var sample = new GameObject("Row", typeof(RectTransform));
+		sample.transform.SetParent(layout.transform);
+		foreach (var field in new[] { "GamerTag", "Score", "Rank", "Collected", "Missed" })
+		{
+			var text = new GameObject(field).AddComponent<Text>();
+			text.transform.SetParent(sample.transform);
+		}
+		sample.SetActive(false);
+		new GameObject("Board").AddComponent<GameLeaderboard>().leaderboardRowLayout = sample;
+		EngineHost.RunFrames(2);
+
+		var rows = Enumerable.Range(0, layout.transform.childCount).Select(i => layout.transform.GetChild(i)).Where(r => r.gameObject.activeSelf).ToList();
+		Func<int, string, string> cell = (row, field) => rows[row].Find(field).GetComponent<Text>().text;
+		Assert.Equal(2, rows.Count);
+		Assert.Equal(new[] { "Sample Player 1", "65542", "1", "2001", "101" }, new[] { cell(0, "GamerTag"), cell(0, "Score"), cell(0, "Rank"), cell(0, "Collected"), cell(0, "Missed") });
+		Assert.Equal(new[] { "Sample Player 2", "2" }, new[] { cell(1, "GamerTag"), cell(1, "Rank") });
+	}
+
+	[Fact]
 	public void ABoardKeepsTheTopThreeAndTheLatest32OtherRanks()
 	{
 		var board = Leaderboard.Create(5, GameDifficulty.normalDifficulty);
