@@ -26,6 +26,7 @@ public abstract class PlatformTest : EngineTest
 		base.Dispose();
 		Environment.CurrentDirectory = oldDir;
 		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", oldSteam);
+		Directory.Delete(folder, true);
 	}
 
 	protected static TrackDatabase.TrackEntry Track(int id)
