@@ -88,7 +88,9 @@ public static class Play
 		track = Add<GameTrack>("Environment");
 		track.theMainTrack = Sound("Song", seconds);
 		var parser = new MIDIParserEngine.MIDIParser();
-		parser.ProcessMIDI(TempoMIDI(), 120);
+		string midi = TempoMIDI();
+		parser.ProcessMIDI(midi, 120);
+		File.Delete(midi);
 		track.tempoMap = new MIDITools.TempoMap();
 		track.tempoMap.Create(parser.eventList, 120);
 		var route = track.myRoute = new GameRouteEngine.Route(track);
