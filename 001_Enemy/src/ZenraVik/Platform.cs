@@ -628,8 +628,7 @@ namespace ZenraVik
 		
 		static public void SaveVolume()
 		{
-			// This only compares the saved volume with the desired level. It does not copy the
-			// level into the save before saving.
+			// Saves only when the desired level differs from the level last written to the save.
 			if(globalPlatform.saveGameInfo!=null && globalPlatform.saveGameInfo.volumeLevel!=Platform.DesiredVolumeLevel)
 			{
 				globalPlatform.saveGameInfo.Save();

@@ -687,6 +687,7 @@ namespace ZenraVik {
 			else{
 				Debug.LogError("PLatform.shadowVolume hasn't been set, but a save is taking place???");
 			}
+            volumeLevel = desiredVolume;
             fileBytes.AddRange( BitConverter.GetBytes(desiredVolume));
 	
             fileBytes.AddRange( BitConverter.GetBytes(lastTrackPlayed));
