@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using InControl;
 using Menu;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -178,5 +179,37 @@ public class MenuTests : FrontEndTest
 		GameObject go = new GameObject("Label", typeof(Text));
 		go.AddComponent<UITranslation>().theKey = "IDS_COMPLETE";
 		return go.GetComponent<Text>();
+	}
+
+	// Rows: the 19 inputs (Menu first), then RumbleIntensity, SwapSticks, InvertLeftStick, InvertRightStick, Defaults.
+	[Fact]
+	public void ControlsSetRumbleRemapSwapAndInvertWhichAreSavedAndDefaultsPutBack()
+	{
+		Start();
+		BaseMenu menu = OpenSetting(3);
+		Keys(KeyCode.Return);
+		Assert.Equal(InputControlType.LeftStickUp, Platform.GetPlayer1Controller().currentConfig.current_Menu);
+		for (int down = 0; down < 19; down++)
+		{
+			Keys(KeyCode.DownArrow);
+		}
+		Assert.Equal("RumbleIntensity", Selected);
+		Keys(KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
+		Assert.Equal(new[] { true, true, false }, new[] { Platform.AreSticksSwapped(), Platform.AreWeaponControlsInverted(), Platform.AreFlightControlsInverted() });
+		Keys(KeyCode.Escape, KeyCode.Escape);
+		Start();
+		Assert.Equal(0.7f, Platform.MasterRumbleIntensity, 2);
+		Assert.Equal(new[] { true, true, false }, new[] { Platform.AreSticksSwapped(), Platform.AreWeaponControlsInverted(), Platform.AreFlightControlsInverted() });
+		menu = OpenSetting(3);
+		Assert.Equal("LeftStickUp", menu.transform.Find("Menu/Assignment").GetComponent<Text>().text);
+		for (int down = 0; down < 23; down++)
+		{
+			Keys(KeyCode.DownArrow);
+		}
+		Keys(KeyCode.Return);
+		Assert.Equal(InputControlType.Menu, Platform.GetPlayer1Controller().currentConfig.current_Menu);
+		Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "controller.cfg")));
+		Assert.Equal(1f, Platform.MasterRumbleIntensity);
+		Assert.Empty(EngineHost.Errors);
 	}
 }
