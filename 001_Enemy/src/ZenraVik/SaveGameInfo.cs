@@ -942,33 +942,36 @@ namespace ZenraVik {
                 if (currentByteIndex + expectedBytes <= totalSize) { 
                     int numStored = BitConverter.ToInt32(source, currentByteIndex);     // use of signed not important, value never rolls
                     currentByteIndex += expectedBytes;
-                    incSaveGame.normalDifficulty = new DifficultyInfo(numStored);
-                    if (incSaveGame.normalDifficulty.DeserialiseFromByteArray(source, ref currentByteIndex) == false) {
+                    DifficultyInfo normalRead = new DifficultyInfo(numStored);
+                    if (normalRead.DeserialiseFromByteArray(source, ref currentByteIndex) == false) {
                         Debug.LogError("Savegame: failed to get normal tracks");
                         break;  // bail out, load failed
                     }
+                    incSaveGame.normalDifficulty = normalRead;
                 }
 
                 expectedBytes = sizeof(int) * 1;                // initial "trackCount" value is 4-bytes at offset 0
                 if (currentByteIndex + expectedBytes <= totalSize) {
                     int numStored = BitConverter.ToInt32(source, currentByteIndex);     // use of signed not important, value never rolls
                     currentByteIndex += expectedBytes;
-                    incSaveGame.advancedDifficulty = new DifficultyInfo(numStored);
-                    if (incSaveGame.advancedDifficulty.DeserialiseFromByteArray(source, ref currentByteIndex) == false) {
+                    DifficultyInfo advancedRead = new DifficultyInfo(numStored);
+                    if (advancedRead.DeserialiseFromByteArray(source, ref currentByteIndex) == false) {
                         Debug.LogError("Savegame: failed to get advanced tracks");
                         break; // bail out, load failed
                     }
+                    incSaveGame.advancedDifficulty = advancedRead;
                 }
 
                 expectedBytes = sizeof(int) * 1;                // initial "trackCount" value is 4-bytes at offset 0
                 if (currentByteIndex + expectedBytes <= totalSize) { 
                     int numStored = BitConverter.ToInt32(source, currentByteIndex);     // use of signed not important, value never rolls
                     currentByteIndex += expectedBytes;
-                    incSaveGame.masterDifficulty = new DifficultyInfo(numStored);
-                    if (incSaveGame.masterDifficulty.DeserialiseFromByteArray(source, ref currentByteIndex) == false) {
+                    DifficultyInfo masterRead = new DifficultyInfo(numStored);
+                    if (masterRead.DeserialiseFromByteArray(source, ref currentByteIndex) == false) {
                         Debug.LogError("Savegame: failed to get master tracks");
                         break; // bail out, load failed
                     }
+                    incSaveGame.masterDifficulty = masterRead;
                 }
 
                 expectedBytes = sizeof(int);                    // total number of secrets to expect from the save
