@@ -77,6 +77,7 @@ public class MenuTests : FrontEndTest
 			Assert.IsType<Aaero_SettingsMenu>(Keys(KeyCode.Escape));
 		}
 		Assert.IsType<Aaero_MainMenu>(Keys(KeyCode.Escape));
+		Assert.IsType<Aaero_MainMenu>(Keys(KeyCode.Escape));
 		Assert.Empty(EngineHost.Errors);
 	}
 
@@ -174,6 +175,25 @@ public class MenuTests : FrontEndTest
 		Assert.Equal("Terminé", label.text);
 	}
 
+	// "default" follows the system's language and is kept as "default".
+	[Fact]
+	public void TheDefaultLanguageFollowsTheSystemLanguage()
+	{
+		SystemLanguage system = Application.systemLanguage;
+		Application.systemLanguage = SystemLanguage.German;
+		try
+		{
+			Start();
+			Text label = Label();
+			EngineHost.RunFrame();
+			Assert.Equal(new[] { "default", "Abgeschlossen" }, new[] { Platform.GetCurrentLanguage(), label.text });
+		}
+		finally
+		{
+			Application.systemLanguage = system;
+		}
+	}
+
 	static Text Label()
 	{
 		GameObject go = new GameObject("Label", typeof(Text));
@@ -210,6 +230,26 @@ public class MenuTests : FrontEndTest
 		Assert.Equal(InputControlType.Menu, Platform.GetPlayer1Controller().currentConfig.current_Menu);
 		Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "controller.cfg")));
 		Assert.Equal(1f, Platform.MasterRumbleIntensity);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// A controller setup saved for another device, or one that can't be read, leaves the defaults.
+	[Fact]
+	public void AControllerSetupOfAnotherDeviceOrUnreadableIsNotTaken()
+	{
+		Start();
+		OpenSetting(3);
+		Keys(KeyCode.Return);
+		string cfg = Path.Combine(Application.persistentDataPath, "controller.cfg");
+		string saved = File.ReadAllText(cfg);
+		string name = Platform.GetPlayer1Controller().GetName();
+		Assert.Contains("<controllerName>" + name + "</controllerName>", saved);
+		foreach (string text in new[] { saved.Replace(">" + name + "<", ">Another pad<"), "not a setup" })
+		{
+			File.WriteAllText(cfg, text);
+			Start();
+			Assert.Equal(InputControlType.Menu, Platform.GetPlayer1Controller().currentConfig.current_Menu);
+		}
 		Assert.Empty(EngineHost.Errors);
 	}
 }

@@ -47,4 +47,18 @@ public class SaveTests : FrontEndTest
 			Assert.Equal(new[] { at == 57 ? 0 : 1234, 0 }, new[] { Platform.GetTrackBestScore(1, GameDifficulty.normalDifficulty), Platform.GetTrackBestScore(1, GameDifficulty.masterDifficulty) });
 		}
 	}
+
+	[Fact]
+	public void ASaveOfAnotherVersionIsNotRead()
+	{
+		Start();
+		Platform.SetLanguage("fr");
+		Platform.Get().saveGameInfo.UpdateScore("T001_Track", GameDifficulty.normalDifficulty, 1234, 3);
+		string file = Path.Combine(steam, "savegame.dat");
+		byte[] bytes = File.ReadAllBytes(file);
+		bytes[0] = 1;
+		File.WriteAllBytes(file, bytes);
+		Start();
+		Assert.Equal(new object[] { "default", 0 }, new object[] { Platform.GetCurrentLanguage(), Platform.GetTrackBestScore(1, GameDifficulty.normalDifficulty) });
+	}
 }
