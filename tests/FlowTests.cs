@@ -49,6 +49,7 @@ public class FlowTests : FrontTest
 		{
 			var go = new GameObject(typeof(T).Name + i, typeof(RectTransform));
 			go.transform.SetParent(parent, false);
+			((RectTransform)go.transform).sizeDelta = new Vector2(50f, 50f);
 			return go.AddComponent<T>();
 		}).ToArray();
 	}
@@ -108,6 +109,30 @@ public class FlowTests : FrontTest
 		Assert.InRange(Play.track.musicTime, paused + 300, paused + 700);
 		Assert.Equal(GamePhase.trackPlaying, Platform.GetCurrentPhase());
 		Assert.Null(GameObject.Find("FrontEnd"));
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void CreditsRunTheirPagesInTurnThenSetTheAchievement()
+	{
+		Start();
+		Steamworks.SteamUserStats.ClearAchievement("A_CREDITS");
+		var credits = Resources.FindObjectsOfTypeAll<Aaero_CreditsMenu>()[0];
+		credits.thePageArray = Children<Text>(credits.transform, 2).Select(t => new CreditsPage { thePage = t.gameObject }).ToArray();
+		GameObject first = credits.thePageArray[0].thePage, second = credits.thePageArray[1].thePage;
+		Assert.Same(credits, Keys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return));
+		Assert.False(first.activeSelf || second.activeSelf);
+		EngineHost.RunSeconds(3);
+		Assert.True(first.activeSelf && !second.activeSelf);
+		EngineHost.RunSeconds(3);
+		Assert.True(!first.activeSelf && second.activeSelf);
+		bool achieved;
+		Steamworks.SteamUserStats.GetAchievement("A_CREDITS", out achieved);
+		Assert.False(achieved);
+		EngineHost.RunSeconds(3);
+		Steamworks.SteamUserStats.GetAchievement("A_CREDITS", out achieved);
+		Assert.True(achieved);
+		Assert.IsType<Aaero_MainMenu>(Keys(KeyCode.Return));
 		Assert.Empty(EngineHost.Errors);
 	}
 }

@@ -27,9 +27,13 @@ public abstract class FrontTest : EngineTest
 		}
 	}
 
+	// Add-ons listed by other tests stay listed, so track select gets the store row's prefab its scene holds.
 	protected static BaseMenu Start()
 	{
-		return Boot.Start(AppDomain.CurrentDomain.BaseDirectory);
+		BaseMenu menu = Boot.Start(AppDomain.CurrentDomain.BaseDirectory);
+		Aaero_TrackSelect tracks = Resources.FindObjectsOfTypeAll<Aaero_TrackSelect>()[0];
+		tracks.newDLCPrefab = tracks.buttonPrefab;
+		return menu;
 	}
 
 	protected static BaseMenu Keys(params KeyCode[] keys)
@@ -101,7 +105,7 @@ public class SelectTests : FrontTest
 		Start();
 		Platform.TutorialPlayed();
 		var tracks = Assert.IsType<Aaero_TrackSelect>(Difficulty(0));
-		Assert.Equal(new[] { "First Track", "Second Track", "Third Track" }, tracks.panelToAddButtonsTo.transform.Cast<Transform>().Select(t => t.name));
+		Assert.Equal(new[] { "First Track", "Second Track", "Third Track" }, tracks.panelToAddButtonsTo.transform.Cast<Transform>().Select(t => t.name).Take(3));
 		Assert.Equal("Placeholder Artist", tracks.panelToAddButtonsTo.transform.GetChild(1).Find("Artist").GetComponent<UnityEngine.UI.Text>().text);
 		Stars(1, GameDifficulty.normalDifficulty, 2);
 		Stars(1, GameDifficulty.advancedDifficulty, 3);
