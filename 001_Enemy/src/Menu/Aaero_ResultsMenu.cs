@@ -686,7 +686,8 @@ namespace Menu
 				trackStars[ i ].sprite = starType;
 			}
 			int numStars = playerMovement.GetStars();
-			// Each check turns stars off and never back on.
+			// Each check turns stars off and never back on. A count of 0 or 1 hides the first two
+			// stars as well.
 			if ( numStars < 5 )
 			{
 				trackStars[ 4 ].enabled = false;
@@ -702,9 +703,6 @@ namespace Menu
 			if ( numStars < 2 )
 			{
 				trackStars[ 1 ].enabled = false;
-			}
-			if ( numStars < 1 )
-			{
 				trackStars[ 0 ].enabled = false;
 			}
 
@@ -856,11 +854,11 @@ namespace Menu
 			{
 				if ( ctrl.SwitchSettingReleased )
 				{
-					// The switch button moves between global and everyone. Each press changes the
+					// The switch button moves between global and friends. Each press changes the
 					// filter once.
 					if ( currentFilter == Leaderboard.Filter.global )
 					{
-						currentFilter = Leaderboard.Filter.global;
+						currentFilter = Leaderboard.Filter.friends;
 					}
 					else
 					{

@@ -264,12 +264,13 @@ namespace UnityEngine
 			}
 		}
 
+		// Only scripts running when the pass begins get the message; one switched on during it waits for the next frame.
 		static void Broadcast(string message)
 		{
-			foreach (Behaviour b in Running())
+			foreach (Behaviour b in Running().Where(r => states[r].started).ToList())
 			{
 				State s;
-				if (states.TryGetValue(b, out s) && s.started && s.enabledNow && !b.destroyed) Call(b, message, null);
+				if (states.TryGetValue(b, out s) && s.enabledNow && !b.destroyed) Call(b, message, null);
 			}
 		}
 
