@@ -1,0 +1,172 @@
+using System.Linq;
+using Menu;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using ZenraVik;
+
+// A track playing in a scene of the given name, which the track database lists as track 1, with the players' manager
+// and the ribbon's song the results and the pause look up, and the event system the menus are built under.
+public static class Stage
+{
+	public static Transform menus;
+
+	public static GameTrack Start(string scene, int seconds)
+	{
+		SceneManager.LoadScene(scene);
+		EngineHost.RunFrames(3);
+		Play.Add<PlayerManager>("Players");
+		GameTrack track = Play.Start(seconds);
+		track.theRibbonTrack = Play.Sound("Ribbons", seconds);
+		track.theRibbonTrack.Play();
+		EngineHost.SetScene(Platform.GetFrontendSceneName(), () =>
+		{
+			var camera = Play.Add<Camera>("FrontEnd");
+			camera.tag = "MainCamera";
+			camera.targetTexture = new RenderTexture(1920, 1080, 24, RenderTextureFormat.ARGB32);
+			Play.Add<RawImage>("SceneRenderImage");
+		});
+		Platform.Get().trackDatabase.entries = new[] { new TrackDatabase.TrackEntry { trackID = 1, trackName = "First Track", trackSceneName = scene, secrets = new TrackDatabase.TrackSecret[0] } };
+		var canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
+		menus = new GameObject("Menus", typeof(RectTransform)).AddComponent<EventSystem>().transform;
+		menus.SetParent(canvas.transform, false);
+		menus.gameObject.AddComponent<ZenraVikInputModule>();
+		return track;
+	}
+
+	public static T[] Ui<T>(Transform parent, params string[] names) where T : Component
+	{
+		return names.Select((name, row) =>
+		{
+			var go = new GameObject(name, typeof(RectTransform));
+			go.transform.SetParent(parent, false);
+			go.transform.localPosition = new Vector3(0f, -60f * row, 0f);
+			return go.GetComponent<T>() ?? go.AddComponent<T>();
+		}).ToArray();
+	}
+
+	// An inactive menu under the event system with a column of buttons, each calling its handler; the first is its default.
+	public static T Menu<T>(params (string name, System.Action<T> click)[] buttons) where T : BaseMenu
+	{
+		var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+		go.SetActive(false);
+		go.transform.SetParent(menus, false);
+		T menu = go.AddComponent<T>();
+		Button[] made = Ui<Button>(menu.transform, buttons.Select(b => b.name).ToArray());
+		for (int i = 0; i < made.Length; i++)
+		{
+			var click = buttons[i].click;
+			made[i].gameObject.AddComponent<Image>();
+			made[i].onClick.AddListener(() => click(menu));
+		}
+		menu.defaultMenuOption = made.Length > 0 ? made[0].gameObject : null;
+		return menu;
+	}
+}
+
+public class ResultsTests : FrontTest
+{
+	// Track 1 on the given difficulty, seven seconds long, flown along a ribbon (a two-star run) to the results.
+	static Aaero_ResultsMenu Finish(GameDifficulty difficulty, int earlierScore, int earlierStars)
+	{
+		GameTrack track = Stage.Start("T001_Track", 7);
+		var results = Stage.Menu<Aaero_ResultsMenu>(("Continue", m => m.RespondToContinueRequest()), ("Quit", m => m.RespondToQuitRequest()));
+		results.trackStars = Stage.Ui<Image>(results.transform, "1", "2", "3", "4", "5");
+		results.scoreDigits = Stage.Ui<Text>(results.transform, Enumerable.Range(0, 9).Select(i => "Digit" + i).ToArray());
+		results.scoreDigitThousandSeparators = Stage.Ui<Text>(results.transform, "Thousands", "Millions");
+		Text[] texts = Stage.Ui<Text>(results.transform, "Track", "Filter");
+		results.trackName = texts[0];
+		results.filterText = texts[1];
+		Settings.Get().menuSettings.resultsMenuOnePlayer = results;
+		Play.Ribbon(1000, 4000, 1, 0);
+		EngineHost.PressKey(KeyCode.RightArrow);
+		EngineHost.RunSeconds(5);
+		EngineHost.ReleaseKey(KeyCode.RightArrow);
+		Platform.SetCurrentDifficulty(difficulty);
+		Platform.Get().saveGameInfo.UpdateScore("T001_Track", GameDifficulty.normalDifficulty, earlierScore, earlierStars);
+		Assert.Null(Boot.OpenMenu());
+		EngineHost.RunSeconds(2);
+		Assert.Same(results, Boot.OpenMenu());
+		Assert.True(track.IsPaused());
+		return results;
+	}
+
+	static int[] Best()
+	{
+		return new[] { Platform.GetTrackBestScore(1, GameDifficulty.normalDifficulty), Platform.GetTrackBestStars(1, GameDifficulty.normalDifficulty) };
+	}
+
+	[Fact]
+	public void AtTheTracksEndTheResultsRollUpTheScoreLightItsStarsSaveTheBestAndContinueToTrackSelect()
+	{
+		var results = Finish(GameDifficulty.normalDifficulty, 0, 0);
+		int score = Play.ship.GetScore();
+		Assert.InRange(score, 1000, 9999);
+		Assert.Equal(2, Play.ship.GetStars());
+		EngineHost.RunSeconds(8);
+		Assert.Equal(score.ToString(), string.Concat(results.scoreDigits.Take(4).Reverse().Select(d => d.text)));
+		Assert.Equal(new[] { true, true, true, true, false, false, false, false, false }, results.scoreDigits.Select(d => d.enabled));
+		Assert.Equal(new[] { true, false }, results.scoreDigitThousandSeparators.Select(d => d.enabled));
+		Assert.Equal(new[] { true, true, false, false, false }, results.trackStars.Select(s => s.enabled));
+		Assert.Equal(new[] { "First Track", "Filter: Global" }, new[] { results.trackName.text, results.filterText.text });
+		Assert.Equal(new[] { score, 2 }, Best());
+		Assert.Null(Keys(KeyCode.Return));
+		Assert.Equal(Platform.GetFrontendSceneName(), SceneManager.GetActiveScene().name);
+		Assert.Equal(GamePhase.trackSelect, Platform.GetMenuPhase());
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// The switch (X, the controller's Action3) toggles the leaderboard filter; it used to stay on global.
+	[Fact]
+	public void TheSwitchButtonTogglesTheLeaderboardFilterBetweenGlobalAndFriends()
+	{
+		var results = Finish(GameDifficulty.normalDifficulty, 0, 0);
+		Keys(KeyCode.X);
+		Assert.Equal("Filter: Friends", results.filterText.text);
+		Keys(KeyCode.X);
+		Assert.Equal("Filter: Global", results.filterText.text);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// Score and stars are each kept at their best; a chillout run writes no best at all.
+	[Fact]
+	public void TheBestKeepsTheHigherScoreAndStarsEachAndAChilloutRunSavesNone()
+	{
+		Finish(GameDifficulty.chilloutDifficulty, 1000, 4);
+		Assert.Equal(new[] { 1000, 4 }, Best());
+		EngineHost.Reset();
+		Finish(GameDifficulty.normalDifficulty, 1000, 4);
+		Assert.Equal(new[] { Play.ship.GetScore(), 4 }, Best());
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void ShotDownForGoodTheTrackFailsToTheFailureScreenWhichFreezesThenQuitsToTheMainMenu()
+	{
+		GameTrack track = Stage.Start("T001_Track", 20);
+		var failed = Stage.Menu<Aaero_TrackFailedMenu>(("Quit", m => m.RespondToQuitRequest()));
+		failed.trackName = Stage.Ui<Text>(failed.transform, "Track")[0];
+		Settings.Get().menuSettings.trackFailedMenu = failed;
+		for (int i = 0; i < 10 && !track.IsGameOver(); i++)
+		{
+			EngineHost.RunSeconds(3);
+			Play.ship.ShipDestroyed();
+		}
+		Assert.True(track.IsGameOver());
+		Assert.Null(Boot.OpenMenu());
+		EngineHost.RunSeconds(1.1f);
+		Assert.Same(failed, Boot.OpenMenu());
+		Assert.Equal(GamePhase.gameOverScreen, Platform.GetCurrentPhase());
+		Assert.True(track.IsPaused());
+		Assert.Equal("First Track", failed.trackName.text);
+		EngineHost.RunSeconds(1.1f);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Null(Keys(KeyCode.Return));
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(Platform.GetFrontendSceneName(), SceneManager.GetActiveScene().name);
+		Assert.Equal(GamePhase.mainMenu, Platform.GetMenuPhase());
+		Assert.Empty(EngineHost.Errors);
+	}
+}
