@@ -29,11 +29,16 @@ public static class Stage
 			Play.Add<RawImage>("SceneRenderImage");
 		});
 		Platform.Get().trackDatabase.entries = new[] { new TrackDatabase.TrackEntry { trackID = 1, trackName = "First Track", trackSceneName = scene, secrets = new TrackDatabase.TrackSecret[0] } };
+		Events();
+		return track;
+	}
+
+	public static void Events()
+	{
 		var canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
 		menus = new GameObject("Menus", typeof(RectTransform)).AddComponent<EventSystem>().transform;
 		menus.SetParent(canvas.transform, false);
 		menus.gameObject.AddComponent<ZenraVikInputModule>();
-		return track;
 	}
 
 	public static T[] Ui<T>(Transform parent, params string[] names) where T : Component

@@ -1,0 +1,58 @@
+using System.Linq;
+using Menu;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using ZenraVik;
+
+public class TutorialTests : FrontTest
+{
+	// The tutorial's menus as its scene holds them: the intro video (a four-second movie with its sound and one
+	// subtitle, from 1 s for 1 s) handing over to the start menu, the pause menu and the confirm menu.
+	static Aaero_Tutorial_VideoMenu Intro()
+	{
+		var confirm = Stage.Menu<Aaero_YesNoMenu>(("No", m => m.CancelSelected()), ("Yes", m => m.OkSelected()));
+		var start = Stage.Menu<Aaero_Tutorial_StartMenu>(("Play", m => m.StartPressed()), ("Video", m => m.RespondToReplayVideoRequest()), ("Quit", m => m.RespondToQuitRequest()));
+		var pause = Stage.Menu<Aaero_Tutorial_PauseMenu>(("Resume", m => m.HandleResume()), ("Quit", m => m.RespondToQuitRequest()));
+		start.confirmMenu = pause.confirmMenu = confirm;
+		var video = Stage.Menu<Aaero_Tutorial_VideoMenu>();
+		video.onVideoEnding = start;
+		video.pauseMenu = pause;
+		video.treatAsStringIDs = true;
+		video.subtitles = new[] { new Aaero_Tutorial_VideoMenu.Subtitle { triggerTime = 1f, theString = "IDS_GOOD", duration = 1f } };
+		video.theSubtitleText = Stage.Ui<Text>(video.transform, "Subtitle")[0];
+		var movie = Stage.Ui<MeshRenderer>(video.transform, "Movie")[0];
+		movie.material = new Material(Shader.Find("Unlit/Texture")) { mainTexture = new MovieTexture(4f) };
+		movie.gameObject.AddComponent<AudioSource>().clip = AudioClip.Create("Movie", 44100 * 4, 2, 44100, false);
+		movie.gameObject.AddComponent<MoviePlayback>();
+		video.gameObject.SetActive(true);
+		return video;
+	}
+
+	[Fact]
+	public void TheIntroVideoShowsItsSubtitlePausesAndIsSkippedToTheStartMenuWhoseConfirmedQuitGoesBack()
+	{
+		Start();
+		Keys(KeyCode.Return);
+		Assert.Equal("T000_Stage1", SceneManager.GetActiveScene().name);
+		Stage.Events();
+		var video = Intro();
+		EngineHost.RunSeconds(1.5f);
+		Assert.Equal(GamePhase.tutorial_introVideo, Platform.GetCurrentPhase());
+		Assert.Equal("Good", video.theSubtitleText.text);
+		EngineHost.RunSeconds(1f);
+		Assert.Equal("", video.theSubtitleText.text);
+		float at = video.GetVideoTimeInSeconds();
+		Assert.IsType<Aaero_Tutorial_PauseMenu>(Keys(KeyCode.P));
+		Assert.Equal(GamePhase.tutorial_pause, Platform.GetCurrentPhase());
+		Assert.Same(video, Keys(KeyCode.Return));
+		Assert.InRange(video.GetVideoTimeInSeconds(), at, at + 0.6f);
+		Assert.IsType<Aaero_Tutorial_StartMenu>(Keys(KeyCode.Y));
+		Assert.Equal(GamePhase.tutorial_waitingToStart, Platform.GetCurrentPhase());
+		Assert.IsType<Aaero_YesNoMenu>(Keys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return));
+		Assert.IsType<Aaero_MainMenu>(Keys(KeyCode.DownArrow, KeyCode.Return));
+		Assert.Equal("Play", Selected());
+		Assert.Empty(EngineHost.Errors);
+	}
+}
