@@ -21,13 +21,17 @@ public static class Stage
 		GameTrack track = Play.Start(seconds);
 		track.theRibbonTrack = Play.Sound("Ribbons", seconds);
 		track.theRibbonTrack.Play();
-		EngineHost.SetScene(Platform.GetFrontendSceneName(), () =>
+		// The front end, and this scene loaded again, hold the view.
+		foreach (string name in new[] { Platform.GetFrontendSceneName(), scene })
 		{
-			var camera = Play.Add<Camera>("FrontEnd");
-			camera.tag = "MainCamera";
-			camera.targetTexture = new RenderTexture(1920, 1080, 24, RenderTextureFormat.ARGB32);
-			Play.Add<RawImage>("SceneRenderImage");
-		});
+			EngineHost.SetScene(name, () =>
+			{
+				var camera = Play.Add<Camera>("View");
+				camera.tag = "MainCamera";
+				camera.targetTexture = new RenderTexture(1920, 1080, 24, RenderTextureFormat.ARGB32);
+				Play.Add<RawImage>("SceneRenderImage");
+			});
+		}
 		Platform.Get().trackDatabase.entries = new[] { new TrackDatabase.TrackEntry { trackID = 1, trackName = "First Track", trackSceneName = scene, secrets = new TrackDatabase.TrackSecret[0] } };
 		Events();
 		return track;

@@ -55,4 +55,47 @@ public class TutorialTests : FrontTest
 		Assert.Equal("Play", Selected());
 		Assert.Empty(EngineHost.Errors);
 	}
+
+	// A tutorial stage of the given length, waiting on its start menu, whose results menu has Quit and Retry; these
+	// menus hold their own event system, where their code looks it up.
+	static T Waiting<T>(string scene, int seconds) where T : BaseMenu
+	{
+		Stage.Start(scene, seconds).PauseTrack(true);
+		Stage.menus.GetComponent<UnityEngine.EventSystems.EventSystem>().enabled = false;
+		var start = Stage.Menu<Aaero_Tutorial_StartMenu>(("Play", m => m.StartPressed()));
+		var results = Stage.Menu<T>(("Quit", m => m.SendMessage("RespondToQuitRequest")), ("Retry", m => m.SendMessage("RespondToRetryRequest")));
+		foreach (BaseMenu menu in new BaseMenu[] { start, results })
+		{
+			menu.gameObject.AddComponent<UnityEngine.EventSystems.EventSystem>();
+			menu.gameObject.AddComponent<ZenraVikInputModule>();
+		}
+		results.GetType().GetField("retryOption").SetValue(results, results.transform.Find("Retry").gameObject);
+		results.GetType().GetField("summaryText").SetValue(results, Stage.Ui<Text>(results.transform, "Summary")[0]);
+		Settings.Get().menuSettings.resultsMenuOnePlayer = results;
+		start.gameObject.SetActive(true);
+		EngineHost.RunFrames(10);
+		return results;
+	}
+
+	[Fact]
+	public void StartPlaysTheStageAndItsResultsRateTheRibbonAccuracyWithRetryFirstBelowHalfWhichReloads()
+	{
+		var results = Waiting<Aaero_TutorialStage1_ResultsMenu>("T000_Stage1", 6);
+		results.accuracyText = Stage.Ui<Text>(results.transform, "Accuracy")[0];
+		Assert.Equal(GamePhase.tutorial_waitingToStart, Platform.GetCurrentPhase());
+		Play.Ribbon(1000, 3000, 1, 0);
+		Assert.Null(Keys(KeyCode.Return));
+		Assert.True(Play.track.IsPlaying());
+		EngineHost.PressKey(KeyCode.LeftArrow);
+		EngineHost.RunSeconds(6);
+		Assert.Same(results, Boot.OpenMenu());
+		Assert.Equal(GamePhase.tutorial_results, Platform.GetCurrentPhase());
+		int accuracy = Platform.RibbonAverageAccuracyPercentage;
+		Assert.InRange(accuracy, 0, 49);
+		Assert.Equal(new[] { accuracy + "%", accuracy < 20 ? "Fail" : "OK", "Retry" }, new[] { results.accuracyText.text, results.summaryText.text, Selected() });
+		Keys(KeyCode.Return);
+		Assert.Equal("T000_Stage1", SceneManager.GetActiveScene().name);
+		Assert.True(GameTrack.Get() == null && GameObject.Find("View") != null);
+		Assert.Empty(EngineHost.Errors);
+	}
 }
