@@ -22,19 +22,20 @@ public static class Stage
 		track.theRibbonTrack = Play.Sound("Ribbons", seconds);
 		track.theRibbonTrack.Play();
 		// The front end, and this scene loaded again, hold the view.
-		foreach (string name in new[] { Platform.GetFrontendSceneName(), scene })
-		{
-			EngineHost.SetScene(name, () =>
-			{
-				var camera = Play.Add<Camera>("View");
-				camera.tag = "MainCamera";
-				camera.targetTexture = new RenderTexture(1920, 1080, 24, RenderTextureFormat.ARGB32);
-				Play.Add<RawImage>("SceneRenderImage");
-			});
-		}
+		EngineHost.SetScene(Platform.GetFrontendSceneName(), View);
+		EngineHost.SetScene(scene, View);
 		Platform.Get().trackDatabase.entries = new[] { new TrackDatabase.TrackEntry { trackID = 1, trackName = "First Track", trackSceneName = scene, secrets = new TrackDatabase.TrackSecret[0] } };
 		Events();
 		return track;
+	}
+
+	// What every scene has for DynamicRenderSize: the main camera drawing into a texture and the image showing it.
+	public static void View()
+	{
+		var camera = Play.Add<Camera>("View");
+		camera.tag = "MainCamera";
+		camera.targetTexture = new RenderTexture(1920, 1080, 24, RenderTextureFormat.ARGB32);
+		Play.Add<RawImage>("SceneRenderImage");
 	}
 
 	public static void Events()

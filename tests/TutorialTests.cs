@@ -56,14 +56,14 @@ public class TutorialTests : FrontTest
 		Assert.Empty(EngineHost.Errors);
 	}
 
-	// A tutorial stage of the given length, waiting on its start menu, whose results menu has Quit and Retry; these
+	// A tutorial stage of the given length, waiting on its start menu, whose results menu has Continue and Retry; these
 	// menus hold their own event system, where their code looks it up.
 	static T Waiting<T>(string scene, int seconds) where T : BaseMenu
 	{
 		Stage.Start(scene, seconds).PauseTrack(true);
 		Stage.menus.GetComponent<UnityEngine.EventSystems.EventSystem>().enabled = false;
 		var start = Stage.Menu<Aaero_Tutorial_StartMenu>(("Play", m => m.StartPressed()));
-		var results = Stage.Menu<T>(("Quit", m => m.SendMessage("RespondToQuitRequest")), ("Retry", m => m.SendMessage("RespondToRetryRequest")));
+		var results = Stage.Menu<T>(("Continue", m => m.SendMessage("HandleContinueRequest", SendMessageOptions.DontRequireReceiver)), ("Retry", m => m.SendMessage("RespondToRetryRequest")));
 		foreach (BaseMenu menu in new BaseMenu[] { start, results })
 		{
 			menu.gameObject.AddComponent<UnityEngine.EventSystems.EventSystem>();
@@ -96,6 +96,71 @@ public class TutorialTests : FrontTest
 		Keys(KeyCode.Return);
 		Assert.Equal("T000_Stage1", SceneManager.GetActiveScene().name);
 		Assert.True(GameTrack.Get() == null && GameObject.Find("View") != null);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// The tally counts shot projectiles with the enemies, retry looks at the enemies alone; Continue goes on to the
+	// following scene, whose end screen returns to the main menu on Select.
+	[Fact]
+	public void StageTwoTalliesEnemiesAndProjectilesThenContinuesToTheEndScreenWhichReturnsToTheMainMenu()
+	{
+		var results = Waiting<Aaero_TutorialStage2_ResultsMenu>("T000_Stage2", 3);
+		results.enemyTallyText = Stage.Ui<Text>(results.transform, "Tally")[0];
+		results.followingSceneName = "T000_End";
+		EngineHost.SetScene("T000_End", () =>
+		{
+			Stage.View();
+			Stage.Events();
+			Stage.Menu<Aaero_Tutorial_EndScreen>().gameObject.SetActive(true);
+		});
+		Keys(KeyCode.Return);
+		for (int i = 0; i < 4; i++)
+		{
+			Platform.EnemyEncounterEx();
+			Platform.ProjectileEncounter();
+			Platform.ProjectileDestroyed();
+		}
+		Platform.EnemyDestroyedEx();
+		EngineHost.RunSeconds(3);
+		Assert.Same(results, Boot.OpenMenu());
+		Assert.Equal(new[] { "5/8", "Good", "Retry" }, new[] { results.enemyTallyText.text, results.summaryText.text, Selected() });
+		Keys(KeyCode.UpArrow, KeyCode.Return);
+		Assert.Equal("T000_End", SceneManager.GetActiveScene().name);
+		Assert.Equal(GamePhase.trackSelect, Platform.GetMenuPhase());
+		Assert.IsType<Aaero_Tutorial_EndScreen>(Boot.OpenMenu());
+		Assert.Equal(GamePhase.tutorial_results, Platform.GetCurrentPhase());
+		Keys(KeyCode.Return);
+		Assert.Equal(Platform.GetFrontendSceneName(), SceneManager.GetActiveScene().name);
+		Assert.Equal(GamePhase.mainMenu, Platform.GetMenuPhase());
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// The stick guides show the pushed direction (the arrow turned to point it) or their centre when let go; the
+	// trigger guide brightens while fire is held.
+	[Fact]
+	public void TheStickAndTriggerGuidesFollowTheController()
+	{
+		Start();
+		Keys(KeyCode.Return);
+		var ui = Stage.Ui<TutorialStick_UI>(Camera.main.transform, "StickUI")[0];
+		var stick = Stage.Ui<TutorialStick>(Camera.main.transform, "Stick")[0];
+		var trigger = Stage.Ui<TutorialTrigger>(Camera.main.transform, "Trigger")[0];
+		stick.stickMaterial = trigger.triggerMaterial = new Material((Shader)null);
+		EngineHost.PressKey(KeyCode.UpArrow);
+		EngineHost.PressKey(KeyCode.Space);
+		EngineHost.RunFrames(3);
+		Image[] images = ui.GetComponentsInChildren<Image>(true);
+		Assert.Equal(new[] { true, false, true, true }, images.Select(i => i.enabled));
+		Assert.Equal(270f, images[3].transform.localRotation.eulerAngles.z, 1);
+		Vector3[] v = stick.GetComponent<MeshFilter>().mesh.vertices;
+		Assert.True(v[4].x < 0f && v[4].y < 0f && v[5].x < 0f && v[5].y > 0f);
+		Assert.Equal(Color.white * 2f, trigger.GetComponent<MeshFilter>().mesh.colors[0]);
+		EngineHost.ReleaseKey(KeyCode.UpArrow);
+		EngineHost.ReleaseKey(KeyCode.Space);
+		EngineHost.RunFrames(3);
+		Assert.Equal(new[] { true, true, false, false }, images.Select(i => i.enabled));
+		Assert.Equal(Vector3.zero, stick.GetComponent<MeshFilter>().mesh.vertices[8]);
+		Assert.Equal(Color.white, trigger.GetComponent<MeshFilter>().mesh.colors[0]);
 		Assert.Empty(EngineHost.Errors);
 	}
 }
