@@ -7,24 +7,8 @@ using Xunit;
 using ZenraVik;
 using TS = TrackDatabase.TrackSecret;
 
-public class DataTests : EngineTest
+public class DataTests : DataFolderTest
 {
-	readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-	readonly string dataPath = Application.dataPath;
-
-	public DataTests()
-	{
-		Directory.CreateDirectory(dir);
-		Application.dataPath = dir;
-	}
-
-	public override void Dispose()
-	{
-		Application.dataPath = dataPath;
-		Directory.Delete(dir, true);
-		base.Dispose();
-	}
-
 	static Settings NewSettings()
 	{
 		var host = new GameObject("settings");

@@ -46,12 +46,13 @@ static class MusicRig
 	}
 }
 
-public class MusicTests : EngineTest
+/// <summary>Application.dataPath points at a fresh folder for each test.</summary>
+public abstract class DataFolderTest : EngineTest
 {
-	readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+	protected readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 	readonly string dataPath = Application.dataPath;
 
-	public MusicTests()
+	protected DataFolderTest()
 	{
 		Directory.CreateDirectory(dir);
 		Application.dataPath = dir;
@@ -63,6 +64,10 @@ public class MusicTests : EngineTest
 		Directory.Delete(dir, true);
 		base.Dispose();
 	}
+}
+
+public class MusicTests : DataFolderTest
+{
 
 	// 120 BPM in 4/4, then at bar 3 (tick 3840, 4000 ms) 60 BPM in 3/4.
 	static readonly byte[] tempoTrack = {
