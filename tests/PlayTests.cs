@@ -28,6 +28,14 @@ public static class Play
 		return go.AddComponent<T>();
 	}
 
+	// A template for Instantiate, active itself under an inactive holder, as a prefab is.
+	public static T Prefab<T>(string name) where T : Component
+	{
+		var holder = GameObject.Find("Prefabs") ?? new GameObject("Prefabs");
+		holder.SetActive(false);
+		return Add<T>(name, holder.transform);
+	}
+
 	public static AudioSource Sound(string name, float seconds)
 	{
 		var s = Add<AudioSource>(name);
