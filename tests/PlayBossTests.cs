@@ -79,4 +79,65 @@ public class PlayBossTests : EngineTest
 		Assert.Equal(0, defeated);
 		Assert.Empty(EngineHost.Errors);
 	}
+
+	// A boss painted down by following the ribbon during its bar; wreck or escape shows afterwards.
+	static PaintableBoss Painted(int bar)
+	{
+		var boss = Timed<PaintableBoss>("Painted", null, bar);
+		boss.duration = new BarTime(1, 0, 0);
+		boss.healthAmount = 1;
+		boss.defeatedHierarchyArray = new[] { new GameObject("Wreck") };
+		boss.survivedHierarchyArray = new[] { new GameObject("Escape") };
+		return boss;
+	}
+
+	[Fact]
+	public void APaintedBossOnTheRibbonIsDefeatedAtItsEndBarAndOneAfterItSurvives()
+	{
+		Play.Ribbon(1000, 3000, 1, 0);
+		Play.Start();
+		var first = Painted(2);
+		var second = Painted(4);
+		int defeats = 0;
+		PaintableBoss.BossDestroyedByP1Events_ += score => defeats++;
+		EngineHost.PressKey(KeyCode.RightArrow);
+		EngineHost.RunSeconds(3.9f);
+		Assert.Equal(0f, first.GetHealthFraction());
+		Assert.True(first.survivedHierarchyArray[0].activeSelf);
+		EngineHost.RunSeconds(0.2f);
+		Assert.True(first.defeatedHierarchyArray[0].activeSelf);
+		Assert.False(first.survivedHierarchyArray[0].activeSelf);
+		Assert.Equal(1, defeats);
+
+		EngineHost.RunSeconds(4);
+		Assert.Equal(1f, second.GetHealthFraction());
+		Assert.False(second.defeatedHierarchyArray[0].activeSelf);
+		Assert.True(second.survivedHierarchyArray[0].activeSelf);
+		Assert.Equal(1, defeats);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void AWormFollowsItsPathThroughItsBarWithEachSegmentABeatBehind()
+	{
+		var track = Play.Start();
+		var worm = Timed<WormDriver>("Worm", null, 2);
+		worm.duration = new BarTime(1, 0, 0);
+		worm.objectSeparation = EBarFraction.quarter;
+		var path = Play.Prefab<Enemy.Linear>("Path");
+		path.endPosition = new Vector3(0, 0, 20);
+		worm.pathToFollowPrefab = path;
+		var head = Play.Add<Transform>("Head", worm.transform);
+		var tail = Play.Add<Transform>("Tail", worm.transform);
+		EngineHost.RunSeconds(1.9f);
+		Assert.False(head.gameObject.activeSelf);
+		EngineHost.RunSeconds(0.4f);
+		Assert.True(head.gameObject.activeSelf);
+		Assert.False(tail.gameObject.activeSelf);
+		EngineHost.RunSeconds(1);
+		float z = (track.musicTime - 2000) / 100f;
+		Assert.Equal(z, head.localPosition.z, 1);
+		Assert.Equal(z - 5, tail.localPosition.z, 1);
+		Assert.Empty(EngineHost.Errors);
+	}
 }
