@@ -108,4 +108,20 @@ public class PlayWaveTests : EngineTest
 		Assert.InRange((next.transform.position - track.GetCurrentPosition()).magnitude, 0f, 0.01f);
 		Assert.Empty(EngineHost.Errors);
 	}
+
+	[Fact]
+	public void AnEmptySlotInACongaLeavesAGapInItsTiming()
+	{
+		Play.Start();
+		var wave = Wave<Conga>("Wave", Play.Add<WaveManager>("Manager", new GameObject("Level").transform).transform, 2, Drone());
+		wave.unitAssignments = new[] { wave.unitAssignments[0], null, wave.unitAssignments[0] };
+		wave.unitSeparation = EBarFraction.quarter;
+		EngineHost.RunSeconds(2.9f);
+		var last = wave.GetComponentsInChildren<Grunt>(true)[1];
+		Assert.False(last.gameObject.activeSelf);
+		EngineHost.RunSeconds(0.2f);
+		Assert.True(last.gameObject.activeSelf);
+		Assert.Equal(MovementPhase.intro, last.Phase);
+		Assert.Empty(EngineHost.Errors);
+	}
 }

@@ -95,7 +95,7 @@ namespace Enemy
                     {
 
                         float phaseFraction;
-                        MovementPhase phase = GetMovementPhase(index, out phaseFraction);
+                        MovementPhase phase = GetMovementPhase(unit.UnitIndex, out phaseFraction);
 
 
                         Vector3 localPos = Vector3.zero;
