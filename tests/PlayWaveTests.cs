@@ -124,4 +124,24 @@ public class PlayWaveTests : EngineTest
 		Assert.Equal(MovementPhase.intro, last.Phase);
 		Assert.Empty(EngineHost.Errors);
 	}
+
+	[Fact]
+	public void AStaticEnemyShotDownScoresItsHitsAndKillOnceAndGoes()
+	{
+		Play.Start();
+		var enemy = Play.Target(5000, 1).gameObject.AddComponent<StaticEnemy>();
+		int hits = 0, kills = 0, bonus = 0;
+		StaticEnemy.EnemyUnitHitByP1Events += score => hits += score;
+		StaticEnemy.EnemyUnitDestroyedByP1Events_ += score => { kills++; bonus = score; };
+		Play.Aim();
+		EngineHost.RunSeconds(1);
+		EngineHost.TapKey(KeyCode.Space);
+		EngineHost.RunSeconds(0.5f);
+		int score = Settings.GetBaseScoreImperfect();
+		Assert.Equal(2 * score, hits);
+		Assert.Equal(1, kills);
+		Assert.Equal(2 * score, bonus);
+		Assert.False(enemy.gameObject.activeSelf);
+		Assert.Empty(EngineHost.Errors);
+	}
 }
