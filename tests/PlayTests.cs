@@ -31,7 +31,7 @@ public static class Play
 	// A template for Instantiate, active itself under an inactive holder, as a prefab is.
 	public static T Prefab<T>(string name) where T : Component
 	{
-		var holder = GameObject.Find("Prefabs") ?? new GameObject("Prefabs");
+		var holder = new GameObject("Prefab");
 		holder.SetActive(false);
 		return Add<T>(name, holder.transform);
 	}

@@ -51,7 +51,7 @@ public class PlayWaveTests : EngineTest
 		var unit = wave.GetComponentInChildren<Grunt>(true);
 		EngineHost.RunSeconds(1.9f);
 		Assert.False(unit.gameObject.activeSelf);
-		while (!unit.gameObject.activeSelf)
+		for (int i = 0; i < 10 && !unit.gameObject.activeSelf; i++)
 		{
 			EngineHost.RunFrame();
 		}
