@@ -7,8 +7,8 @@ using UnityEngine.UI;
 using Xunit;
 using ZenraVik;
 
-// A track playing in a scene of the given name, which the track database lists as track 1, with the players' manager
-// and the ribbon's song the results and the pause look up, and the event system the menus are built under.
+// A track playing in the named scene, listed as track 1, with the players' manager and the ribbons' song that the
+// results look up, and an event system to build the menus under.
 public static class Stage
 {
 	public static Transform menus;
@@ -21,7 +21,6 @@ public static class Stage
 		GameTrack track = Play.Start(seconds);
 		track.theRibbonTrack = Play.Sound("Ribbons", seconds);
 		track.theRibbonTrack.Play();
-		// The front end, and this scene loaded again, hold the view.
 		EngineHost.SetScene(Platform.GetFrontendSceneName(), View);
 		EngineHost.SetScene(scene, View);
 		Platform.Get().trackDatabase.entries = new[] { new TrackDatabase.TrackEntry { trackID = 1, trackName = "First Track", trackSceneName = scene, secrets = new TrackDatabase.TrackSecret[0] } };
@@ -29,7 +28,7 @@ public static class Stage
 		return track;
 	}
 
-	// What every scene has for DynamicRenderSize: the main camera drawing into a texture and the image showing it.
+	// What every scene has: the main camera drawing into a texture and the image showing it.
 	public static void View()
 	{
 		var camera = Play.Add<Camera>("View");
@@ -52,12 +51,12 @@ public static class Stage
 		{
 			var go = new GameObject(name, typeof(RectTransform));
 			go.transform.SetParent(parent, false);
-			go.transform.localPosition = new Vector3(0f, -60f * row, 0f);
+			go.transform.localPosition = Vector3.down * 60f * row;
 			return go.GetComponent<T>() ?? go.AddComponent<T>();
 		}).ToArray();
 	}
 
-	// An inactive menu under the event system with a column of buttons, each calling its handler; the first is its default.
+	// An inactive menu under the event system with a column of buttons calling their handlers, the first its default.
 	public static T Menu<T>(params (string name, System.Action<T> click)[] buttons) where T : BaseMenu
 	{
 		var go = new GameObject(typeof(T).Name, typeof(RectTransform));
@@ -65,41 +64,36 @@ public static class Stage
 		go.transform.SetParent(menus, false);
 		T menu = go.AddComponent<T>();
 		Button[] made = Ui<Button>(menu.transform, buttons.Select(b => b.name).ToArray());
-		for (int i = 0; i < made.Length; i++)
+		foreach (var b in buttons)
 		{
-			var click = buttons[i].click;
-			made[i].gameObject.AddComponent<Image>();
-			made[i].onClick.AddListener(() => click(menu));
+			made.First(m => m.name == b.name).onClick.AddListener(() => b.click(menu));
 		}
-		menu.defaultMenuOption = made.Length > 0 ? made[0].gameObject : null;
+		menu.defaultMenuOption = made.FirstOrDefault()?.gameObject;
 		return menu;
 	}
 }
 
 public class ResultsTests : FrontTest
 {
-	// Track 1 on the given difficulty, seven seconds long, flown along a ribbon (a two-star run) to the results.
-	static Aaero_ResultsMenu Finish(GameDifficulty difficulty, int earlierScore, int earlierStars)
+	// Track 1 on the given difficulty, flown along a ribbon (a two-star run) to the results, the save holding a best.
+	static Aaero_ResultsMenu Finish(GameDifficulty difficulty, int bestScore, int bestStars)
 	{
 		GameTrack track = Stage.Start("T001_Track", 7);
-		var results = Stage.Menu<Aaero_ResultsMenu>(("Continue", m => m.RespondToContinueRequest()), ("Quit", m => m.RespondToQuitRequest()));
+		var results = Stage.Menu<Aaero_ResultsMenu>(("Continue", m => m.RespondToContinueRequest()));
 		results.trackStars = Stage.Ui<Image>(results.transform, "1", "2", "3", "4", "5");
 		results.scoreDigits = Stage.Ui<Text>(results.transform, Enumerable.Range(0, 9).Select(i => "Digit" + i).ToArray());
 		results.scoreDigitThousandSeparators = Stage.Ui<Text>(results.transform, "Thousands", "Millions");
-		Text[] texts = Stage.Ui<Text>(results.transform, "Track", "Filter");
-		results.trackName = texts[0];
-		results.filterText = texts[1];
+		results.trackName = Stage.Ui<Text>(results.transform, "Track")[0];
+		results.filterText = Stage.Ui<Text>(results.transform, "Filter")[0];
 		Settings.Get().menuSettings.resultsMenuOnePlayer = results;
 		Play.Ribbon(1000, 4000, 1, 0);
 		EngineHost.PressKey(KeyCode.RightArrow);
 		EngineHost.RunSeconds(5);
-		EngineHost.ReleaseKey(KeyCode.RightArrow);
 		Platform.SetCurrentDifficulty(difficulty);
-		Platform.Get().saveGameInfo.UpdateScore("T001_Track", GameDifficulty.normalDifficulty, earlierScore, earlierStars);
+		Platform.Get().saveGameInfo.UpdateScore("T001_Track", GameDifficulty.normalDifficulty, bestScore, bestStars);
 		Assert.Null(Boot.OpenMenu());
 		EngineHost.RunSeconds(2);
-		Assert.Same(results, Boot.OpenMenu());
-		Assert.True(track.IsPaused());
+		Assert.True(Boot.OpenMenu() == results && track.IsPaused());
 		return results;
 	}
 
@@ -109,28 +103,24 @@ public class ResultsTests : FrontTest
 	}
 
 	[Fact]
-	public void AtTheTracksEndTheResultsRollUpTheScoreLightItsStarsSaveTheBestAndContinueToTrackSelect()
+	public void TheResultsRollUpTheScoreLightTheStarsSaveTheBestAndContinue()
 	{
 		var results = Finish(GameDifficulty.normalDifficulty, 0, 0);
 		int score = Play.ship.GetScore();
-		Assert.InRange(score, 1000, 9999);
-		Assert.Equal(2, Play.ship.GetStars());
 		EngineHost.RunSeconds(8);
 		Assert.Equal(score.ToString(), string.Concat(results.scoreDigits.Take(4).Reverse().Select(d => d.text)));
-		Assert.Equal(new[] { true, true, true, true, false, false, false, false, false }, results.scoreDigits.Select(d => d.enabled));
-		Assert.Equal(new[] { true, false }, results.scoreDigitThousandSeparators.Select(d => d.enabled));
-		Assert.Equal(new[] { true, true, false, false, false }, results.trackStars.Select(s => s.enabled));
+		Assert.Equal("111100000 10 11000", string.Concat(results.scoreDigits.Select(d => d.enabled ? 1 : 0)) + " "
+			+ string.Concat(results.scoreDigitThousandSeparators.Select(d => d.enabled ? 1 : 0)) + " " + string.Concat(results.trackStars.Select(d => d.enabled ? 1 : 0)));
 		Assert.Equal(new[] { "First Track", "Filter: Global" }, new[] { results.trackName.text, results.filterText.text });
 		Assert.Equal(new[] { score, 2 }, Best());
 		Assert.Null(Keys(KeyCode.Return));
-		Assert.Equal(Platform.GetFrontendSceneName(), SceneManager.GetActiveScene().name);
-		Assert.Equal(GamePhase.trackSelect, Platform.GetMenuPhase());
+		Assert.Equal(new object[] { Platform.GetFrontendSceneName(), GamePhase.trackSelect }, new object[] { SceneManager.GetActiveScene().name, Platform.GetMenuPhase() });
 		Assert.Empty(EngineHost.Errors);
 	}
 
 	// The switch (X, the controller's Action3) toggles the leaderboard filter; it used to stay on global.
 	[Fact]
-	public void TheSwitchButtonTogglesTheLeaderboardFilterBetweenGlobalAndFriends()
+	public void TheSwitchTogglesTheFilterBetweenGlobalAndFriends()
 	{
 		var results = Finish(GameDifficulty.normalDifficulty, 0, 0);
 		Keys(KeyCode.X);
@@ -142,7 +132,7 @@ public class ResultsTests : FrontTest
 
 	// Score and stars are each kept at their best; a chillout run writes no best at all.
 	[Fact]
-	public void TheBestKeepsTheHigherScoreAndStarsEachAndAChilloutRunSavesNone()
+	public void TheBestKeepsEachOfScoreAndStarsAndChilloutSavesNone()
 	{
 		Finish(GameDifficulty.chilloutDifficulty, 1000, 4);
 		Assert.Equal(new[] { 1000, 4 }, Best());
@@ -153,7 +143,7 @@ public class ResultsTests : FrontTest
 	}
 
 	[Fact]
-	public void ShotDownForGoodTheTrackFailsToTheFailureScreenWhichFreezesThenQuitsToTheMainMenu()
+	public void ShotDownTheTrackFailsToAFreezingScreenThatQuitsToTheMainMenu()
 	{
 		GameTrack track = Stage.Start("T001_Track", 20);
 		var failed = Stage.Menu<Aaero_TrackFailedMenu>(("Quit", m => m.RespondToQuitRequest()));
@@ -164,19 +154,14 @@ public class ResultsTests : FrontTest
 			EngineHost.RunSeconds(3);
 			Play.ship.ShipDestroyed();
 		}
-		Assert.True(track.IsGameOver());
-		Assert.Null(Boot.OpenMenu());
+		Assert.True(track.IsGameOver() && Boot.OpenMenu() == null);
 		EngineHost.RunSeconds(1.1f);
 		Assert.Same(failed, Boot.OpenMenu());
-		Assert.Equal(GamePhase.gameOverScreen, Platform.GetCurrentPhase());
-		Assert.True(track.IsPaused());
-		Assert.Equal("First Track", failed.trackName.text);
+		Assert.True(track.IsPaused() && Platform.GetCurrentPhase() == GamePhase.gameOverScreen && failed.trackName.text == "First Track");
 		EngineHost.RunSeconds(1.1f);
 		Assert.Equal(0f, Time.timeScale);
 		Assert.Null(Keys(KeyCode.Return));
-		Assert.Equal(1f, Time.timeScale);
-		Assert.Equal(Platform.GetFrontendSceneName(), SceneManager.GetActiveScene().name);
-		Assert.Equal(GamePhase.mainMenu, Platform.GetMenuPhase());
+		Assert.Equal(new object[] { 1f, Platform.GetFrontendSceneName(), GamePhase.mainMenu }, new object[] { Time.timeScale, SceneManager.GetActiveScene().name, Platform.GetMenuPhase() });
 		Assert.Empty(EngineHost.Errors);
 	}
 }
