@@ -110,6 +110,15 @@ public static class Boot
 		var ships = Menu<Aaero_ShipSelectMenu>(menus, "ShipSelectMenu");
 		var credits = Menu<Aaero_CreditsMenu>(menus, "CreditsMenu");
 
+		// The overlay a menu shows while the scene it asked for loads, with the load's progress.
+		GameObject overlay = Ui<LoadingScreen>(menus, "LoadingOverlay").gameObject;
+		Ui<Text>(overlay.transform, "Progress");
+		overlay.SetActive(false);
+		foreach (BaseMenu menu in menus.GetComponentsInChildren<BaseMenu>(true))
+		{
+			menu.loadingOverlay = overlay;
+		}
+
 		if (withSplash)
 		{
 			var splash = Menu<Aaero_SplashVideo_PC>(menus, "SplashVideo", true);
