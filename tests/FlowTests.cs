@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 using ZenraVik;
 
-public class FlowTests : FrontTest
+public class FlowTests : FrontEndTest
 {
 	// An event system under a canvas, the parent the menus look their input up in, as a scene holds it.
 	static Transform Events()
@@ -104,7 +104,7 @@ public class FlowTests : FrontTest
 		Assert.Same(pause.confirmMenu, Keys(KeyCode.DownArrow, KeyCode.Return));
 		Assert.Same(pause, Keys(KeyCode.Return));
 		Assert.Equal(paused, Play.track.musicTime);
-		Assert.Equal("Resume", Selected());
+		Assert.Equal("Resume", Selected);
 		Assert.Null(Keys(KeyCode.Return));
 		Assert.InRange(Play.track.musicTime, paused + 300, paused + 700);
 		Assert.Equal(GamePhase.trackPlaying, Platform.GetCurrentPhase());

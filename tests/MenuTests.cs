@@ -21,7 +21,8 @@ public abstract class FrontEndTest : EngineTest
 		Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(steam, "PersistentData")).FullName;
 	}
 
-	// A fresh start of the program: the game's static settings at their start values, then the boot.
+	// A fresh start of the program: the game's static settings at their start values, then the boot. Add-ons listed by
+	// other tests stay listed, so track select gets the store row's prefab its scene holds.
 	protected static BaseMenu Start()
 	{
 		EngineHost.Reset();
@@ -29,7 +30,10 @@ public abstract class FrontEndTest : EngineTest
 		Platform.SetCurrentMasterVolumeLevel(8);
 		Platform.GraphicsPercentage = 80;
 		Platform.GraphicsVSync = Platform.GraphicsNativeResolution = false;
-		return Boot.Start(AppDomain.CurrentDomain.BaseDirectory);
+		BaseMenu menu = Boot.Start(AppDomain.CurrentDomain.BaseDirectory);
+		Aaero_TrackSelect tracks = Resources.FindObjectsOfTypeAll<Aaero_TrackSelect>()[0];
+		tracks.newDLCPrefab = tracks.buttonPrefab;
+		return menu;
 	}
 
 	// Taps each key, then lets 30 frames run; returns the menu open then.

@@ -73,7 +73,7 @@ public static class Stage
 	}
 }
 
-public class ResultsTests : FrontTest
+public class ResultsTests : FrontEndTest
 {
 	// Track 1 on the given difficulty, flown along a ribbon (a two-star run) to the results, the save holding a best.
 	static Aaero_ResultsMenu Finish(GameDifficulty difficulty, int bestScore, int bestStars)

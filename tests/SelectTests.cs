@@ -7,53 +7,7 @@ using UnityEngine.EventSystems;
 using Xunit;
 using ZenraVik;
 
-// The booted front end on a fresh save in a folder of its own; keys are tapped and 30 frames run, as a user presses them.
-public abstract class FrontTest : EngineTest
-{
-	readonly string steam = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-
-	protected FrontTest()
-	{
-		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", steam);
-	}
-
-	public override void Dispose()
-	{
-		base.Dispose();
-		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", null);
-		if (Directory.Exists(steam))
-		{
-			Directory.Delete(steam, true);
-		}
-	}
-
-	// Add-ons listed by other tests stay listed, so track select gets the store row's prefab its scene holds.
-	protected static BaseMenu Start()
-	{
-		BaseMenu menu = Boot.Start(AppDomain.CurrentDomain.BaseDirectory);
-		Aaero_TrackSelect tracks = Resources.FindObjectsOfTypeAll<Aaero_TrackSelect>()[0];
-		tracks.newDLCPrefab = tracks.buttonPrefab;
-		return menu;
-	}
-
-	protected static BaseMenu Keys(params KeyCode[] keys)
-	{
-		foreach (KeyCode key in keys)
-		{
-			EngineHost.TapKey(key);
-			EngineHost.RunFrames(30);
-		}
-		return Boot.OpenMenu();
-	}
-
-	protected static string Selected()
-	{
-		GameObject go = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
-		return go != null ? go.name : null;
-	}
-}
-
-public class SelectTests : FrontTest
+public class SelectTests : FrontEndTest
 {
 	static void Stars(int track, GameDifficulty difficulty, int stars)
 	{
@@ -77,7 +31,7 @@ public class SelectTests : FrontTest
 		Start();
 		Platform.TutorialPlayed();
 		Assert.IsType<Aaero_DifficultySelect>(Difficulty(1));
-		Assert.Equal("advancedDifficulty", Selected());
+		Assert.Equal("advancedDifficulty", Selected);
 		Stars(1, GameDifficulty.normalDifficulty, 5);
 		Stars(2, GameDifficulty.normalDifficulty, 5);
 		Stars(3, GameDifficulty.normalDifficulty, 3);
@@ -87,7 +41,7 @@ public class SelectTests : FrontTest
 		Assert.Equal(GameDifficulty.advancedDifficulty, Platform.GetCurrentDifficulty());
 
 		Assert.IsType<Aaero_DifficultySelect>(Keys(KeyCode.Escape, KeyCode.DownArrow, KeyCode.DownArrow));
-		Assert.Equal("masterDifficulty", Selected());
+		Assert.Equal("masterDifficulty", Selected);
 		Stars(3, GameDifficulty.normalDifficulty, 5);
 		Stars(1, GameDifficulty.advancedDifficulty, 5);
 		Stars(2, GameDifficulty.advancedDifficulty, 5);
@@ -110,7 +64,7 @@ public class SelectTests : FrontTest
 		Stars(1, GameDifficulty.normalDifficulty, 2);
 		Stars(1, GameDifficulty.advancedDifficulty, 3);
 		Keys(KeyCode.DownArrow, KeyCode.Return);
-		Assert.Equal("Second Track", Selected());
+		Assert.Equal("Second Track", Selected);
 		Assert.Equal(0, Platform.GetTrackNumAttempts(2, GameDifficulty.normalDifficulty));
 		Stars(1, GameDifficulty.normalDifficulty, 3);
 		Assert.Null(Keys(KeyCode.Return));
@@ -127,9 +81,9 @@ public class SelectTests : FrontTest
 		var dlc01 = new Steamworks.AppId_t(741470);
 		Start();
 		var ships = Assert.IsType<Aaero_ShipSelectMenu>(Keys(KeyCode.DownArrow, KeyCode.Return));
-		Assert.Equal("Original", Selected());
+		Assert.Equal("Original", Selected);
 		Keys(KeyCode.DownArrow, KeyCode.Return);
-		Assert.Equal("DLC01", Selected());
+		Assert.Equal("DLC01", Selected);
 		Assert.Equal(ShipIDs.Original, Platform.GetCurrentShip());
 		try
 		{

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 using ZenraVik;
 
-public class TutorialTests : FrontTest
+public class TutorialTests : FrontEndTest
 {
 	// The intro video (a 4 s movie with its sound, one subtitle from 1 s for 1 s) handing over to the start menu,
 	// the pause menu and the confirm menu.
@@ -50,7 +50,7 @@ public class TutorialTests : FrontTest
 		Assert.Equal(GamePhase.tutorial_waitingToStart, Platform.GetCurrentPhase());
 		Assert.IsType<Aaero_YesNoMenu>(Keys(KeyCode.DownArrow, KeyCode.Return));
 		Assert.IsType<Aaero_MainMenu>(Keys(KeyCode.DownArrow, KeyCode.Return));
-		Assert.Equal("Play", Selected());
+		Assert.Equal("Play", Selected);
 		Assert.Empty(EngineHost.Errors);
 	}
 
@@ -89,7 +89,7 @@ public class TutorialTests : FrontTest
 		Assert.True(Boot.OpenMenu() == results && Platform.GetCurrentPhase() == GamePhase.tutorial_results);
 		int accuracy = Platform.RibbonAverageAccuracyPercentage;
 		Assert.InRange(accuracy, 0, 49);
-		Assert.Equal(new[] { accuracy + "%", accuracy < 20 ? "Fail" : "OK", "Retry" }, new[] { results.accuracyText.text, results.summaryText.text, Selected() });
+		Assert.Equal(new[] { accuracy + "%", accuracy < 20 ? "Fail" : "OK", "Retry" }, new[] { results.accuracyText.text, results.summaryText.text, Selected });
 		Keys(KeyCode.Return);
 		Assert.Equal("T000_Stage1", SceneManager.GetActiveScene().name);
 		Assert.True(GameTrack.Get() == null && GameObject.Find("View") != null);
@@ -119,7 +119,7 @@ public class TutorialTests : FrontTest
 		Platform.EnemyDestroyedEx();
 		EngineHost.RunSeconds(3);
 		Assert.Same(results, Boot.OpenMenu());
-		Assert.Equal(new[] { "5/8", "Good", "Retry" }, new[] { results.enemyTallyText.text, results.summaryText.text, Selected() });
+		Assert.Equal(new[] { "5/8", "Good", "Retry" }, new[] { results.enemyTallyText.text, results.summaryText.text, Selected });
 		Assert.IsType<Aaero_Tutorial_EndScreen>(Keys(KeyCode.UpArrow, KeyCode.Return));
 		Assert.Equal(new object[] { "T000_End", GamePhase.trackSelect, GamePhase.tutorial_results }, new object[] { SceneManager.GetActiveScene().name, Platform.GetMenuPhase(), Platform.GetCurrentPhase() });
 		Keys(KeyCode.Return);
