@@ -37,7 +37,7 @@ public static class Boot
 			});
 		}
 		FrontEnd(true);
-		for (int i = 0; i < 1200 && OpenMenu() is Aaero_SplashVideo_PC && !Application.isQuitting; i++)
+		for (int i = 0; i < 1200 && OpenMenu() is Aaero_SplashVideo_PC; i++)
 		{
 			EngineHost.RunFrame();
 		}

@@ -12,7 +12,7 @@ static class Program
 		Boot.Start(AppDomain.CurrentDomain.BaseDirectory);
 		Report("start");
 		string line;
-		while (!Application.isQuitting && (line = Console.ReadLine()) != null)
+		while ((line = Console.ReadLine()) != null)
 		{
 			KeyCode key;
 			if (line.Trim().Length == 0)

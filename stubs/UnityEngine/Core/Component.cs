@@ -1,4 +1,4 @@
-// Stand-in for the engine's Component, Behaviour, MonoBehaviour and ScriptableObject: the script side of the object model.
+// Stand-in for the engine's Component, Behaviour and MonoBehaviour: the script side of the object model.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,11 +19,9 @@ namespace UnityEngine
 		}
 
 		public string tag { get { return owner.tag; } set { owner.tag = value; } }
-		public bool CompareTag(string tag) { return owner.tag == tag; }
 
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return owner.GetComponent(type); }
-		public Component GetComponent(string type) { return owner.GetComponent(type); }
 		public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
 		public void GetComponents<T>(List<T> results) { owner.GetComponents(results); }
 		public Component[] GetComponents(Type type) { return owner.GetComponents(type); }
@@ -45,7 +43,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName) { owner.SendMessage(methodName); }
 		public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { owner.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { owner.BroadcastMessage(methodName, parameter, options); }
 
 		internal override void DestroyNow()
 		{
@@ -88,37 +85,10 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return EngineLoop.StartCoroutine(this, routine); }
 
-		public Coroutine StartCoroutine(string methodName, object value = null)
-		{
-			return EngineLoop.StartCoroutine(this, (IEnumerator)EngineLoop.Call(this, methodName, value), methodName);
-		}
-
-		public void StopCoroutine(Coroutine routine) { EngineLoop.StopCoroutines(this, c => c == routine); }
-		public void StopCoroutine(IEnumerator routine) { EngineLoop.StopCoroutines(this, c => c.routine == routine); }
-		public void StopCoroutine(string methodName) { EngineLoop.StopCoroutines(this, c => c.methodName == methodName); }
-		public void StopAllCoroutines() { EngineLoop.StopCoroutines(this, c => true); }
-
-		public void Invoke(string methodName, float time) { EngineLoop.Invoke(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineLoop.Invoke(this, methodName, time, repeatRate); }
+		public void Invoke(string methodName, float time) { EngineLoop.Invoke(this, methodName, time); }
 		public void CancelInvoke() { EngineLoop.CancelInvoke(this, null); }
 		public void CancelInvoke(string methodName) { EngineLoop.CancelInvoke(this, methodName); }
-		public bool IsInvoking() { return EngineLoop.IsInvoking(this, null); }
-		public bool IsInvoking(string methodName) { return EngineLoop.IsInvoking(this, methodName); }
 
 		public static void print(object message) { Debug.Log(message); }
-	}
-
-	public class ScriptableObject : Object
-	{
-		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-
-		public static ScriptableObject CreateInstance(Type type)
-		{
-			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
-			InitSerializedFields(so, 0);
-			EngineLoop.Call(so, "Awake", null);
-			EngineLoop.Call(so, "OnEnable", null);
-			return so;
-		}
 	}
 }

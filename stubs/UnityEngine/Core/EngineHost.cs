@@ -1,5 +1,5 @@
 // The host side of the engine stand-in, which no game file calls: it runs frames at a set step, presses and releases keys,
-// and gives Resources, scenes, layers and asset bundles their content. The start program and the tests use it.
+// and gives Resources, scenes and asset bundles their content. The start program and the tests use it.
 using System;
 using System.Collections.Generic;
 
@@ -9,8 +9,6 @@ namespace UnityEngine
 	{
 		internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
 		internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-		internal static readonly List<string> sceneOrder = new List<string>();
-		internal static readonly List<string> layers = new List<string>();
 		internal static Func<byte[], AssetBundle> assetBundleReader;
 
 		public static float frameStep = 1f / 60f;
@@ -22,7 +20,7 @@ namespace UnityEngine
 
 		public static void RunFrames(int count)
 		{
-			for (int i = 0; i < count && !Application.isQuitting; i++) EngineLoop.Frame(frameStep);
+			for (int i = 0; i < count; i++) EngineLoop.Frame(frameStep);
 		}
 
 		public static void RunSeconds(float seconds) { RunFrames(Mathf.CeilToInt(seconds / frameStep)); }
@@ -41,17 +39,10 @@ namespace UnityEngine
 
 		public static void SetResource(string path, Object asset) { resources[path] = asset; }
 
-		public static void SetScene(string name, Action build)
-		{
-			scenes[name] = build;
-			if (!sceneOrder.Contains(name)) sceneOrder.Add(name);
-		}
+		public static void SetScene(string name, Action build) { scenes[name] = build; }
 
 		public static void SetQualityLevels(params string[] names) { QualitySettings.names = names; }
 		public static void SetAssetBundleReader(Func<byte[], AssetBundle> reader) { assetBundleReader = reader; }
-
-		internal static string SceneName(int index) { return index >= 0 && index < sceneOrder.Count ? sceneOrder[index] : "Scene" + index; }
-		internal static int SceneIndex(string name) { return sceneOrder.IndexOf(name); }
 
 		/// <summary>Destroys every object and clears the engine's state, as a fresh start of the program would.</summary>
 		public static void Reset()
@@ -60,10 +51,8 @@ namespace UnityEngine
 			SceneManagement.SceneManager.Reset();
 			Time.Reset();
 			Input.Reset();
-			Application.Reset();
 			resources.Clear();
 			scenes.Clear();
-			sceneOrder.Clear();
 			assetBundleReader = null;
 		}
 	}

@@ -11,7 +11,7 @@ namespace UnityEngine
 	internal static class EngineLoop
 	{
 		class State { public bool awoken, started, enabledNow; }
-		class Invocation { public MonoBehaviour target; public string method; public float due, repeat; }
+		class Invocation { public MonoBehaviour target; public string method; public float due; }
 		class PendingDestroy { public Object target; public float due; }
 
 		static readonly Dictionary<Component, State> states = new Dictionary<Component, State>();
@@ -99,8 +99,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal static bool HasMethod(object target, string name) { return FindMethod(target.GetType(), name, false) != null; }
-
 		static MethodInfo FindMethod(Type type, string name, bool withArg)
 		{
 			string key = type.FullName + ":" + name + ":" + withArg;
@@ -124,7 +122,7 @@ namespace UnityEngine
 
 		// ---- coroutines ----
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName = null)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null) return null;
 			if (!owner.gameObject.activeInHierarchy)
@@ -132,7 +130,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			Coroutine co = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+			Coroutine co = new Coroutine { owner = owner, routine = routine };
 			coroutines.Add(co);
 			Step(co);
 			return co;
@@ -153,7 +151,6 @@ namespace UnityEngine
 			object current = co.routine.Current;
 			co.wait = current;
 			if (current is WaitForSeconds) co.resumeAt = Time.time + ((WaitForSeconds)current).seconds;
-			else if (current is WaitForSecondsRealtime) co.resumeAt = Time.realtimeSinceStartup + ((WaitForSecondsRealtime)current).seconds;
 			else if (current is IEnumerator) co.wait = StartCoroutine(co.owner, (IEnumerator)current) ?? (object)null;
 			co.stepFrame = Time.frameCount;
 		}
@@ -162,11 +159,6 @@ namespace UnityEngine
 		{
 			co.done = true;
 			coroutines.Remove(co);
-		}
-
-		internal static void StopCoroutines(MonoBehaviour owner, Func<Coroutine, bool> which)
-		{
-			StopCoroutines(co => co.owner == owner && which(co));
 		}
 
 		static void StopCoroutines(Func<Coroutine, bool> which)
@@ -180,10 +172,8 @@ namespace UnityEngine
 			if (w is WaitForEndOfFrame) return endOfFrame;
 			if (endOfFrame || co.stepFrame == Time.frameCount) return false;
 			if (w is WaitForSeconds) return Time.time >= co.resumeAt;
-			if (w is WaitForSecondsRealtime) return Time.realtimeSinceStartup >= co.resumeAt;
 			if (w is Coroutine) return ((Coroutine)w).done;
 			if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
-			if (w is CustomYieldInstruction) return !((CustomYieldInstruction)w).keepWaiting;
 			return true;
 		}
 
@@ -195,9 +185,9 @@ namespace UnityEngine
 
 		// ---- Invoke ----
 
-		internal static void Invoke(MonoBehaviour target, string method, float delay, float repeat)
+		internal static void Invoke(MonoBehaviour target, string method, float delay)
 		{
-			invocations.Add(new Invocation { target = target, method = method, due = Time.time + delay, repeat = repeat });
+			invocations.Add(new Invocation { target = target, method = method, due = Time.time + delay });
 		}
 
 		internal static void CancelInvoke(MonoBehaviour target, string method)
@@ -205,17 +195,12 @@ namespace UnityEngine
 			invocations.RemoveAll(i => i.target == target && (method == null || i.method == method));
 		}
 
-		internal static bool IsInvoking(MonoBehaviour target, string method)
-		{
-			return invocations.Any(i => i.target == target && (method == null || i.method == method));
-		}
-
 		static void RunInvocations()
 		{
 			foreach (Invocation i in invocations.ToList())
 			{
 				if (!invocations.Contains(i) || Time.time < i.due) continue;
-				if (i.repeat > 0f) i.due += i.repeat; else invocations.Remove(i);
+				invocations.Remove(i);
 				if (i.target) Call(i.target, i.method, null);
 			}
 		}

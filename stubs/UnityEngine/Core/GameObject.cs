@@ -16,7 +16,6 @@ namespace UnityEngine
 		internal Scene scene;
 		public string tag = "Untagged";
 		public int layer;
-		public bool isStatic;
 
 		public GameObject() : this("New Game Object") { }
 
@@ -45,8 +44,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-
 		public void SetActive(bool value)
 		{
 			if (destroyed || value == activeSelfFlag) return;
@@ -61,8 +58,6 @@ namespace UnityEngine
 			foreach (Component c in components.ToArray()) EngineLoop.Activate(c);
 			for (int i = 0; i < transform.childCount; i++) transform.GetChild(i).gameObject.ActivateTree();
 		}
-
-		public bool CompareTag(string tag) { return this.tag == tag; }
 
 		// ---- components ----
 
@@ -102,12 +97,6 @@ namespace UnityEngine
 		public Component GetComponent(Type type)
 		{
 			foreach (Component c in components) if (!c.destroyed && type.IsInstanceOfType(c)) return c;
-			return null;
-		}
-
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in components) if (!c.destroyed && c.GetType().Name == type) return c;
 			return null;
 		}
 
@@ -167,13 +156,6 @@ namespace UnityEngine
 				if (c is MonoBehaviour) EngineLoop.Call(c, methodName, value);
 		}
 
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			if (!activeInHierarchy) return;
-			SendMessage(methodName, parameter, options);
-			foreach (Transform child in transform.children.ToArray()) child.gameObject.BroadcastMessage(methodName, parameter, options);
-		}
-
 		// ---- finding ----
 
 		public static GameObject Find(string name)
@@ -191,14 +173,6 @@ namespace UnityEngine
 				if (match && (!name.StartsWith("/") || t.parent == null)) return go;
 			}
 			return null;
-		}
-
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			return live.OfType<GameObject>().Where(g => !g.destroyed && g.activeInHierarchy && g.tag == tag).ToArray();
 		}
 
 		public static GameObject CreatePrimitive(PrimitiveType type)
@@ -220,7 +194,6 @@ namespace UnityEngine
 			copy.activeSelfFlag = activeSelfFlag;
 			copy.tag = tag;
 			copy.layer = layer;
-			copy.isStatic = isStatic;
 			transform.CopyLocalTo(copy.transform);
 			map[transform] = copy.transform;
 			foreach (Component c in components)

@@ -7,8 +7,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
 	public class Object
 	{
 		static int nextId = 1;
@@ -17,8 +15,6 @@ namespace UnityEngine
 		string objectName;
 		readonly int instanceId;
 		internal bool destroyed;
-
-		public HideFlags hideFlags;
 
 		public Object()
 		{
@@ -31,8 +27,6 @@ namespace UnityEngine
 			get { return objectName; }
 			set { objectName = value; }
 		}
-
-		public int GetInstanceID() { return instanceId; }
 
 		public override int GetHashCode() { return instanceId; }
 

@@ -14,8 +14,6 @@ namespace UnityEngine
 		public static float unscaledTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
 		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
-		public static float fixedDeltaTime = 0.02f;
-		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static float timeScale = 1f;
 		public static int frameCount { get; private set; }
 		static float levelLoadTime;
@@ -58,9 +56,6 @@ namespace UnityEngine
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-		public static bool anyKey { get { return held.Count > 0; } }
-		public static bool anyKeyDown { get { return down.Count > 0; } }
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
 
 		internal static void Press(KeyCode key) { toPress.Add(key); }
 		internal static void Release(KeyCode key) { toRelease.Add(key); }
@@ -82,8 +77,6 @@ namespace UnityEngine
 	{
 		public int width;
 		public int height;
-		public int refreshRate;
-		public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
 	}
 
 	public static class Screen
@@ -91,13 +84,11 @@ namespace UnityEngine
 		public static int width = 1920;
 		public static int height = 1080;
 		public static bool fullScreen = true;
-		public static int sleepTimeout;
 		public static Resolution[] resolutions = {
-			new Resolution { width = 1280, height = 720, refreshRate = 60 },
-			new Resolution { width = 1600, height = 900, refreshRate = 60 },
-			new Resolution { width = 1920, height = 1080, refreshRate = 60 },
-			new Resolution { width = 2560, height = 1440, refreshRate = 60 } };
-		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+			new Resolution { width = 1280, height = 720 },
+			new Resolution { width = 1600, height = 900 },
+			new Resolution { width = 1920, height = 1080 },
+			new Resolution { width = 2560, height = 1440 } };
 
 		public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
 
@@ -108,8 +99,6 @@ namespace UnityEngine
 			fullScreen = fullscreen;
 		}
 	}
-
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, PS4 = 25, XboxOne = 27 }
 
 	public enum SystemLanguage
 	{
@@ -123,108 +112,34 @@ namespace UnityEngine
 	{
 		public static string dataPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
 		public static string persistentDataPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PersistentData");
-		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 		public static int targetFrameRate = -1;
 		public static bool isPlaying = true;
 		public static bool isEditor = false;
-		public static bool runInBackground;
 		public static SystemLanguage systemLanguage = SystemLanguage.English;
-		public static RuntimePlatform platform = RuntimePlatform.WindowsPlayer;
-		public static string version = "1.0";
-		public static bool isQuitting { get; private set; }
-
-		public static event Action quitting;
-
-		public static void Quit()
-		{
-			if (isQuitting) return;
-			isQuitting = true;
-			foreach (Object o in Object.FindAll(typeof(MonoBehaviour))) EngineLoop.Call(o, "OnApplicationQuit", null);
-			if (quitting != null) quitting();
-		}
-
-		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
-
-		internal static void Reset() { isQuitting = false; }
 	}
 
+	// The game only ever clears its preferences and stores none, so there is nothing to keep.
 	public static class PlayerPrefs
 	{
-		static Dictionary<string, string> values;
-
-		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "playerprefs.txt"); } }
-
-		static Dictionary<string, string> Values
-		{
-			get
-			{
-				if (values == null)
-				{
-					values = new Dictionary<string, string>();
-					if (File.Exists(FilePath))
-						foreach (string line in File.ReadAllLines(FilePath))
-						{
-							int eq = line.IndexOf('=');
-							if (eq > 0) values[line.Substring(0, eq)] = line.Substring(eq + 1);
-						}
-				}
-				return values;
-			}
-		}
-
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Values.Remove(key); }
-		public static void DeleteAll() { Values.Clear(); Save(); }
-		public static void SetInt(string key, int value) { Values[key] = value.ToString(); }
-		public static void SetFloat(string key, float value) { Values[key] = value.ToString(System.Globalization.CultureInfo.InvariantCulture); }
-		public static void SetString(string key, string value) { Values[key] = value; }
-		public static int GetInt(string key, int defaultValue = 0) { string v; int i; return Values.TryGetValue(key, out v) && int.TryParse(v, out i) ? i : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0f) { string v; float f; return Values.TryGetValue(key, out v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f) ? f : defaultValue; }
-		public static string GetString(string key, string defaultValue = "") { string v; return Values.TryGetValue(key, out v) ? v : defaultValue; }
-
-		public static void Save()
-		{
-			Directory.CreateDirectory(Application.persistentDataPath);
-			File.WriteAllLines(FilePath, Values.Select(p => p.Key + "=" + p.Value).ToArray());
-		}
+		public static void DeleteAll() { }
 	}
-
-	public enum CursorLockMode { None, Locked, Confined }
 
 	public static class Cursor
 	{
 		public static bool visible = true;
-		public static CursorLockMode lockState;
 	}
 
-	public struct LayerMask
+	public static class LayerMask
 	{
 		static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
-		int mask;
 
-		public int value { get { return mask; } set { mask = value; } }
-		public static implicit operator int(LayerMask mask) { return mask.mask; }
-		public static implicit operator LayerMask(int intVal) { return new LayerMask { mask = intVal }; }
-
-		public static int NameToLayer(string layerName)
-		{
-			int i = Array.IndexOf(names, layerName);
-			if (i >= 0 || string.IsNullOrEmpty(layerName)) return i;
-			int extra = EngineHost.layers.IndexOf(layerName);
-			if (extra < 0) { EngineHost.layers.Add(layerName); extra = EngineHost.layers.Count - 1; }
-			return 8 + extra;
-		}
-
-		public static string LayerToName(int layer) { return layer < names.Length ? names[layer] : layer - 8 < EngineHost.layers.Count ? EngineHost.layers[layer - 8] : ""; }
-		public static int GetMask(params string[] layerNames) { return layerNames.Aggregate(0, (m, n) => m | 1 << NameToLayer(n)); }
+		public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
 	}
 
 	public static class QualitySettings
 	{
 		static int level;
 		public static string[] names = { "Default" };
-		public static int vSyncCount;
-		public static int antiAliasing;
 
 		public static int GetQualityLevel() { return level; }
 		public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
@@ -232,14 +147,12 @@ namespace UnityEngine
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges)
 		{
 			level = Mathf.Clamp(index, 0, names.Length - 1);
-			vSyncCount = names[level].Contains("VSync") ? 1 : 0;
 		}
 	}
 
 	public static class Resources
 	{
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
-		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
@@ -265,7 +178,6 @@ namespace UnityEngine
 		}
 
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object { return Object.FindAll(typeof(T)).Cast<T>().ToArray(); }
-		public static AsyncOperation UnloadUnusedAssets() { AsyncOperation op = new AsyncOperation(); op.Complete(); return op; }
 	}
 
 	public class AssetBundle : Object
@@ -296,7 +208,6 @@ namespace UnityEngine
 		}
 
 		public void AddAsset(string name, Object asset) { assets[name] = asset; }
-		public string[] GetAllAssetNames() { return assets.Keys.ToArray(); }
 		public void Unload(bool unloadAllLoadedObjects) { Object.DestroyImmediate(this); }
 	}
 

@@ -7,23 +7,11 @@ using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single, Additive }
-
 	public struct Scene
 	{
 		internal string sceneName;
-		internal int index;
 
 		public string name { get { return sceneName; } }
-		public int buildIndex { get { return index; } }
-		public bool isLoaded { get { return sceneName != null; } }
-		public bool IsValid() { return sceneName != null; }
-
-		public GameObject[] GetRootGameObjects()
-		{
-			string n = sceneName;
-			return Object.live.OfType<GameObject>().Where(g => !g.destroyed && g.transform.parent == null && g.scene.sceneName == n).ToArray();
-		}
 
 		public static bool operator ==(Scene a, Scene b) { return a.sceneName == b.sceneName; }
 		public static bool operator !=(Scene a, Scene b) { return a.sceneName != b.sceneName; }
@@ -33,20 +21,14 @@ namespace UnityEngine.SceneManagement
 
 	public static class SceneManager
 	{
-		internal static readonly Scene dontDestroyScene = new Scene { sceneName = "DontDestroyOnLoad", index = -1 };
-		static Scene active = new Scene { sceneName = "", index = 0 };
+		internal static readonly Scene dontDestroyScene = new Scene { sceneName = "DontDestroyOnLoad" };
+		static Scene active = new Scene { sceneName = "" };
 		static readonly List<KeyValuePair<string, AsyncOperation>> pending = new List<KeyValuePair<string, AsyncOperation>>();
 
 		public static event UnityAction<Scene, Scene> activeSceneChanged;
-		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-
-		public static int sceneCount { get { return 1; } }
 		public static Scene GetActiveScene() { return active; }
-		public static Scene GetSceneAt(int index) { return active; }
 
 		public static void LoadScene(string sceneName) { LoadSceneAsync(sceneName).allowSceneActivation = true; }
-		public static void LoadScene(int sceneBuildIndex) { LoadScene(EngineHost.SceneName(sceneBuildIndex)); }
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(EngineHost.SceneName(sceneBuildIndex)); }
 
 		public static AsyncOperation LoadSceneAsync(string sceneName)
 		{
@@ -74,21 +56,19 @@ namespace UnityEngine.SceneManagement
 			foreach (GameObject go in Object.live.OfType<GameObject>().Where(g => !g.destroyed && g.transform.parent == null && g.scene != dontDestroyScene).ToList())
 				go.DestroyNow();
 			Scene previous = active;
-			active = new Scene { sceneName = sceneName, index = EngineHost.SceneIndex(sceneName) };
+			active = new Scene { sceneName = sceneName };
 			Time.LevelLoaded();
 			Action build;
 			if (EngineHost.scenes.TryGetValue(sceneName, out build)) build();
 			// A handler's exception is logged and ends that event's call, as in the engine, not the frame.
-			try { if (sceneLoaded != null) sceneLoaded(active, LoadSceneMode.Single); } catch (Exception e) { EngineLoop.Report(e); }
 			try { if (activeSceneChanged != null) activeSceneChanged(previous, active); } catch (Exception e) { EngineLoop.Report(e); }
 		}
 
 		internal static void Reset()
 		{
 			pending.Clear();
-			active = new Scene { sceneName = "", index = 0 };
+			active = new Scene { sceneName = "" };
 			activeSceneChanged = null;
-			sceneLoaded = null;
 		}
 	}
 }
