@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using MIDIParserEngine;
 using Xunit;
@@ -19,11 +18,7 @@ public class MIDIParserTests
 
 	static string WriteFile(byte[] trackBytes)
 	{
-		var bytes = new List<byte> { 0x4D, 0x54, 0x68, 0x64, 0, 0, 0, 6, 0, 0, 0, 1, 0x01, 0xE0, 0x4D, 0x54, 0x72, 0x6B, 0, 0, 0, (byte)trackBytes.Length };
-		bytes.AddRange(trackBytes);
-		string path = Path.GetTempFileName();
-		File.WriteAllBytes(path, bytes.ToArray());
-		return path;
+		return MusicRig.Midi(Path.GetTempPath(), Path.GetRandomFileName(), trackBytes);
 	}
 
 	[Fact]
