@@ -19,7 +19,7 @@ namespace UnityEngine
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<Invocation> invocations = new List<Invocation>();
 		static readonly List<PendingDestroy> destroyQueue = new List<PendingDestroy>();
-		static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<(Type, string, bool), MethodInfo> methods = new Dictionary<(Type, string, bool), MethodInfo>();
 		internal static readonly List<Exception> errors = new List<Exception>();
 
 		static State StateOf(Component c)
@@ -101,7 +101,7 @@ namespace UnityEngine
 
 		static MethodInfo FindMethod(Type type, string name, bool withArg)
 		{
-			string key = type.FullName + ":" + name + ":" + withArg;
+			var key = (type, name, withArg);
 			MethodInfo found;
 			if (methods.TryGetValue(key, out found)) return found;
 			for (Type t = type; t != null && found == null; t = t.BaseType)
