@@ -1,4 +1,4 @@
-// Stand-in for the InControl input library: one attached device whose controls follow the keyboard through UnityEngine.Input.GetKey, updated once per frame (Time.frameCount) when first read. A test can set any control's value (InputControl.SetValue) and attach/detach devices.
+// Stand-in for the InControl input library: one attached device whose controls follow the keyboard through UnityEngine.Input.GetKey, updated once per frame (Time.frameCount) when first read. A test can set any control's value (InputControl.SetValue) and attach devices.
 // Keyboard mapping of the stand-in device:
 //   Arrow keys        DPadUp/Down/Left/Right and LeftStickUp/Down/Left/Right
 //   W / S / A / D     RightStickUp / Down / Left / Right
@@ -59,7 +59,6 @@ namespace InControl
 
 		public float Value { get { Poll(); return value; } }
 		public float RawValue { get { return Value; } }
-		public float LastValue { get { Poll(); return lastValue; } }
 		public bool IsPressed { get { return Value > 0.5f; } }
 		public bool WasPressed { get { return IsPressed && lastValue <= 0.5f; } }
 		public bool WasReleased { get { return !IsPressed && lastValue > 0.5f; } }
@@ -70,12 +69,6 @@ namespace InControl
 			Poll();
 			setValue = v;
 			value = v;
-		}
-
-		// For tests: hands the control back to the keyboard from the next frame.
-		public void ClearValue()
-		{
-			setValue = null;
 		}
 
 		internal void Update(float sampled)
@@ -146,11 +139,6 @@ namespace InControl
 		{
 			LeftMotor = leftMotor;
 			RightMotor = rightMotor;
-		}
-
-		public void StopVibration()
-		{
-			Vibrate(0f, 0f);
 		}
 
 		// Samples every control once per frame; AnyButton is held while any button control is.
@@ -228,18 +216,6 @@ namespace InControl
 			{
 				device.IsAttached = true;
 				devices.Add(device);
-			}
-		}
-
-		public static void DetachDevice(InputDevice device)
-		{
-			if (devices.Remove(device))
-			{
-				device.IsAttached = false;
-				if (OnDeviceDetached != null)
-				{
-					OnDeviceDetached(device);
-				}
 			}
 		}
 	}

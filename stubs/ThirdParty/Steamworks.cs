@@ -81,13 +81,6 @@ namespace Steamworks
 		public EPersonaChange m_nChangeFlags;
 	}
 
-	public struct UserStatsReceived_t
-	{
-		public ulong m_nGameID;
-		public EResult m_eResult;
-		public CSteamID m_steamIDUser;
-	}
-
 	// The answer to one SteamAPICall_t: handed to the CallResult<T> that waits for that call, if any.
 	public sealed class CallResult<T>
 	{
@@ -288,8 +281,6 @@ namespace Steamworks
 		}
 
 		public static bool BIsDlcInstalled(AppId_t appID) { return s_installed.Contains(appID.m_AppId); }
-
-		public static bool BIsSubscribedApp(AppId_t appID) { return s_installed.Contains(appID.m_AppId); }
 	}
 
 	public static class SteamRemoteStorage
@@ -330,16 +321,6 @@ namespace Steamworks
 		public static bool FileExists(string pchFile) { return File.Exists(PathOf(pchFile)); }
 
 		public static int GetFileSize(string pchFile) { return FileExists(pchFile) ? (int)new FileInfo(PathOf(pchFile)).Length : 0; }
-
-		public static bool FileDelete(string pchFile)
-		{
-			if (!FileExists(pchFile))
-			{
-				return false;
-			}
-			File.Delete(PathOf(pchFile));
-			return true;
-		}
 	}
 
 	public static class SteamUserStats
@@ -395,11 +376,6 @@ namespace Steamworks
 		public static SteamAPICall_t FindLeaderboard(string pchLeaderboardName)
 		{
 			return Found(Find(pchLeaderboardName, true, ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending, ELeaderboardDisplayType.k_ELeaderboardDisplayTypeNumeric));
-		}
-
-		public static SteamAPICall_t FindOrCreateLeaderboard(string pchLeaderboardName, ELeaderboardSortMethod eLeaderboardSortMethod, ELeaderboardDisplayType eLeaderboardDisplayType)
-		{
-			return Found(Find(pchLeaderboardName, true, eLeaderboardSortMethod, eLeaderboardDisplayType));
 		}
 
 		public static int GetLeaderboardEntryCount(SteamLeaderboard_t hSteamLeaderboard)
@@ -495,13 +471,6 @@ namespace Steamworks
 			{
 				Array.Copy(e.details, pDetails, Math.Min(Math.Min(cDetailsMax, pDetails.Length), e.details.Length));
 			}
-			return true;
-		}
-
-		public static bool RequestCurrentStats()
-		{
-			SteamAPI.Load();
-			SteamAPI.Broadcast(new UserStatsReceived_t { m_eResult = EResult.k_EResultOK, m_steamIDUser = SteamUser.GetSteamID() });
 			return true;
 		}
 

@@ -12,9 +12,6 @@ namespace BepInEx.Logging
 		public void LogInfo(object data) { Log("Info", data); }
 		public void LogWarning(object data) { Log("Warning", data); }
 		public void LogError(object data) { Log("Error", data); }
-		public void LogMessage(object data) { Log("Message", data); }
-		public void LogDebug(object data) { Log("Debug", data); }
-
 		void Log(string level, object data) { Debug.Log(string.Format("[{0,-7}:{1,10}] {2}", level, SourceName, data)); }
 	}
 }

@@ -24,16 +24,6 @@ namespace UnityEngine
 				pixels[y * width + x] = color;
 		}
 
-		// Reads wrap around, as with the default repeat addressing.
-		public Color GetPixel(int x, int y)
-		{
-			if (pixels.Length == 0)
-				return default(Color);
-			x = ((x % width) + width) % width;
-			y = ((y % height) + height) % height;
-			return pixels[y * width + x];
-		}
-
 		public void SetPixels(Color[] colors)
 		{
 			System.Array.Copy(colors, pixels, System.Math.Min(colors.Length, pixels.Length));
@@ -55,7 +45,6 @@ namespace UnityEngine
 	{
 		public int depth;
 		public RenderTextureFormat format;
-		bool created;
 
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
@@ -77,17 +66,11 @@ namespace UnityEngine
 
 		public bool Create()
 		{
-			return created = true;
+			return true;
 		}
 
 		public void Release()
 		{
-			created = false;
-		}
-
-		public bool IsCreated()
-		{
-			return created;
 		}
 	}
 
