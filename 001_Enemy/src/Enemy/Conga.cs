@@ -87,7 +87,6 @@ namespace Enemy
 
 
                 // Perform the compute step for each unit in the conga...
-                int index = 0;
                 foreach (var unit in units)
                 {
 
@@ -217,7 +216,6 @@ namespace Enemy
                         }
 
                     }
-                    index++;
                 }
             }
             else
