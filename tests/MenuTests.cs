@@ -17,8 +17,7 @@ public abstract class FrontEndTest : EngineTest
 	protected FrontEndTest()
 	{
 		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", steam);
-		// The engine makes the program's data folder before the first scene.
-		Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(steam, "PersistentData")).FullName;
+		Application.persistentDataPath = Path.Combine(steam, "PersistentData");
 	}
 
 	// A fresh start of the program: the game's static settings at their start values, then the boot. Add-ons listed by

@@ -111,7 +111,9 @@ namespace UnityEngine
 	public static class Application
 	{
 		public static string dataPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
-		public static string persistentDataPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PersistentData");
+		// The engine makes the persistent data folder before the game can use it.
+		static string persistent = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PersistentData");
+		public static string persistentDataPath { get { Directory.CreateDirectory(persistent); return persistent; } set { persistent = value; } }
 		public static int targetFrameRate = -1;
 		public static bool isPlaying = true;
 		public static bool isEditor = false;
