@@ -1,3 +1,5 @@
+using Enemy;
+using MIDITools;
 using UnityEngine;
 using Xunit;
 using ZenraVik;
@@ -43,6 +45,29 @@ public class PlayHazardTests : EngineTest
 		EngineHost.RunSeconds(3.1f);
 		Play.ship.ShipDestroyed();
 		Assert.True(track.IsGameOver());
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// The glob's template sits off its launcher's gather point, so the copy keeps that offset under it.
+	[Fact]
+	public void AGlobLaunchedByAnEnemyHitsTheShipAndCostsAShield()
+	{
+		var track = Play.Start();
+		var glob = Play.Prefab<Target>("Glob").gameObject.AddComponent<GlobProjectile>();
+		glob.transform.position = new Vector3(0, 20, 0);
+		var drone = PlayWaveTests.Drone();
+		var launch = Play.Add<InfrontLaunchAction>("Attack", drone.transform);
+		launch.theGlobPrefabArray = new[] { glob };
+		launch.gatherPoint = Play.ship.transform.parent;
+		launch.launchDuration = launch.buildUpDuration = EBarFraction.eighth_RENRIVO;
+		launch.attackDuration = EBarFraction.quarter;
+		launch.gameObject.AddComponent<OnHoldingAction>().actionToTrigger = launch;
+		PlayWaveTests.Wave<Conga>("Wave", Play.Add<WaveManager>("Manager", new GameObject("Level").transform).transform, 2, drone);
+		EngineHost.RunSeconds(4.9f);
+		Assert.False(Play.ship.IsDestroyed);
+		EngineHost.RunSeconds(0.3f);
+		Assert.True(Play.ship.IsDestroyed);
+		Assert.False(track.IsGameOver());
 		Assert.Empty(EngineHost.Errors);
 	}
 }

@@ -14,7 +14,7 @@ public class PlayWaveTests : EngineTest
 	}
 
 	// A wave under parent triggered at the bar: one bar each to enter, hold and leave along short lines ahead of the ship.
-	static T Wave<T>(string name, Transform parent, int bar, BaseUnit unit) where T : BaseMovement
+	internal static T Wave<T>(string name, Transform parent, int bar, BaseUnit unit) where T : BaseMovement
 	{
 		var trigger = Play.Add<MIDITrigger>(name, parent);
 		trigger.eventTriggerTime = new BarTime(bar, 1, 0);
@@ -28,7 +28,7 @@ public class PlayWaveTests : EngineTest
 	}
 
 	// A unit template sitting well off the wave's paths.
-	static Grunt Drone()
+	internal static Grunt Drone()
 	{
 		var go = Play.Prefab<Target>("Drone").gameObject;
 		go.transform.position = new Vector3(50, 0, 0);

@@ -67,7 +67,7 @@ public class GlobProjectile : MonoBehaviour
         phase = GlobProjectilePhase.launching;
         // The ship moves by provess of the parent object moving. Therefore compensate 
         // so we are tracking the player position in local space of this object's parent.
-        nominatedShipPositionLocal = thePlayer.GetPlayerPosition() - transform.position;
+        nominatedShipPositionLocal = thePlayer.GetPlayerPosition() - transform.parent.position;
         transform.localPosition = launchPoint;
         target.Reset();
     }
