@@ -80,6 +80,16 @@ public class PlayBossTests : EngineTest
 		Assert.Empty(EngineHost.Errors);
 	}
 
+	[Fact]
+	public void ABossWhoseQuotaRoundsDownToNoNodeStillShowsItsHealthBar()
+	{
+		Play.Start();
+		var nodes = NodeBoss(30);
+		EngineHost.RunSeconds(2.5f);
+		Assert.True(nodes[0].gameObject.activeSelf);
+		Assert.Empty(EngineHost.Errors);
+	}
+
 	// A boss painted down by following the ribbon during its bar; wreck or escape shows afterwards.
 	static PaintableBoss Painted(int bar)
 	{

@@ -77,8 +77,7 @@ public class Boss : MonoBehaviour
     {
         useGUILayout = false;
 
-        // Clamped so the threshold test in Update can always be met and the OnGUI quota stays
-        // above zero for 100 or more nodes.
+        // Clamped so the threshold test in Update can always be met.
         percentageRequired = Mathf.Clamp (percentageRequired, 1, 100);
 
         gameTrack = GameTrack.Get ();
@@ -151,9 +150,9 @@ public class Boss : MonoBehaviour
 
         if (numberOfNodes > 0) 
         {
-            // Number of kills the threshold needs: 10 nodes at 50% gives 5. Reused below as the
-            // bar's full scale.
-            int percentage = (numberOfNodes * percentageRequired) / 100;
+            // Number of kills the threshold needs, at least one: 10 nodes at 50% gives 5. Reused
+            // below as the bar's full scale.
+            int percentage = Mathf.Max((numberOfNodes * percentageRequired) / 100, 1);
 
             GameTrack gameTrack = GameTrack.Get ();
             
