@@ -1,7 +1,8 @@
 // The engine's part of the game's start. The scenes can't be had, so this builds the objects the first scene would
-// hold: the platform, the settings with their menus, the test platform, the main camera with its render image, the
-// event system and the front end (splash, main menu and the menus it opens), each menu with only the children and
-// buttons its code looks up or its handlers need; the onClick listeners a scene would hold are added here.
+// hold: the platform, the screen resolution script, the settings with their menus, the test platform, the main camera
+// with its render image, the event system and the front end (splash, main menu and the menus it opens), each menu with
+// only the children and buttons its code looks up or its handlers need; the onClick listeners a scene would hold are
+// added here.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,6 +27,7 @@ public static class Boot
 		EngineHost.SetResource("TrackDatabase", db.gameObject);
 		Chainloader.LoadPlugins(Path.Combine(dir, "BepInEx/plugins"));
 		new GameObject("Platform").AddComponent<Platform>();
+		new GameObject("ScreenResolution").AddComponent<ScreenResolution>();
 		EngineHost.SetScene(Platform.GetFrontendSceneName(), () => FrontEnd(false));
 		// The tutorial (Aaero_MainMenu.StartTutorial) and the tracks load as scenes holding only their view.
 		foreach (string scene in db.entries.Select(e => e.trackSceneName).Concat(new[] { "T000_Stage1" }))
