@@ -169,39 +169,45 @@ public class OnlineTests : PlatformTest
 		}
 	}
 
+	// The start scans the working folder's .DLC files before any save is loaded.
 	[Fact]
-	public void AddOnTracksLoadOnlyWhenTheAddOnIsOwned()
+	public void AddOnTracksLoadAtTheStartOnlyWhenTheAddOnIsOwned()
 	{
 		var appID = new AppId_t(990016);
-		SteamApps.StandIn_SetDlcInstalled(appID, false);
+		var ship = new AppId_t(741470);
 		WriteDLC(Path.Combine(folder, "Extra.DLC"), appID.m_AppId);
 		var preview = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
-		EngineHost.SetAssetBundleReader(bytes =>
-		{
-			var bundle = new AssetBundle();
-			bundle.AddAsset("preview", preview);
-			return bundle;
-		});
-		var db = Boot(Track(1));
-		Assert.Equal(0, db.GetTotalDLCTracks());
-		Assert.Null(Platform.GetLeaderboard(16, GameDifficulty.normalDifficulty, Leaderboard.Filter.global));
-		Platform.LoadDLCTrackAssetBundle_Async(16);
-		Assert.Equal(0, Platform.GetTrackAssetLoadedPercentage(16));
-
-		Platform.Get().saveGameInfo.CreateDefault(db);
 		try
 		{
+			SteamApps.StandIn_SetDlcInstalled(ship, true);
+			global::Boot.Start(AppDomain.CurrentDomain.BaseDirectory);
+			Assert.Empty(EngineHost.Errors);
+			Assert.Equal(0, Platform.Get().trackDatabase.GetTotalDLCTracks());
+			Assert.True(Platform.CheckShipOwnership(ShipIDs.DLC01));
+			Assert.Null(Platform.GetLeaderboard(16, GameDifficulty.normalDifficulty, Leaderboard.Filter.global));
+			Platform.LoadDLCTrackAssetBundle_Async(16);
+			Assert.Equal(0, Platform.GetTrackAssetLoadedPercentage(16));
+
+			EngineHost.Reset();
+			EngineHost.SetAssetBundleReader(bytes =>
+			{
+				var bundle = new AssetBundle();
+				bundle.AddAsset("preview", preview);
+				return bundle;
+			});
 			SteamApps.StandIn_SetDlcInstalled(appID, true);
-			Assert.True(Platform.ScanForTrackDLC());
+			global::Boot.Start(AppDomain.CurrentDomain.BaseDirectory);
+			Assert.Empty(EngineHost.Errors);
 			Assert.False(Platform.ScanForTrackDLC());
 		}
 		finally
 		{
 			SteamApps.StandIn_SetDlcInstalled(appID, false);
+			SteamApps.StandIn_SetDlcInstalled(ship, false);
 		}
-		var track = db.GetFirstDLCEntry();
+		var track = Platform.Get().trackDatabase.GetFirstDLCEntry();
 		Assert.Equal(new object[] { 16, "Extra", 2, preview }, new object[] { track.trackID, track.trackName, track.packNumber, track.previewImage });
-		Assert.Equal(1, db.GetTotalDLCTracks());
+		Assert.Equal(1, Platform.Get().trackDatabase.GetTotalDLCTracks());
 		Assert.Contains(Platform.Get().saveGameInfo.normalDifficulty_DLC.trackInfo, info => info.trackID == 16);
 		Assert.NotNull(Platform.GetLeaderboard(16, GameDifficulty.normalDifficulty, Leaderboard.Filter.global));
 		Platform.LoadDLCTrackAssetBundle_Async(16);

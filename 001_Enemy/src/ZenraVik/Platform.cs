@@ -107,6 +107,8 @@ namespace ZenraVik
 		
 		public GameDifficulty currentDifficulty;
 		
+		// Not serialized: the save stays null until it is loaded (see DetermineUser).
+		[System.NonSerialized]
 		public SaveGameInfo saveGameInfo;
 		public TrackDatabase trackDatabase;
 		public Lifecycle appLifecycle;
