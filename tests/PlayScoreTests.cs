@@ -1,3 +1,5 @@
+using Enemy;
+using MIDITools;
 using UnityEngine;
 using Xunit;
 using ZenraVik;
@@ -33,6 +35,50 @@ public class PlayScoreTests : EngineTest
 		Play.ship.RemoveBonusAndMultiplier();
 		Assert.Equal(3, score.Multiplier);
 		Assert.Equal(1f, drop.volume);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void ACoinDroppedByAHoldingWaveUnitFliesIntoTheShipAndScoresTheCollectableBase()
+	{
+		Play.Start();
+		Play.ship.gameObject.AddComponent<Collider>();
+		var coin = Play.Prefab<Collectable>("Coin");
+		coin.tag = "Coin";
+		coin.gameObject.AddComponent<Collider>();
+		var drone = Play.Prefab<Target>("Drone").gameObject.AddComponent<Grunt>();
+		var drop = Play.Add<CoinDropAction>("Drop", drone.transform);
+		drop.theCollectable = coin;
+		drop.gameObject.AddComponent<OnHoldingAction>().actionToTrigger = drop;
+		var trigger = Play.Add<MIDITrigger>("Wave", Play.Add<WaveManager>("Manager", new GameObject("Level").transform).transform);
+		trigger.eventTriggerTime = new BarTime(2, 1, 0);
+		var wave = trigger.gameObject.AddComponent<Conga>();
+		// The unit holds beside the ship, so its coin flies in onto the ship's ring.
+		var path = Play.Add<Linear>("Path");
+		path.startPosition = path.endPosition = new Vector3(2, 0, 0);
+		wave.introPath = wave.holdingPath = wave.outroPath = path;
+		wave.introDuration = wave.holdingDuration = wave.outroDuration = new BarTime(1, 0, 0);
+		wave.unitAssignments = new[] { drone };
+		EngineHost.RunSeconds(4);
+		Assert.Equal(0, Play.ship.GetScore());
+		EngineHost.RunSeconds(0.5f);
+		Assert.Equal(Settings.GetBaseScoreCollectable(), Play.ship.GetScore());
+		Assert.Null(Object.FindObjectOfType<Collectable>());
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void AnObjectTaggedCollidableInTheShipsWayCostsAShield()
+	{
+		var track = Play.Start();
+		Play.ship.gameObject.AddComponent<Collider>();
+		var rock = Play.Add<Collider>("Rock");
+		rock.tag = "Collidable";
+		rock.transform.position = track.myRoute.GetPosition_INGAME(2000);
+		EngineHost.RunSeconds(1.5f);
+		Assert.False(Play.ship.IsDestroyed);
+		EngineHost.RunSeconds(1);
+		Assert.True(Play.ship.IsDestroyed);
 		Assert.Empty(EngineHost.Errors);
 	}
 }

@@ -266,6 +266,7 @@ namespace UnityEngine
 			SceneManagement.SceneManager.RunPendingLoads();
 			RunStarts();
 			RunInvocations();
+			Physics.Step();
 			Broadcast("Update");
 			ResumeCoroutines(false);
 			Broadcast("LateUpdate");
@@ -284,6 +285,7 @@ namespace UnityEngine
 			invocations.Clear();
 			destroyQueue.Clear();
 			errors.Clear();
+			Physics.touching.Clear();
 		}
 	}
 }

@@ -1,4 +1,7 @@
-// Stand-in for the engine's physics queries (Physics.Raycast, Collider, RaycastHit, Collision): rays are tested against enabled colliders' world-space bounding boxes; no bodies are simulated.
+// Stand-in for the engine's physics queries (Physics.Raycast, Collider, RaycastHit, Collision): rays are tested against enabled colliders' world-space bounding boxes, and colliders whose boxes start to overlap get OnCollisionEnter; no bodies are simulated.
+using System.Collections.Generic;
+using System.Linq;
+
 namespace UnityEngine
 {
 	public struct RaycastHit
@@ -90,6 +93,30 @@ namespace UnityEngine
 				}
 			}
 			return found;
+		}
+
+		internal static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+		// Once a frame: pairs of enabled colliders on active objects that overlap now but did not last frame.
+		internal static void Step()
+		{
+			Collider[] all = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).ToArray();
+			var now = new HashSet<(Collider, Collider)>();
+			for (int i = 0; i < all.Length; i++)
+				for (int j = i + 1; j < all.Length; j++)
+					if (all[i].bounds.Intersects(all[j].bounds) && now.Add((all[i], all[j])) && !touching.Contains((all[i], all[j])))
+					{
+						Enter(all[i], all[j]);
+						Enter(all[j], all[i]);
+					}
+			touching = now;
+		}
+
+		// To the object's running scripts only.
+		static void Enter(Collider c, Collider other)
+		{
+			foreach (MonoBehaviour m in c.GetComponents<MonoBehaviour>())
+				if (m.isActiveAndEnabled) EngineLoop.Call(m, "OnCollisionEnter", new Collision { collider = other });
 		}
 	}
 }
