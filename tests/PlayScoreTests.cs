@@ -1,5 +1,4 @@
 using Enemy;
-using MIDITools;
 using UnityEngine;
 using Xunit;
 using ZenraVik;
@@ -46,19 +45,15 @@ public class PlayScoreTests : EngineTest
 		var coin = Play.Prefab<Collectable>("Coin");
 		coin.tag = "Coin";
 		coin.gameObject.AddComponent<Collider>();
-		var drone = Play.Prefab<Target>("Drone").gameObject.AddComponent<Grunt>();
+		var drone = PlayWaveTests.Drone();
 		var drop = Play.Add<CoinDropAction>("Drop", drone.transform);
 		drop.theCollectable = coin;
 		drop.gameObject.AddComponent<OnHoldingAction>().actionToTrigger = drop;
-		var trigger = Play.Add<MIDITrigger>("Wave", Play.Add<WaveManager>("Manager", new GameObject("Level").transform).transform);
-		trigger.eventTriggerTime = new BarTime(2, 1, 0);
-		var wave = trigger.gameObject.AddComponent<Conga>();
+		var wave = PlayWaveTests.Wave<Conga>("Wave", Play.Add<WaveManager>("Manager", new GameObject("Level").transform).transform, 2, drone);
 		// The unit holds beside the ship, so its coin flies in onto the ship's ring.
 		var path = Play.Add<Linear>("Path");
 		path.startPosition = path.endPosition = new Vector3(2, 0, 0);
 		wave.introPath = wave.holdingPath = wave.outroPath = path;
-		wave.introDuration = wave.holdingDuration = wave.outroDuration = new BarTime(1, 0, 0);
-		wave.unitAssignments = new[] { drone };
 		EngineHost.RunSeconds(4);
 		Assert.Equal(0, Play.ship.GetScore());
 		EngineHost.RunSeconds(0.5f);
