@@ -264,6 +264,7 @@ public class Aaero_DropDown : MonoBehaviour {
 	}
 	public void ClearList() {
 		itemList = new List<listItem>();	//The list items, complete with numeric id and text
+		currentSelection = 0;
 	}
 	void Start () {	//Unity
 	}
