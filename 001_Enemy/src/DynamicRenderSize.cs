@@ -29,7 +29,7 @@ public class DynamicRenderSize : MonoBehaviour
 
 		// Without a camera target texture, or without an object named SceneRenderImage,
 		// initialised stays false and Update retries Setup every frame.
-		RenderTexture rt = cam.targetTexture;
+		RenderTexture rt = cam != null ? cam.targetTexture : null;
 		if(rt != null)
 		{
 			currentWidth = rt.width;
