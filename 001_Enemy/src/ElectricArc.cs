@@ -166,8 +166,8 @@ public class ElectricArc : MonoBehaviour
 			
 			if (externalPoints == true)
 			{
-				arrayOfVertices[0] = source.position;
-				arrayOfVertices[NUM_VERTS - 1] = destination.position;
+				arrayOfVertices[0] = source.position - transform.position;
+				arrayOfVertices[NUM_VERTS - 1] = destination.position - transform.position;
 
 				BuildArc();
 			}
@@ -214,8 +214,8 @@ public class ElectricArc : MonoBehaviour
 		{		
 			if (externalPoints == true)
 			{
-				arrayOfVertices[0] = source.position;
-				arrayOfVertices[NUM_VERTS - 1] = destination.position;
+				arrayOfVertices[0] = source.position - transform.position;
+				arrayOfVertices[NUM_VERTS - 1] = destination.position - transform.position;
 			}
 			
 			// Rebuilds after SetDirtyFlag or on about 2 of 10 frames (values 8 and 9); otherwise
