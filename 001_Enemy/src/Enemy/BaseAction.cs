@@ -106,9 +106,9 @@ namespace Enemy
 		{
             // velocity
             velocity = transform.position - lastPosition; // per second, not per frame
-            // Frames of 0.01 s or less skip the division and leave velocity as raw per-frame
-            // displacement, which keeps a tiny or zero deltaTime from blowing it up.
-            if (Time.deltaTime > 0.01f)
+            // A zero deltaTime skips the division and leaves velocity as raw per-frame
+            // displacement, which keeps it from blowing up.
+            if (Time.deltaTime > 0f)
             {
                 velocity /= Time.deltaTime;
             }
