@@ -149,6 +149,10 @@ namespace Enemy
 			if(chargeGather != null)
 			{
 				// all you gotta do is like get him up (_ _)
+				if(ourChargeGather != null)
+				{
+					Object.Destroy(ourChargeGather.gameObject);
+				}
 				ourChargeGather = Object.Instantiate(chargeGather) as ParticleSystem;
 				// Placed once at the unit here and re-placed every Update, because the unit can
 				// move during the charge.
@@ -158,8 +162,8 @@ namespace Enemy
 			// The aim point is captured once at trigger time; the player can dodge by moving away
 			// from it before the charge ends.
 			firingPoint = theEnemyUnit.GetPlayer().GetOffsetPosition();
-			// Marks the player as under threat from this object; cancelled in Update if the unit
-			// leaves holding or is destroyed.
+			// Marks the player as under threat from this object; cancelled in Update when the
+			// action completes, or if the unit leaves holding or is destroyed.
 			theEnemyUnit.GetPlayer().TriggerHazard(gameObject, true);
 			hasFired = false;
 
@@ -302,8 +306,8 @@ namespace Enemy
 							// hide the gatherings
 							if(ourChargeGather != null)
 							{
-								// Deactivated rather than destroyed, so each trigger creates a new
-								// instance and the old ones remain.
+								// Deactivated here; the instance is destroyed on the next trigger
+								// before a new one is created.
 								ourChargeGather.gameObject.SetActive(false);
 							}
 							
@@ -331,6 +335,7 @@ namespace Enemy
 							{
 								// hit the player with whatever armaments we're packing!
 								theEnemyUnit.GetPlayer().ShipDestroyed();
+								theEnemyUnit.GetPlayer().CancelHazardFrom(gameObject, true);
 
 								// no further need for us now
 								actionState = ActionState.completedAction;
@@ -390,6 +395,7 @@ namespace Enemy
 					{
 						// mission complete!
 						actionState = ActionState.completedAction;
+						theEnemyUnit.GetPlayer().CancelHazardFrom(gameObject, true);
 						// Reached when the timer runs out without a hit, either because the player
 						// dodged or because a frame skipped past the 0.05 s window.
 						chargeLaser.enabled = false;
