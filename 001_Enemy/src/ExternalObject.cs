@@ -49,8 +49,8 @@ public class ExternalObject : MonoBehaviour
       }
     }
 
-    // Waits only one frame for the route, then carries on whether or not it is ready.
-    if(!gameTrack.myRoute.IsInitialised_INGAME())
+    // Waits frame by frame until the route is ready.
+    while(!gameTrack.myRoute.IsInitialised_INGAME())
     {
       yield return null;
     }
