@@ -436,8 +436,8 @@ public class GameTrack : MonoBehaviour {
     }
 
     /// <summary>
-    /// Unforced pauses apply only while the track is playing. This assumes theRibbonTrack is
-    /// assigned, while resuming checks for it.
+    /// Unforced pauses apply only while the track is playing. Like resuming, this checks that
+    /// theRibbonTrack is assigned.
     /// </summary>
     public void PauseTrack(bool forced)
     {
@@ -446,7 +446,10 @@ public class GameTrack : MonoBehaviour {
         {
             HideHUD();
             theMainTrack.Pause();
-            theRibbonTrack.Pause();
+            if (theRibbonTrack)
+            {
+                theRibbonTrack.Pause();
+            }
             paused = true;
         }
     }
