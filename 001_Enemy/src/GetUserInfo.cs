@@ -98,23 +98,23 @@ public class GetUserInfo
     private static Callback<PersonaStateChange_t>.DispatchDelegate gl;
 
     /// <summary>
-    /// Any persona change completes the pending request, even for a different ID; it overwrites the
-    /// ID with the one reported.
+    /// A persona change for the pending request's ID completes that request and clears it; changes
+    /// for other IDs are ignored.
     /// </summary>
     private static void OnPersonaStateChange(PersonaStateChange_t pCallback)
         {
 		var session = GetUserInfo.Get();
 
 		if (session != null)
-            if (session.ActiveRequest != null)
+            if (session.ActiveRequest != null && session.ActiveRequest.id == pCallback.m_ulSteamID)
 				{
             	CSteamID sid = new CSteamID (pCallback.m_ulSteamID);
             	session.ActiveRequest.error = 0;
 				session.ActiveRequest.id = pCallback.m_ulSteamID;
 				session.ActiveRequest.name = SteamFriends.GetFriendPersonaName (sid);
+				session.ActiveRequest = null;
                 }
      
-		session.ActiveRequest = null;
 		}
 	  
 	public class NameRequestObj
