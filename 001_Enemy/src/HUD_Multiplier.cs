@@ -40,7 +40,7 @@ public class HUD_Multiplier : MonoBehaviour
 		// Six faces, each with two triangles over its four vertices. The back list repeats the
 		// same triangles with the winding reversed, so the faces are seen from the other side.
 		int[] frontTriangles = new int[] {20,21,22,20,22,23,10,9,8,11,10,8,13,12,14,14,12,15,6,5,4,7,6,4,2,1,0,3,2,0,18,17,16,19,18,16};		
-		int[] backTriangles = new int[] {23,21,20,23,22,20,8,9,10,8,10,11,14,12,13,15,12,14,4,5,6,4,6,7,0,1,2,0,2,3,16,17,18,16,18,19};
+		int[] backTriangles = new int[] {22,21,20,23,22,20,8,9,10,8,10,11,14,12,13,15,12,14,4,5,6,4,6,7,0,1,2,0,2,3,16,17,18,16,18,19};
 		int [] allTriangles = new int[frontTriangles.Length + backTriangles.Length];
 		frontTriangles.CopyTo(allTriangles, 0);
 		backTriangles.CopyTo(allTriangles, frontTriangles.Length);
