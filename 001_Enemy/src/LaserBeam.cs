@@ -91,6 +91,13 @@ public class LaserBeam : MonoBehaviour
 	// Update is called once per frame
 	void Update()
 	{
+		// Check that the source still exists, if suddenly deleted...
+		if (source == null)
+		{
+			initialised = false;
+			return;
+		}
+
 		PlayerMovement player = PlayerMovement.FindPlayerMovement(PlayerNumber.playerOne);
 		Vector3 playerForwardVector = player.transform.forward;
 		Vector3 cameraForwardVector = Camera.main.transform.forward;
@@ -102,12 +109,6 @@ public class LaserBeam : MonoBehaviour
 
 		if (dist > -10)
 		{
-			// Check that the source still exists, if suddenly deleted...
-			if (source == null)
-			{
-				initialised = false;
-			}
-
 			if (!initialised && !Initialise())
 			{
 				return;
