@@ -125,22 +125,24 @@ public class LeaderboardDisplay : MonoBehaviour
 
     public void SetTrackID(int id)
     {
-        if (initialised && trackID != id)
+        if (trackID != id)
         {
             trackID = id;
             Reset();
             // The track's cached board is reset as well as the selection so stale rows for this
-            // filter and difficulty are not reused.
+            // filter and difficulty are not reused. Before setup, the refresh that this reset
+            // reports draws the rows once setup is done.
             var lb = ZenraVik.Platform.GetLeaderboard(trackID, ZenraVik.Platform.GetCurrentDifficulty(), currentFilter);
             if (lb != null)
                 lb.Reset();
-            UpdateDisplay();
+            if (initialised)
+                UpdateDisplay();
         }
     }
 
     public void SetTrackFilter(Leaderboard.Filter filter)
     {
-        if (initialised && currentFilter != filter)
+        if (currentFilter != filter)
         {
             currentFilter = filter;
             Reset();
@@ -148,7 +150,8 @@ public class LeaderboardDisplay : MonoBehaviour
             if(lb != null)
                 lb.Reset();
             Platform.Log( Color.blue, "Leaderboard switched to {0}", currentFilter.ToString() );
-            UpdateDisplay();
+            if (initialised)
+                UpdateDisplay();
         }
     }
 
