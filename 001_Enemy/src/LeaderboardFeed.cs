@@ -260,6 +260,7 @@ public class LeaderboardFeed
 
 					Platform.Log(UnityEngine.Color.cyan, "Active request timed out...{0} {1} {2}", activeRequest.leaderboard.trackID, activeRequest.leaderboard.trackDifficulty, activeRequest.filter);
 			
+					requestInProgress = false;
 					activeRequest = null;
 				}
 			}
@@ -273,6 +274,7 @@ public class LeaderboardFeed
 	/// </summary>
 	IEnumerator FillFriendEntriesRoutine(LeaderboardScoresDownloaded_t scoresData)
 	{
+		Request request = activeRequest;
 		int[] Details = new int[2];
 
 		for (int index = 0; index < scoresData.m_cEntryCount && index < Mathf.Min(3, scoresData.m_cEntryCount); index++)
@@ -285,7 +287,7 @@ public class LeaderboardFeed
 				var currentLocalPilotIndex = Details[0];
 				var numPositions = Details[1];
 
-				if ((lbEntry.m_steamIDUser.m_SteamID == SteamUser.GetSteamID().m_SteamID) && activeRequest != null)
+				if ((lbEntry.m_steamIDUser.m_SteamID == SteamUser.GetSteamID().m_SteamID) && activeRequest != null && activeRequest == request)
 				{
 					activeRequest.leaderboard.SetPlayersRank(rank, Leaderboard.Filter.friends);
 				}
@@ -300,14 +302,14 @@ public class LeaderboardFeed
 				}
 				// activeRequest may have been cleared by the timeout in Update while this routine
 				// was waiting.
-				if (activeRequest != null)
+				if (activeRequest != null && activeRequest == request)
 				{
 					activeRequest.leaderboard.InsertEntry (rank, lbEntry.m_nGlobalRank, nameRequest.name, lbEntry.m_nScore, currentLocalPilotIndex, numPositions, lbEntry.m_steamIDUser.m_SteamID);
 				}
 			}
 		}
 
-		if (activeRequest != null && activeRequest.rank <= scoresData.m_cEntryCount)
+		if (activeRequest != null && activeRequest == request && activeRequest.rank <= scoresData.m_cEntryCount)
 		{
 			int startIndex = Mathf.Max(1, activeRequest.rank); // rank cannot be smaller than 1
 			if (startIndex <= scoresData.m_cEntryCount)
@@ -325,7 +327,7 @@ public class LeaderboardFeed
 						var currentLocalPilotIndex = Details[0];
 						var numPositions = Details[1];
 
-						if ((lbEntry.m_steamIDUser.m_SteamID == SteamUser.GetSteamID().m_SteamID) && activeRequest != null)
+						if ((lbEntry.m_steamIDUser.m_SteamID == SteamUser.GetSteamID().m_SteamID) && activeRequest != null && activeRequest == request)
 						{
 							activeRequest.leaderboard.SetPlayersRank(rank, Leaderboard.Filter.friends);
 						}
@@ -336,13 +338,18 @@ public class LeaderboardFeed
 						{
 							yield return null;
 						}
-						if (activeRequest != null)
+						if (activeRequest != null && activeRequest == request)
 						{
 							activeRequest.leaderboard.InsertEntry (rank, lbEntry.m_nGlobalRank, nameRequest.name, lbEntry.m_nScore, currentLocalPilotIndex, numPositions, lbEntry.m_steamIDUser.m_SteamID);
 						}
 					}
 				}
 			}
+		}
+
+		if (activeRequest != request)
+		{
+			yield break;
 		}
 
 		if (activeRequest != null)
@@ -389,6 +396,7 @@ public class LeaderboardFeed
 	IEnumerator FillGlobalEntriesRoutine(LeaderboardScoresDownloaded_t scoresData)
 	{
 		Platform.Log(Color.magenta, "GlobalEntriesRoutine: entry count {0}", scoresData.m_cEntryCount );
+		Request request = activeRequest;
 
 		int[] Details = new int[2];
 		
@@ -401,7 +409,7 @@ public class LeaderboardFeed
 				var currentLocalPilotIndex = Details[0];
 				var numPositions = Details[1];
 
-				if ((lbEntry.m_steamIDUser.m_SteamID == SteamUser.GetSteamID().m_SteamID) && activeRequest != null)
+				if ((lbEntry.m_steamIDUser.m_SteamID == SteamUser.GetSteamID().m_SteamID) && activeRequest != null && activeRequest == request)
 				{
 					activeRequest.leaderboard.SetPlayersRank(lbEntry.m_nGlobalRank, Leaderboard.Filter.global);
 				}
@@ -413,7 +421,7 @@ public class LeaderboardFeed
 					yield return null;
 				}
 				
-				if (activeRequest != null)
+				if (activeRequest != null && activeRequest == request)
 				{
 					activeRequest.leaderboard.InsertEntry (lbEntry.m_nGlobalRank, lbEntry.m_nGlobalRank, nameRequest.name, lbEntry.m_nScore, currentLocalPilotIndex, numPositions, lbEntry.m_steamIDUser.m_SteamID);
 				}
@@ -423,6 +431,11 @@ public class LeaderboardFeed
 		if(scoresData.m_cEntryCount == 0)
 		{
 			activeRequest.leaderboard.SetPlayersRank(0, Leaderboard.Filter.global);
+		}
+
+		if (activeRequest != request)
+		{
+			yield break;
 		}
 
 		if (activeRequest != null)
