@@ -201,7 +201,7 @@ public class MF_Spline : MonoBehaviour {
 		i0_out = i0_out % controlPoints.Length;
 		i1_out = (i0_out + 1) % controlPoints.Length;
 		i2_out = (i0_out + 2) % controlPoints.Length;
-		i3_out = (i0_out + 3) % controlPoints.Length;
+		i3_out = closedLoop ? (i0_out + 2) % (controlPoints.Length - 2) + 1 : (i0_out + 3) % controlPoints.Length;
 
 	}
 	
