@@ -18,6 +18,8 @@ public class MIDIEventTrigger : MonoBehaviour {
 	[Tooltip ("Specifies whether the event is triggered as the note is first played, or at the end of the note's duration")]
 	public bool triggerWithNoteON = true;
 
+	private MIDIEntry entry;
+
 	/// <summary>
 	/// Both handlers are always subscribed; triggerWithNoteON decides which one actually invokes
 	/// the events.
@@ -47,11 +49,19 @@ public class MIDIEventTrigger : MonoBehaviour {
 		if (sequencer) {
 			// With no sequencer, or a note absent from the file, nothing is subscribed and the
 			// events never fire.
-			MIDIEntry entry = sequencer.GetEntry (note);
+			entry = sequencer.GetEntry (note);
 			if (entry != null) {
 				entry.NoteOn += OnNoteOn;
 				entry.NoteOff += OnNoteOff;
 			}
+		}
+	}
+
+	void OnDestroy () {
+		if (entry != null) {
+			entry.NoteOn -= OnNoteOn;
+			entry.NoteOff -= OnNoteOff;
+			entry = null;
 		}
 	}
 
