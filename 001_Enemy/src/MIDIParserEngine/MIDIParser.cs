@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 using System.IO;
 
@@ -88,6 +89,7 @@ namespace MIDIParserEngine
 		MIDIEvent				currentEvent = null;
 		FileStream				fileStream = null;
 		BinaryReader			binaryReader = null;
+		byte					runningStatus = 0;
 		
 		public List<MIDIEvent> eventList = null;
 		public List<MIDIUniqueNote> uniqueNotes = null;
@@ -171,8 +173,8 @@ namespace MIDIParserEngine
 		
 		/// <summary>
 		/// Replaces each event's tick count with milliseconds, starting at defaultBPMToUse until a
-		/// tempo event changes it. Ticks must be ascending across the list, so this holds for one
-		/// track in time order.
+		/// tempo event changes it. Ticks must be ascending across the list, so ProcessMIDI sorts the
+		/// events of all tracks by tick first.
 		/// </summary>
 		void ComputeEventTimes( int defaultBPMToUse)
 		{
@@ -292,6 +294,7 @@ namespace MIDIParserEngine
 					{
 						try
 						{
+							eventList = eventList.OrderBy( ev => ev.MIDITicks ).ToList();
 							ComputeEventTimes(defaultBPM);
 							DetermineNoteDurations( );
 							DetermineUniqueNotes();
@@ -342,7 +345,7 @@ namespace MIDIParserEngine
 				for(int v=0; v<NumEvents; v++)
 				{
 					MIDIEvent ev = eventList[v];
-					if(ev.bNote == true)
+					if(ev.bNote == true && ev.bOn == true)
 					{
 						if(!HasNoteAlreadyBeenFound((byte)ev.note))
 						{
@@ -575,10 +578,9 @@ namespace MIDIParserEngine
 				
 			default:
 				{
-					// Unknown meta types are skipped by their length but also end the track, since
-					// handled is false.
+					// Unknown meta types are skipped by their length.
 					currentEvent.acData = binaryReader.ReadBytes((int)type);
-					handled = false;
+					handled = true;
 				}
 				break;
 			}
@@ -588,7 +590,7 @@ namespace MIDIParserEngine
 		
 		/// <summary>
 		/// Reads the data bytes for a channel message selected by the high nibble of the status
-		/// byte. Running status is not supported: a data byte is treated as a status byte.
+		/// byte. Running status is resolved by GetNextEvent, which passes the last status byte.
 		/// </summary>
 		bool HandleEvent( byte command )
 		{
@@ -609,9 +611,9 @@ namespace MIDIParserEngine
 			case 0x09:	// 9x (note on)
 				{
 					currentEvent.bNote = true;
-					currentEvent.bOn = true;
 					currentEvent.note = Read8();
 					currentEvent.uVelocity = Read8();
+					currentEvent.bOn = currentEvent.uVelocity != 0;
 				}
 				break;
 				
@@ -688,15 +690,30 @@ namespace MIDIParserEngine
 					type = EMIDIEventType.eMIDIEvent_EndOfTrack;
 				}
 			}
+			else if( currentEvent.uCommand == 0xf0 || currentEvent.uCommand == 0xf7 )
+			{
+				type = EMIDIEventType.eMIDIEvent_SysEx;
+				binaryReader.ReadBytes( (int)ReadVarLength() );
+				HandleSysexEvent();
+			}
 			else if( (( currentEvent.uCommand >> 4 ) & 0x0f) >= 0x08 )
 			{
+				type = EMIDIEventType.eMIDIEvent_Normal;
+				runningStatus = currentEvent.uCommand;
+				HandleEvent( currentEvent.uCommand );
+			}
+			else if( runningStatus >= 0x80 )
+			{
+				// Running status: reuse the last status byte and read this byte again as data.
+				binaryReader.BaseStream.Seek( -1, SeekOrigin.Current );
+				currentEvent.uCommand = runningStatus;
 				type = EMIDIEventType.eMIDIEvent_Normal;
 				HandleEvent( currentEvent.uCommand );
 			}
 			else
 			{
-				// Anything below 0x80 reaches here and is stored as nothing, so following bytes
-				// may be misread.
+				// A data byte with no earlier status reaches here and is stored as nothing, so
+				// following bytes may be misread.
 				type = EMIDIEventType.eMIDIEvent_SysEx;
 				HandleSysexEvent();
 			}
@@ -737,6 +754,7 @@ namespace MIDIParserEngine
 			if( currentTrackHeader.uFourCC == MIDI_TRACK_4CC ) // MTrk
 			{
 				currentTrackHeader.uTrackBytes = Read32();
+				currentTrackHeader.uTrackTicks = 0;
 				b = true;
 			}
 
