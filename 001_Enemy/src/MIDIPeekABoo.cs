@@ -8,6 +8,8 @@ public class MIDIPeekABoo : MonoBehaviour {
 
 	public bool hideInitially;			// Should the object initially be hidden?
 
+	private MIDIEntry subscribedEntry;
+
 
 	/// <summary>
 	/// This runs on each enable, so a re-enabled object is hidden again until the next note on.
@@ -59,7 +61,16 @@ public class MIDIPeekABoo : MonoBehaviour {
 			if (entry != null) {
 				entry.NoteOn += OnNoteOn;
 				entry.NoteOff += OnNoteOff;
+				subscribedEntry = entry;
 			}
+		}
+	}
+
+	void OnDestroy () {
+		if (subscribedEntry != null) {
+			subscribedEntry.NoteOn -= OnNoteOn;
+			subscribedEntry.NoteOff -= OnNoteOff;
+			subscribedEntry = null;
 		}
 	}
 }
