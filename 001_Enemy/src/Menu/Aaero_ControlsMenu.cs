@@ -442,8 +442,8 @@ namespace Menu
         float rumbleTimer = 0.0f;
         
         /// <summary>
-        /// Stores the master intensity as given. Only the slider display clamps it to 0..1. Every
-        /// change also triggers a one-second test vibration so the player can feel the new level.
+        /// Stores the master intensity, which the platform clamps to 0..1. Every change also
+        /// triggers a one-second test vibration so the player can feel the new level.
         /// </summary>
         public void RumbleIntensitySet(float intensity)
         {
