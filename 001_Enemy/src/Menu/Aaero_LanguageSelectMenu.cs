@@ -113,10 +113,10 @@ namespace Menu
 		{
 			base.Update();
 
-			// Update forces the difficultySelect phase, even though OnEnable set settingsMenu.
-			if (ZenraVik.Platform.GetCurrentPhase() != ZenraVik.GamePhase.difficultySelect)
+			// Update keeps the settingsMenu phase that OnEnable set.
+			if (ZenraVik.Platform.GetCurrentPhase() != ZenraVik.GamePhase.settingsMenu)
 			{
-				ZenraVik.Platform.SetCurrentPhase(ZenraVik.GamePhase.difficultySelect);
+				ZenraVik.Platform.SetCurrentPhase(ZenraVik.GamePhase.settingsMenu);
 			}
 
 			UpdateDetails();
