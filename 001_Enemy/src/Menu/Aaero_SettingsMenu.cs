@@ -96,9 +96,9 @@ namespace Menu
 			base.Update();
 
 			// Ensure state
-			if ( Platform.GetCurrentPhase() != GamePhase.difficultySelect )
+			if ( Platform.GetCurrentPhase() != GamePhase.settingsMenu )
 			{
-				Platform.SetCurrentPhase( GamePhase.difficultySelect );
+				Platform.SetCurrentPhase( GamePhase.settingsMenu );
 			}
 
 			UpdateDetails();
