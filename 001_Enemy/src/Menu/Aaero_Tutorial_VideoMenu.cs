@@ -174,7 +174,10 @@ namespace Menu
 							HandleEndingOfVideo();
 						}
 						else if( controller.SwitchSettingPressed )
+						{
 							theMovie.Restart();
+							indexIntoSubtitles = 0;
+						}
 						else if( controller.MenuPressed )
 						{
 							theMovie.Pause();
