@@ -167,7 +167,7 @@ public class ObjectTrail : MonoBehaviour {
 			{
 				// Adding offset back turns camera-relative samples into world positions around the
 				// current camera.
-				thePath.SetControlPoint(i, points[(firstPoint+i) % trailPoints] + offset);
+				thePath.SetControlPoint(i, points[(firstPoint + (i * (activePoints-1)) / (trailPoints-1)) % trailPoints] + offset);
 			}
 
 			// Run the spline and map to the LineRenderer
