@@ -29,8 +29,8 @@ public class OnActivateDelayEventTrigger : MonoBehaviour
 	// Update is called once per frame
 	void Update ()
     {
-        // A negative delayTime still fires once, on the first frame; zero never fires.
-        if (timer > 0 || ((this.delayTime < 0) && (triggered == false)))
+        // A zero or negative delayTime still fires once, on the first frame.
+        if (timer > 0 || ((this.delayTime <= 0) && (triggered == false)))
         {
             timer -= Time.deltaTime;
             if (timer <= 0)
