@@ -385,7 +385,10 @@ public class PlayerMovement : MonoBehaviour
 	
 	public void SetArcDirtyFlag()
 	{
-		theRibbonArc.SetDirtyFlag();
+		if (theRibbonArc != null)
+		{
+			theRibbonArc.SetDirtyFlag();
+		}
 	}
 	
 	public void RibbonArcActive(bool isActive)
@@ -523,7 +526,7 @@ public class PlayerMovement : MonoBehaviour
 		{
 			// The arc's line renderer stays hidden when the ship reappears, because its visibility
 			// is driven separately by RibbonArcActive and OnOrOffRibbon.
-			Renderer arcLineRenderer = theRibbonArc.GetLineRenderer();
+			Renderer arcLineRenderer = theRibbonArc != null ? theRibbonArc.GetLineRenderer() : null;
 			foreach (Renderer aRenderer in hiddenRenderers)
 			{
 				if (aRenderer != arcLineRenderer)
@@ -1375,7 +1378,10 @@ public class PlayerMovement : MonoBehaviour
 		if (IsDestroyed)
 		{
 			OnOrOffRibbon(false, 0.0f, true);
-			theRibbonArc.MakeVisible(false);
+			if (theRibbonArc != null)
+			{
+				theRibbonArc.MakeVisible(false);
+			}
 			if (playerOneController != null)
 			{
 				playerOneController.Vibrate(0.0f, 0.0f, 0.0f, 0.0f);
