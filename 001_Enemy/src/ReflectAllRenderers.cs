@@ -13,6 +13,7 @@ public class ReflectAllRenderers : MonoBehaviour
     // Destroy is deferred to the end of the frame, so the rest of Start still runs; this makes it
     // a one-shot setup.
     Destroy(this);
+    enabled = false;
     
     //for each child
     theRenderers = GetComponentsInChildren<Renderer>();
