@@ -13,8 +13,9 @@ public class ReflectCopy : MonoBehaviour
     theRenderer = GetComponent<Renderer>();
     if(theRenderer != null)
     {
-      // The copy lacks this component because it is cloned before the destroy takes effect.
+      // The copy's own instance of this component is removed at once so it does not copy again.
       GameObject tempGO = (GameObject)Instantiate(theRenderer.gameObject);
+      DestroyImmediate(tempGO.GetComponent<ReflectCopy>());
       tempGO.transform.parent = transform.parent;
       Vector3 v = theRenderer.gameObject.transform.position;
       // Mirrors about the plane y = -6, e.g. y = 0 goes to -12.
