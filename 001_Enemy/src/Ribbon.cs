@@ -74,7 +74,7 @@ public class Ribbon : MonoBehaviour
 			var playerManager = transform.root.GetComponentInChildren<PlayerManager> ();
 			if (playerManager.maxPlayer == PlayerNumber.playerOne) {
 				// Player two's ribbon counts as initialised in a one-player game but builds no
-				// line, spheres or spline, so the glow update still runs on it.
+				// line, spheres or spline, so the glow update is skipped for it.
 				initialised = true;
 				return initialised;
 			}
@@ -437,6 +437,8 @@ public class Ribbon : MonoBehaviour
 			return;
 		}
 
-		UpdateRibbonGlow ();
+		if (theLineRenderer != null) {
+			UpdateRibbonGlow ();
+		}
 	}
 }
