@@ -11,10 +11,10 @@ public class RibbonSettings
 	// Settings related to laning on the ribbon
 	public bool forceWideTunnel = false;
 	[Header("Timings")]
-	public RibbonSettingsTimings chilloutTimings;
-	public RibbonSettingsTimings normalTimings;
-	public RibbonSettingsTimings advancedTimings;
-	public RibbonSettingsTimings masterTimings;
+	public RibbonSettingsTimings chilloutTimings = new RibbonSettingsTimings();
+	public RibbonSettingsTimings normalTimings = new RibbonSettingsTimings();
+	public RibbonSettingsTimings advancedTimings = new RibbonSettingsTimings();
+	public RibbonSettingsTimings masterTimings = new RibbonSettingsTimings();
 
 	[System.Serializable]
 	public class RibbonSettingsTimings
