@@ -27,7 +27,7 @@ public class SceneHexCulling : MonoBehaviour
     {
       string centrePos = name.Remove(0, "Mesh centre at ((".Length);
       // IndexOf returns -1 if the closing marker is missing, and Remove then throws.
-      centrePos = centrePos.Remove(centrePos.IndexOf("))") , "))".Length);
+      centrePos = centrePos.Remove(centrePos.IndexOf("))"));
       string[] centrePositions = centrePos.Split(new char[]{','});
       if(centrePositions.Length > 2)
       {
