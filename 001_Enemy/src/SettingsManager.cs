@@ -36,9 +36,8 @@ public class SettingsManager : MonoBehaviour
         string fileName = System.IO.Path.Combine(Application.dataPath, globalSettings);
         Debug.Log("Retrieving settings from: " + fileName);
 
-        // A missing file makes File.Open throw FileNotFoundException rather than reach the error
-        // log.
-        FileStream stream = System.IO.File.Open(fileName, System.IO.FileMode.Open, FileAccess.Read, FileShare.Read);
+        // A missing file leaves stream null, so the error log below is reached.
+        FileStream stream = System.IO.File.Exists(fileName) ? System.IO.File.Open(fileName, System.IO.FileMode.Open, FileAccess.Read, FileShare.Read) : null;
 
         if (stream != null)
         {
