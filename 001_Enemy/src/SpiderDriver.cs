@@ -254,20 +254,26 @@ public class SpiderDriver : MonoBehaviour {
 
     void SetupPathPositions()
     {
-        // Positions are read only once all three paths report they are initialised. Because of
-        // this nesting, a spider with no intro or outro path never finishes initialising.
-        if ((pathForIntro != null) && (pathForIntro.IsInitialised))
+        // Positions are read only once every path that exists reports it is initialised. The
+        // intro and outro paths are optional.
+        if ((pathForIntro == null) || (pathForIntro.IsInitialised))
         {
-            endOfIntroPath = pathForIntro.GetPositionEx( 1.0f );
+            if (pathForIntro != null)
+            {
+                endOfIntroPath = pathForIntro.GetPositionEx( 1.0f );
+            }
 
             if ((pathToFollow != null) && (pathToFollow.IsInitialised))
             {
                 startOfMainPath = pathToFollow.GetPositionEx( 0.0f );
                 endOfMainPath = pathToFollow.GetPositionEx( 1.0f );
 
-                if ((pathForOutro != null) && (pathForOutro.IsInitialised))
+                if ((pathForOutro == null) || (pathForOutro.IsInitialised))
                 {
-                    startOfOutroPath = pathForOutro.GetPositionEx( 0.0f );
+                    if (pathForOutro != null)
+                    {
+                        startOfOutroPath = pathForOutro.GetPositionEx( 0.0f );
+                    }
                     pathPositionsSetup = true;
                 }
             }
