@@ -82,8 +82,10 @@ public class TimedPeekaBoo : MonoBehaviour
     }
     else
     {
-      // Re-arms when music time moves back before the trigger, but the hidden state is not
+      // Re-arms when music time moves back before the trigger, and the initial state is
       // restored here.
+      if(triggeredFlag == true)
+        SetVisibilityOfObjects(!hideInitially);
       triggeredFlag = false;
     }
   }
