@@ -199,7 +199,7 @@ public class TrackingCamera : MonoBehaviour
 					//Therefore, move from the default position, to the event position
 					if (nextEvent.eventType == CameraEventType.lookAt)
 					{
-						currentLookAt = nextEvent.lookAtPosition.position;
+						nextLookAt = nextEvent.lookAtPosition.position;
 					}
 					
 					finalLookAt = Vector3.Lerp(currentLookAt, nextLookAt, progress);
