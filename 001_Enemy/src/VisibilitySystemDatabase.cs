@@ -87,6 +87,7 @@ public class VisibilitySystemDatabase
 			Debug.Log("Clearing visibility database...");
 			for (int i = 0; i < visibilityDatabase.Count; ++i)
 			{
+				if (visibilityDatabase[i] == null) continue;
 				visibilityDatabase[i].newlyHidden = null;
 				visibilityDatabase[i].newlyVisible = null;
 				visibilityDatabase[i] = null;
