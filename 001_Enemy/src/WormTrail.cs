@@ -87,7 +87,7 @@ public class WormTrail : MonoBehaviour
 			}
 		}
 
-		if (frontOfTrailPrefab)
+		if (frontOfTrailPrefab && frontOfTrail == null)
 		{
 			frontOfTrail = (GameObject)Instantiate (frontOfTrailPrefab);
 			frontOfTrail.transform.parent = transform;
