@@ -392,10 +392,14 @@ namespace ZenraVik
                     if (!hasLoadedDLC)
                     {
                         UnityEngine.Debug.Log(string.Format("Potential new DLC file: {0}", dlcFile));
-                        // The result may be null when ownership fails. The null is still stored,
-                        // so the file counts as loaded and is not checked again on the next scan.
-                        thePacks.Add(DLCLoader.LoadDLC_Async(dlcFile));
-                        retResult = true;
+                        // The result may be null when ownership fails. The null is not stored, so
+                        // the file is checked again on the next scan.
+                        DLCPack newPack = DLCLoader.LoadDLC_Async(dlcFile);
+                        if (newPack != null)
+                        {
+                            thePacks.Add(newPack);
+                            retResult = true;
+                        }
                     }
                 }
             }
