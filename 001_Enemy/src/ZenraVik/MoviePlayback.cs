@@ -11,6 +11,7 @@ namespace ZenraVik
 		bool hasBeenStarted;
 		bool initialised;
 		int audioSamples;
+		bool isPaused;
 		MovieTexture movieTexture;
 		AudioSource movieAudio;
 
@@ -133,9 +134,9 @@ namespace ZenraVik
 		{
 			if (movieTexture)
 			{
-				// A non-zero sample count means the clip was paused, so the audio resumes there;
+				// A paused clip resumes where it was paused, with the audio at the saved sample count;
 				// otherwise both are rewound to play from the start.
-				if (audioSamples > 0)
+				if (audioSamples > 0 || isPaused)
 				{
 					// resume the audio from where it was paused
 					if (movieAudio)
@@ -149,6 +150,7 @@ namespace ZenraVik
 				}
 
 				audioSamples = 0;
+				isPaused = false;
 				movieTexture.Play();
 				if (movieAudio)
 					movieAudio.Play();
@@ -162,6 +164,7 @@ namespace ZenraVik
 			if (movieTexture)
 			{
 				movieTexture.Pause();
+				isPaused = true;
 				if (movieAudio)
 				{
 					audioSamples = movieAudio.timeSamples;
@@ -187,6 +190,7 @@ namespace ZenraVik
 					movieAudio.time = 0f;
 					audioSamples = 0;
 				}
+				isPaused = false;
 			}
 		}
 
@@ -194,7 +198,7 @@ namespace ZenraVik
 		{
 			// Reports finished only after Play has started the movie since the last enable, so an
 			// unplayed movie never counts as done.
-			return movieTexture && !movieTexture.isPlaying && hasBeenStarted;
+			return movieTexture && !movieTexture.isPlaying && hasBeenStarted && !isPaused;
 		}
 
 		float Platform_GetPlaybackTime()
