@@ -614,9 +614,9 @@ namespace ZenraVik
 		}
 		static public bool AudioFading()
 		{
-			// The timer is only advanced while this is true, so a remaining time at or below 0.01
-			// s is never consumed. The last step of a fade is skipped.
-			return(audioFadeTimer>0.01f);
+			// The timer is only advanced while this is true, so the fade runs until the remaining
+			// time reaches zero and the last step applies the full target level.
+			return(audioFadeTimer>0);
 		}
 		
 		#endregion
