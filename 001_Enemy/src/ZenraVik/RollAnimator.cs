@@ -143,7 +143,8 @@ namespace ZenraVik
         float AntiClockwise(float angle1, float angle2)
         {
             float result;
-            result = 360 - angle1 - angle2;
+            result = angle2 - angle1;
+            result = result >= 0 ? result - 360 : result + 360;
 
             return result;
         }
