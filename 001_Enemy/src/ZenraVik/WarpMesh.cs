@@ -39,9 +39,9 @@ namespace ZenraVik
 						Vector3[] vertices = currentMesh.vertices;
 						for(int i = 0; i < vertices.Length;++i)
 						{
-							// Multiplying a Matrix4x4 by a Vector3 treats it as a point with w =
-							// 1, so translation is included.
-							vertices[i] = in_original.transform.localToWorldMatrix*vertices[i];
+							// MultiplyPoint3x4 treats the Vector3 as a point with w = 1, so translation
+							// is included.
+							vertices[i] = in_original.transform.localToWorldMatrix.MultiplyPoint3x4(vertices[i]);
 						}
 						zBounds = GetMeshBounds(ref vertices);
 					}
@@ -325,7 +325,7 @@ namespace ZenraVik
 				{
 					//rebasing the verts into objects own transform, 
 					//rebase the vertex into the objects own transform space
-					warpedVertices[i] = original.transform.localToWorldMatrix * warpedVertices[i];
+					warpedVertices[i] = original.transform.localToWorldMatrix.MultiplyPoint3x4(warpedVertices[i]);
 
 					//actually, only need to rotate the normal, but we can do it in full localToWorldSpace, might be safer
 					warpedNormals[i] = original.transform.rotation * warpedNormals[i];
