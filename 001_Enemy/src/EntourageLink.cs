@@ -189,8 +189,8 @@ public class EntourageLink : MonoBehaviour
 			theLine.receiveShadows = false;
 
 			if (externalPoints) {
-				arrayOfVertices[0] = source.position;
-				arrayOfVertices[NUM_VERTS-1] = destination.position;
+				arrayOfVertices[0] = source.position - transform.position;
+				arrayOfVertices[NUM_VERTS-1] = destination.position - transform.position;
 
 				BuildArc( );
 			} else {
@@ -235,8 +235,8 @@ public class EntourageLink : MonoBehaviour
 		{
 			if (externalPoints)
 			{
-				arrayOfVertices[0] = source.position;
-				arrayOfVertices[NUM_VERTS-1] = destination.position;
+				arrayOfVertices[0] = source.position - transform.position;
+				arrayOfVertices[NUM_VERTS-1] = destination.position - transform.position;
 			}
 
 			// Random.Range(0, 10) > 7 is true for 8 or 9, so roughly one frame in five the arc is
