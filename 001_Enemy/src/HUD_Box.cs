@@ -53,7 +53,7 @@ public class HUD_Box : MonoBehaviour
 								  6,  5,  4,  7,  6,  4,
 								  2,  1,  0,  3,  2,  0,
 								 18, 17, 16, 19, 18, 16	};
-		int[] invertedIndices = {	 23, 21, 20, 23, 22, 20,
+		int[] invertedIndices = {	 22, 21, 20, 23, 22, 20,
 									      8,  9, 11,  9, 10, 11,
 									     14, 12, 13, 15, 12, 14,
 									      4,  5,  6,  4,  6,  7,
