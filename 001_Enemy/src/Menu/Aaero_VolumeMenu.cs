@@ -136,8 +136,8 @@ namespace Menu
 		{
 			base.Update();
 			
-			if( ZenraVik.Platform.GetCurrentPhase() != ZenraVik.GamePhase.difficultySelect )
-				ZenraVik.Platform.SetCurrentPhase(ZenraVik.GamePhase.difficultySelect);
+			if( ZenraVik.Platform.GetCurrentPhase() != ZenraVik.GamePhase.settingsMenu )
+				ZenraVik.Platform.SetCurrentPhase(ZenraVik.GamePhase.settingsMenu);
 			
 			// The D-pad or stick only changes the volume while the volume button is selected.
 			if( eventSystem != null && eventSystem.currentSelectedGameObject == volumeButton )
