@@ -27,6 +27,8 @@ public class MIDIRumblage : MonoBehaviour
 
 	GameTrack gameTrack;
 
+	MIDIEntry subscribedEntry;
+
 
 
 	void OnVelocityChange()
@@ -78,6 +80,7 @@ public class MIDIRumblage : MonoBehaviour
 			MIDIEntry entry = sequencer.GetEntry (note);
 			if (entry != null) {
 				entry.VelocityChange += OnVelocityChange;
+				subscribedEntry = entry;
 				// Starting at 1 matches the entry's reset velocity, which corresponds to no
 				// rumble.
 				currentVelocity = 1;
@@ -88,6 +91,13 @@ public class MIDIRumblage : MonoBehaviour
 		}
 	}
 	
+	void OnDestroy () {
+		if (subscribedEntry != null) {
+			subscribedEntry.VelocityChange -= OnVelocityChange;
+			subscribedEntry = null;
+		}
+	}
+
 	// Update is called once per frame
 	void Update () {
 	
