@@ -109,4 +109,40 @@ public class FxTests : EngineTest
 			}
 		}
 	}
+
+	// Either reflect script copies its object's renderer once; the copy must not reflect again.
+	[Fact]
+	public void AReflectionIsCopiedOnce()
+	{
+		var rock = new GameObject("Rock");
+		rock.AddComponent<MeshRenderer>();
+		rock.AddComponent<ReflectCopy>();
+		var stone = new GameObject("Stone");
+		stone.AddComponent<MeshRenderer>();
+		stone.AddComponent<ReflectAllRenderers>();
+		EngineHost.RunFrames(3);
+		Assert.Equal(4, Object.FindObjectsOfType<MeshRenderer>().Length);
+	}
+
+	[Fact]
+	public void AYoungObjectTrailRunsOnlyThroughThePositionsItHasSeen()
+	{
+		var holder = new GameObject("Settings");
+		holder.SetActive(false);
+		var settings = holder.AddComponent<Settings>();
+		settings.menuSettings = new MenuSettings();
+		settings.playerOne = new ZenraVik.PlayerSettings();
+		holder.SetActive(true);
+
+		var missile = new GameObject("Missile");
+		missile.AddComponent<ObjectTrail>();
+		for (int z = 10; z < 15; z++)
+		{
+			missile.transform.position = new Vector3(0, 0, z);
+			EngineHost.RunFrame();
+		}
+		var line = missile.GetComponentInChildren<LineRenderer>();
+		Assert.Equal(10f, line.GetPosition(0).z, 3);
+		Assert.Equal(14f, line.GetPosition(9).z, 3);
+	}
 }
