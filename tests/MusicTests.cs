@@ -258,4 +258,33 @@ public class MusicTests : DataFolderTest
 		EngineHost.RunSeconds(0.5f);
 		Assert.Equal(1, fired);
 	}
+
+	// An editor-duplicated hex mesh keeps the centre in its name before the duplicate's number.
+	[Fact]
+	public void ADuplicatedHexMeshIsCulledAroundTheCentreInItsName()
+	{
+		new GameObject("Main_Camera").AddComponent<Camera>().tag = "MainCamera";
+		var hex = new GameObject("Mesh centre at ((0,0,5000)) (1)");
+		var renderer = hex.AddComponent<MeshRenderer>();
+		var culling = hex.AddComponent<SceneHexCulling>();
+		culling.overrideGlobal = true;
+		EngineHost.RunFrame();
+		Assert.False(renderer.enabled);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void ATimedPeekABooHidesAtItsBarAndShowsAgainAfterTheSongRewinds()
+	{
+		var track = MusicRig.Track();
+		var shape = new GameObject("shape");
+		var renderer = shape.AddComponent<MeshRenderer>();
+		shape.AddComponent<TimedPeekaBoo>().triggerTime = new BarTime(2, 1);
+
+		EngineHost.RunSeconds(2.1f);
+		Assert.False(renderer.enabled);
+		track.theMainTrack.time = 0f;
+		EngineHost.RunSeconds(0.5f);
+		Assert.True(renderer.enabled);
+	}
 }
