@@ -150,4 +150,24 @@ public class PlayBossTests : EngineTest
 		Assert.Equal(z - 5, tail.localPosition.z, 1);
 		Assert.Empty(EngineHost.Errors);
 	}
+
+	[Fact]
+	public void ASpiderWithNeitherIntroNorOutroPathWalksItsMainPath()
+	{
+		Play.Start();
+		var spider = Play.Add<SpiderDriver>("Spider");
+		spider.pathStartTime = new BarTime(2, 1, 0);
+		spider.pathEndTime = new BarTime(3, 1, 0);
+		var path = Play.Prefab<Enemy.Spline>("Path");
+		var curvy = path.gameObject.AddComponent<CurvySpline>();
+		for (int z = 0; z <= 30; z += 10)
+		{
+			curvy.Add(new Vector3(0, 0, z));
+		}
+		spider.pathToFollowPrefab = path;
+		var body = Play.Add<Animator>("Body", spider.transform);
+		EngineHost.RunSeconds(3);
+		Assert.InRange(body.transform.localPosition.z, 13f, 17f);
+		Assert.Empty(EngineHost.Errors);
+	}
 }
