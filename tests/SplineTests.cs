@@ -160,4 +160,15 @@ public class SplineTests : EngineTest
 		Near(new Vector3(0, 2, 0), channel.CurrentTranslation);
 		Assert.InRange(Quaternion.Angle(Quaternion.identity, channel.CurrentRotation), 89.9f, 90.1f);
 	}
+
+	[Fact]
+	public void AClosedEnemySplineClosesItsLoopLikeItsCurvy()
+	{
+		var host = new GameObject("loop");
+		var curvy = Curvy(host, new Vector3(0, 0, 0), new Vector3(0, 0, 10), new Vector3(10, 0, 10), new Vector3(10, 0, 0));
+		curvy.IsClosed = true;
+		var path = host.AddComponent<Enemy.Spline>();
+		EngineHost.RunFrame();
+		Near(curvy.Interpolate(0.875f), path.GetPositionEx(0.875f));
+	}
 }
