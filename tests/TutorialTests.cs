@@ -152,4 +152,35 @@ public class TutorialTests : FrontEndTest
 		Assert.False(trigger.triggerState);
 		Assert.Empty(EngineHost.Errors);
 	}
+
+	// Switch setting (X) restarts the intro, and its subtitle shows again from 1 s.
+	[Fact]
+	public void RestartingTheIntroShowsItsSubtitleAgain()
+	{
+		Start();
+		Keys(KeyCode.Return);
+		Stage.Events();
+		var video = Intro();
+		EngineHost.RunSeconds(2.5f);
+		Assert.Equal("", video.theSubtitleText.text);
+		Keys(KeyCode.X);
+		EngineHost.RunSeconds(1f);
+		Assert.Equal("Good", video.theSubtitleText.text);
+	}
+
+	// A movie without sound resumes where it was paused: the 4 s intro, paused at 3 s, has ended 1.5 s after the resume.
+	[Fact]
+	public void AnIntroWithoutSoundResumesWhereItWasPaused()
+	{
+		Start();
+		Keys(KeyCode.Return);
+		Stage.Events();
+		var video = Intro();
+		Object.DestroyImmediate(video.GetComponentInChildren<AudioSource>());
+		EngineHost.RunSeconds(3f);
+		Assert.IsType<Aaero_Tutorial_PauseMenu>(Keys(KeyCode.P));
+		Assert.Same(video, Keys(KeyCode.Return));
+		EngineHost.RunSeconds(1f);
+		Assert.IsType<Aaero_Tutorial_StartMenu>(Boot.OpenMenu());
+	}
 }
