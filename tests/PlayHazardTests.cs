@@ -70,4 +70,23 @@ public class PlayHazardTests : EngineTest
 		Assert.False(track.IsGameOver());
 		Assert.Empty(EngineHost.Errors);
 	}
+
+	[Fact]
+	public void AChargedLaserThatHasFiredNoLongerSoundsTheAlert()
+	{
+		Play.Start();
+		var alert = Settings.Get().hazardSettings.hazardAlertSound = Play.Sound("Alert", 1);
+		Settings.Get().enemySettings.firingLaserMaterial = new Material((Shader)null);
+		var drone = PlayWaveTests.Drone();
+		var charge = Play.Add<ChargeAndFireAction>("Attack", drone.transform);
+		charge.gameObject.AddComponent<OnHoldingAction>().actionToTrigger = charge;
+		PlayWaveTests.Wave<Conga>("Wave", Play.Add<WaveManager>("Manager", new GameObject("Level").transform).transform, 2, drone);
+		EngineHost.RunSeconds(4.3f);
+		Assert.True(alert.isPlaying);
+		Assert.False(Play.ship.IsDestroyed);
+		EngineHost.RunSeconds(0.4f);
+		Assert.True(Play.ship.IsDestroyed);
+		Assert.False(alert.isPlaying);
+		Assert.Empty(EngineHost.Errors);
+	}
 }
