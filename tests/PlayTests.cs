@@ -152,6 +152,19 @@ public class PlayTests : EngineTest
 		Assert.InRange((Camera.main.transform.position - root.position).magnitude, 0.5f, 1.5f);
 		Assert.Empty(EngineHost.Errors);
 	}
+
+	[Fact]
+	public void TheCameraTurnsTowardItsFirstLookAtEventAsTheEventNears()
+	{
+		Play.Start();
+		var target = new GameObject("Sight").transform;
+		target.position = Play.track.myRoute.GetPosition_INGAME(4000) + new Vector3(30, 0, 0);
+		var camera = Play.Add<TrackingCamera>("EventCamera");
+		camera.cameraEvents = new[] { new CameraEvent { eventType = CameraEventType.lookAt, finalPositionTime = new MIDITools.BarTime(3, 1, 0), durationIfPath = new MIDITools.BarTime(), lookAtPosition = target } };
+		EngineHost.RunSeconds(3.8f);
+		Assert.InRange(Vector3.Angle(camera.transform.forward, target.position - camera.transform.position), 0f, 10f);
+		Assert.Empty(EngineHost.Errors);
+	}
 }
 
 public class PlayRibbonTests : EngineTest
