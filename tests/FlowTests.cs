@@ -135,4 +135,38 @@ public class FlowTests : FrontEndTest
 		Assert.IsType<Aaero_MainMenu>(Keys(KeyCode.Return));
 		Assert.Empty(EngineHost.Errors);
 	}
+
+	[Fact]
+	public void PauseFreezesATrackThatHasNoRibbonSong()
+	{
+		var track = Play.Start();
+		var pause = Menu<Aaero_PauseMenu>(Events(), "Resume", "Quit");
+		Settings.Get().menuSettings.pauseMenu = pause;
+		EngineHost.RunSeconds(2);
+		Assert.Same(pause, Keys(KeyCode.Escape));
+		int paused = track.musicTime;
+		EngineHost.RunSeconds(1);
+		Assert.Equal(paused, track.musicTime);
+		Assert.Equal(GamePhase.pauseMenu, Platform.GetCurrentPhase());
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// At the frame rate the game sets (100 a second), resuming fades the sound back up to the chosen level.
+	[Fact]
+	public void ResumeFadesTheSoundBackToTheChosenVolume()
+	{
+		Pause();
+		Assert.Equal(0f, AudioListener.volume);
+		EngineHost.frameStep = 1f / Application.targetFrameRate;
+		try
+		{
+			Keys(KeyCode.Return);
+			EngineHost.RunSeconds(1);
+		}
+		finally
+		{
+			EngineHost.frameStep = 1f / 60f;
+		}
+		Assert.Equal(Platform.GetDesiredVolume(), AudioListener.volume);
+	}
 }
