@@ -130,4 +130,13 @@ public class DataTests : DataFolderTest
 		index = 4;
 		Assert.Null(secrets.DeserialiseFromByteArray(bytes, ref index, count + 1));
 	}
+
+	[Fact]
+	public void LoadingBeforeAnySettingsAreStoredKeepsTheSettings()
+	{
+		var settings = NewSettings();
+		settings.visibilityRange = 321f;
+		new GameObject("manager").AddComponent<SettingsManager>().LoadSettings(settings);
+		Assert.Equal(321f, settings.visibilityRange);
+	}
 }
