@@ -252,4 +252,25 @@ public class OnlineTests : PlatformTest
 		Assert.Equal("via access", log.GetItem(31).entryText);
 		Assert.Equal(Color.red, log.GetItem(31).colour);
 	}
+
+	// The track select scans again each time it opens, so an add-on bought while the game runs loads then.
+	[Fact]
+	public void AnAddOnBoughtWhileTheGameRunsLoadsAtTheNextScan()
+	{
+		var appID = new AppId_t(990016);
+		WriteDLC(Path.Combine(folder, "Extra.DLC"), appID.m_AppId);
+		try
+		{
+			global::Boot.Start(AppDomain.CurrentDomain.BaseDirectory);
+			Assert.False(Platform.ScanForTrackDLC());
+			EngineHost.SetAssetBundleReader(bytes => new AssetBundle());
+			SteamApps.StandIn_SetDlcInstalled(appID, true);
+			Assert.True(Platform.ScanForTrackDLC());
+		}
+		finally
+		{
+			SteamApps.StandIn_SetDlcInstalled(appID, false);
+		}
+		Assert.Equal(1, Platform.Get().trackDatabase.GetTotalDLCTracks());
+	}
 }
