@@ -59,7 +59,7 @@ public class PlayHazardTests : EngineTest
 		var launch = Play.Add<InfrontLaunchAction>("Attack", drone.transform);
 		launch.theGlobPrefabArray = new[] { glob };
 		launch.gatherPoint = Play.ship.transform.parent;
-		launch.launchDuration = launch.buildUpDuration = EBarFraction.eighth_RENRIVO;
+		launch.launchDuration = launch.buildUpDuration = EBarFraction.eighth;
 		launch.attackDuration = EBarFraction.quarter;
 		launch.gameObject.AddComponent<OnHoldingAction>().actionToTrigger = launch;
 		PlayWaveTests.Wave<Conga>("Wave", Play.Add<WaveManager>("Manager", new GameObject("Level").transform).transform, 2, drone);

@@ -66,9 +66,9 @@ public class GameTrack : MonoBehaviour {
     private int iNextWholeUS = -1;
     private int iNextHalfUS = -1;
     private int iNextQtrUS = -1;
-    private int iNext8thUS_RENRIVO = -1;
+    private int iNext8thUS = -1;
     private int iNext12thUS = -1;
-    private int iNext16thUS_RENRIVO = -1;
+    private int iNext16thUS = -1;
     private int iNext24thUS = -1;
     private int iNext32ndUS = -1;
 
@@ -291,9 +291,9 @@ public class GameTrack : MonoBehaviour {
     public static event OnFractionEvent WholeEvents;
     public static event OnFractionEvent HalfEvents;
     public static event OnFractionEvent QuarterEvents;
-    public static event OnFractionEvent EighthEvents_RENRIVO;
+    public static event OnFractionEvent EighthEvents;
     public static event OnFractionEvent TwelfthEvents;
-    public static event OnFractionEvent SixteenthEvents_RENRIVO;
+    public static event OnFractionEvent SixteenthEvents;
     public static event OnFractionEvent TwentyfourthEvents;
     public static event OnFractionEvent ThirtysecondEvents;
 
@@ -319,14 +319,14 @@ public class GameTrack : MonoBehaviour {
             case MIDITools.EBarFraction.quarter:
                 QuarterEvents += eventHandler;
                 break;
-            case MIDITools.EBarFraction.eighth_RENRIVO:
-                EighthEvents_RENRIVO += eventHandler;
+            case MIDITools.EBarFraction.eighth:
+                EighthEvents += eventHandler;
                 break;
             case MIDITools.EBarFraction.twelfth:
                 TwelfthEvents += eventHandler;
                 break;
             case MIDITools.EBarFraction.sixteenth:
-                SixteenthEvents_RENRIVO += eventHandler;
+                SixteenthEvents += eventHandler;
                 break;
             case MIDITools.EBarFraction.twentyfourth:
                 TwentyfourthEvents += eventHandler;
@@ -350,14 +350,14 @@ public class GameTrack : MonoBehaviour {
             case MIDITools.EBarFraction.quarter:
                 QuarterEvents -= eventHandler;
                 break;
-            case MIDITools.EBarFraction.eighth_RENRIVO:
-                EighthEvents_RENRIVO -= eventHandler;
+            case MIDITools.EBarFraction.eighth:
+                EighthEvents -= eventHandler;
                 break;
             case MIDITools.EBarFraction.twelfth:
                 TwelfthEvents -= eventHandler;
                 break;
             case MIDITools.EBarFraction.sixteenth:
-                SixteenthEvents_RENRIVO -= eventHandler;
+                SixteenthEvents -= eventHandler;
                 break;
             case MIDITools.EBarFraction.twentyfourth:
                 TwentyfourthEvents -= eventHandler;
@@ -379,9 +379,9 @@ public class GameTrack : MonoBehaviour {
         WholeEvents = null;
         HalfEvents = null;
         QuarterEvents = null;
-        EighthEvents_RENRIVO = null;
+        EighthEvents = null;
         TwelfthEvents = null;
-        SixteenthEvents_RENRIVO = null;
+        SixteenthEvents = null;
         TwentyfourthEvents = null;
         ThirtysecondEvents = null;
 
@@ -569,7 +569,7 @@ public class GameTrack : MonoBehaviour {
         InstallEventHandler(MIDITools.EBarFraction.whole, SetBlip_1_1);
         InstallEventHandler(MIDITools.EBarFraction.half, SetBlip_1_2);
         InstallEventHandler(MIDITools.EBarFraction.quarter, SetBlip_1_4);
-        InstallEventHandler(MIDITools.EBarFraction.eighth_RENRIVO, SetBlip_1_8);
+        InstallEventHandler(MIDITools.EBarFraction.eighth, SetBlip_1_8);
         InstallEventHandler(MIDITools.EBarFraction.sixteenth, SetBlip_1_16);
         InstallEventHandler(MIDITools.EBarFraction.thirtysecond, SetBlip_1_32);
 
@@ -907,9 +907,9 @@ public class GameTrack : MonoBehaviour {
         iNextWholeUS = 0;
         iNextHalfUS = 0;
         iNextQtrUS = 0;
-        iNext8thUS_RENRIVO = 0;
+        iNext8thUS = 0;
         iNext12thUS = 0;
-        iNext16thUS_RENRIVO = 0;
+        iNext16thUS = 0;
         iNext24thUS = 0;
         iNext32ndUS = 0;
         currentPlayfield = 0;
@@ -965,9 +965,9 @@ public class GameTrack : MonoBehaviour {
         return targetTimeMS - musicTime;
     }
 
-    public int TimeToNextEighthMS_RENRIVO()
+    public int TimeToNextEighthMS()
     {
-        int targetTimeMS = (iNext8thUS_RENRIVO + 500) / 1000;
+        int targetTimeMS = (iNext8thUS + 500) / 1000;
         return targetTimeMS - musicTime;
     }
 
@@ -977,9 +977,9 @@ public class GameTrack : MonoBehaviour {
         return targetTimeMS - musicTime;
     }
 
-    public int TimeToNextSixteenthMS_RENRIVO()
+    public int TimeToNextSixteenthMS()
     {
-        int targetTimeMS = (iNext16thUS_RENRIVO + 500) / 1000;
+        int targetTimeMS = (iNext16thUS + 500) / 1000;
         return targetTimeMS - musicTime;
     }
 
@@ -1009,14 +1009,14 @@ public class GameTrack : MonoBehaviour {
             case MIDITools.EBarFraction.quarter:
                 result = TimeToNextQuarterMS();
                 break;
-            case MIDITools.EBarFraction.eighth_RENRIVO:
-                result = TimeToNextEighthMS_RENRIVO();
+            case MIDITools.EBarFraction.eighth:
+                result = TimeToNextEighthMS();
                 break;
             case MIDITools.EBarFraction.twelfth:
                 result = TimeToNextTwelfthMS();
                 break;
             case MIDITools.EBarFraction.sixteenth:
-                result = TimeToNextSixteenthMS_RENRIVO();
+                result = TimeToNextSixteenthMS();
                 break;
             case MIDITools.EBarFraction.twentyfourth:
                 result = TimeToNextTwentyfourthMS();
@@ -1045,9 +1045,9 @@ public class GameTrack : MonoBehaviour {
             int durationUS = tempoMap.GetBarDurationAtTimeUS((iNextWholeUS + 500) / 1000);
             iNextHalfUS = iNextWholeUS + ((durationUS) / 2);
             iNextQtrUS = iNextWholeUS + ((durationUS) / 4);
-            iNext8thUS_RENRIVO = iNextWholeUS + ((durationUS) / 8);
+            iNext8thUS = iNextWholeUS + ((durationUS) / 8);
             iNext12thUS = iNextWholeUS + ((durationUS) / 12);
-            iNext16thUS_RENRIVO = iNextWholeUS + ((durationUS) / 16);
+            iNext16thUS = iNextWholeUS + ((durationUS) / 16);
             iNext24thUS = iNextWholeUS + ((durationUS) / 24);
             iNext32ndUS = iNextWholeUS + ((durationUS) / 32);
             // Loops rather than adds once, so after a long frame or a jump forward the boundary
@@ -1063,9 +1063,9 @@ public class GameTrack : MonoBehaviour {
         {
             int durationUS = tempoMap.GetBarDurationAtTimeUS((iNextHalfUS + 500) / 1000);
             iNextQtrUS = iNextHalfUS + ((durationUS) / 4);
-            iNext8thUS_RENRIVO = iNextHalfUS + ((durationUS) / 8);
+            iNext8thUS = iNextHalfUS + ((durationUS) / 8);
             iNext12thUS = iNextHalfUS + ((durationUS) / 12);
-            iNext16thUS_RENRIVO = iNextHalfUS + ((durationUS) / 16);
+            iNext16thUS = iNextHalfUS + ((durationUS) / 16);
             iNext24thUS = iNextHalfUS + ((durationUS) / 24);
             iNext32ndUS = iNextHalfUS + ((durationUS) / 32);
             iNextHalfUS += durationUS / 2;
@@ -1078,25 +1078,25 @@ public class GameTrack : MonoBehaviour {
         while (iNextQtrUS < musicTimeUs)
         {
             int durationUS = tempoMap.GetBarDurationAtTimeUS((iNextQtrUS + 500) / 1000);
-            iNext8thUS_RENRIVO = iNextQtrUS + ((durationUS) / 8);
+            iNext8thUS = iNextQtrUS + ((durationUS) / 8);
             iNext12thUS = iNextQtrUS + ((durationUS) / 12);
-            iNext16thUS_RENRIVO = iNextQtrUS + ((durationUS) / 16);
+            iNext16thUS = iNextQtrUS + ((durationUS) / 16);
             iNext24thUS = iNextQtrUS + ((durationUS) / 24);
             iNext32ndUS = iNextQtrUS + ((durationUS) / 32);
             iNextQtrUS += durationUS / 4;
         }
     }
 
-    private void ComputeNextEighthTime_RENRIVO()
+    private void ComputeNextEighthTime()
     {
         int musicTimeUs = musicTime * 1000;
-        while (iNext8thUS_RENRIVO < musicTimeUs)
+        while (iNext8thUS < musicTimeUs)
         {
-            int durationUS = tempoMap.GetBarDurationAtTimeUS((iNext8thUS_RENRIVO + 500) / 1000);
-            iNext16thUS_RENRIVO = iNext8thUS_RENRIVO + ((durationUS) / 16);
-            iNext24thUS = iNext8thUS_RENRIVO + ((durationUS) / 24);
-            iNext32ndUS = iNext8thUS_RENRIVO + ((durationUS) / 32);
-            iNext8thUS_RENRIVO += durationUS / 8;
+            int durationUS = tempoMap.GetBarDurationAtTimeUS((iNext8thUS + 500) / 1000);
+            iNext16thUS = iNext8thUS + ((durationUS) / 16);
+            iNext24thUS = iNext8thUS + ((durationUS) / 24);
+            iNext32ndUS = iNext8thUS + ((durationUS) / 32);
+            iNext8thUS += durationUS / 8;
         }
     }
 
@@ -1111,14 +1111,14 @@ public class GameTrack : MonoBehaviour {
         }
     }
 
-    private void ComputeNextSixteenthTime_RENRIVO()
+    private void ComputeNextSixteenthTime()
     {
         int musicTimeUs = musicTime * 1000;
-        while (iNext16thUS_RENRIVO < musicTimeUs)
+        while (iNext16thUS < musicTimeUs)
         {
-            int durationUS = tempoMap.GetBarDurationAtTimeUS((iNext16thUS_RENRIVO + 500) / 1000);
-            iNext32ndUS = iNext16thUS_RENRIVO + ((durationUS) / 32);
-            iNext16thUS_RENRIVO += durationUS / 16;
+            int durationUS = tempoMap.GetBarDurationAtTimeUS((iNext16thUS + 500) / 1000);
+            iNext32ndUS = iNext16thUS + ((durationUS) / 32);
+            iNext16thUS += durationUS / 16;
         }
     }
 
@@ -1156,7 +1156,7 @@ public class GameTrack : MonoBehaviour {
             case MIDITools.EBarFraction.quarter:
                 result = 4;
                 break;
-            case MIDITools.EBarFraction.eighth_RENRIVO:
+            case MIDITools.EBarFraction.eighth:
                 result = 8;
                 break;
             case MIDITools.EBarFraction.twelfth:
@@ -1187,9 +1187,9 @@ public class GameTrack : MonoBehaviour {
         WholeEvents = null;
         HalfEvents = null;
         QuarterEvents = null;
-        EighthEvents_RENRIVO = null;
+        EighthEvents = null;
         TwelfthEvents = null;
-        SixteenthEvents_RENRIVO = null;
+        SixteenthEvents = null;
         TwentyfourthEvents = null;
         ThirtysecondEvents = null;
     }
@@ -1233,17 +1233,17 @@ public class GameTrack : MonoBehaviour {
             {
                 QuarterEvents();
             }
-            if (EighthEvents_RENRIVO != null)
+            if (EighthEvents != null)
             {
-                EighthEvents_RENRIVO();
+                EighthEvents();
             }
             if (TwelfthEvents != null)
             {
                 TwelfthEvents();
             }
-            if (SixteenthEvents_RENRIVO != null)
+            if (SixteenthEvents != null)
             {
-                SixteenthEvents_RENRIVO();
+                SixteenthEvents();
             }
             if (TwentyfourthEvents != null)
             {
@@ -1271,17 +1271,17 @@ public class GameTrack : MonoBehaviour {
             {
                 QuarterEvents();
             }
-            if (EighthEvents_RENRIVO != null)
+            if (EighthEvents != null)
             {
-                EighthEvents_RENRIVO();
+                EighthEvents();
             }
             if (TwelfthEvents != null)
             {
                 TwelfthEvents();
             }
-            if (SixteenthEvents_RENRIVO != null)
+            if (SixteenthEvents != null)
             {
-                SixteenthEvents_RENRIVO();
+                SixteenthEvents();
             }
             if (TwentyfourthEvents != null)
             {
@@ -1305,17 +1305,17 @@ public class GameTrack : MonoBehaviour {
             {
                 QuarterEvents();
             }
-            if (EighthEvents_RENRIVO != null)
+            if (EighthEvents != null)
             {
-                EighthEvents_RENRIVO();
+                EighthEvents();
             }
             if (TwelfthEvents != null)
             {
                 TwelfthEvents();
             }
-            if (SixteenthEvents_RENRIVO != null)
+            if (SixteenthEvents != null)
             {
-                SixteenthEvents_RENRIVO();
+                SixteenthEvents();
             }
             if (TwentyfourthEvents != null)
             {
@@ -1338,15 +1338,15 @@ public class GameTrack : MonoBehaviour {
             // This branch is reached only when no whole, half or quarter boundary was passed. An
             // eighth also fires the sixteenth, 24th and 32nd handlers, but twelfths are left to
             // their own check below.
-            if (musicTimeUs > iNext8thUS_RENRIVO)
+            if (musicTimeUs > iNext8thUS)
             {
-                if (EighthEvents_RENRIVO != null)
+                if (EighthEvents != null)
                 {
-                    EighthEvents_RENRIVO();
+                    EighthEvents();
                 }
-                if (SixteenthEvents_RENRIVO != null)
+                if (SixteenthEvents != null)
                 {
-                    SixteenthEvents_RENRIVO();
+                    SixteenthEvents();
                 }
                 if (TwentyfourthEvents != null)
                 {
@@ -1360,7 +1360,7 @@ public class GameTrack : MonoBehaviour {
                 doAccentSixteenth = true;
                 doAccentTwentyfourth = true;
                 doAccentThirtysecond = true;
-                ComputeNextEighthTime_RENRIVO();
+                ComputeNextEighthTime();
             }
             else
             {
@@ -1375,14 +1375,14 @@ public class GameTrack : MonoBehaviour {
                     doAccentTwelfth = true;
                     ComputeNextTwelfthTime();
                 }
-                if (musicTimeUs > iNext16thUS_RENRIVO)
+                if (musicTimeUs > iNext16thUS)
                 {
-                    if (SixteenthEvents_RENRIVO != null)
+                    if (SixteenthEvents != null)
                     {
-                        SixteenthEvents_RENRIVO();
+                        SixteenthEvents();
                     }
                     doAccentSixteenth = true;
-                    ComputeNextSixteenthTime_RENRIVO();
+                    ComputeNextSixteenthTime();
                 }
                 if (musicTimeUs > iNext24thUS)
                 {

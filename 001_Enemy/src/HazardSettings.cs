@@ -10,7 +10,7 @@ public class HazardSettings
 	public Texture2D incomingThreatOverlay;
 
 	public MIDITools.EBarFraction hazardInformTime = MIDITools.EBarFraction.quarter;
-	public MIDITools.EBarFraction hazardInformFrequency = MIDITools.EBarFraction.eighth_RENRIVO;
+	public MIDITools.EBarFraction hazardInformFrequency = MIDITools.EBarFraction.eighth;
 	
 	public MIDITools.EBarFraction hazardAlertTime = MIDITools.EBarFraction.half;
 	public MIDITools.EBarFraction hazardAlertFrequency = MIDITools.EBarFraction.sixteenth;

@@ -9,8 +9,8 @@ public class MIDI_Populator : MonoBehaviour
     /// <summary>
     /// Both tolerances are expressed as bar fractions so they scale with the tempo.
     /// </summary>
-    public MIDITools.EBarFraction lengthToleranceBarFraction = MIDITools.EBarFraction.eighth_RENRIVO;
-    public MIDITools.EBarFraction contiguousToleranceBarFraction = MIDITools.EBarFraction.eighth_RENRIVO;
+    public MIDITools.EBarFraction lengthToleranceBarFraction = MIDITools.EBarFraction.eighth;
+    public MIDITools.EBarFraction contiguousToleranceBarFraction = MIDITools.EBarFraction.eighth;
 
     // Use this for initialization
     void Start ()

@@ -429,7 +429,7 @@ public class Settings : MonoBehaviour
 					singleton.PlayQuarterAccent();
 					break;
 				}
-				case EBarFraction.eighth_RENRIVO:
+				case EBarFraction.eighth:
 				{
 					singleton.PlayEighthAccent();
 					break;

@@ -27,7 +27,7 @@ public class Target : MonoBehaviour {
 	/// This marks how often successive target locks can be made on this target.  
 	/// </summary>
 	[Tooltip("This marks how often successive target locks can be made on this target.")]
-	public MIDITools.EBarFraction lockingGranularity = MIDITools.EBarFraction.eighth_RENRIVO;//how often locks can be done on this vs each hit it receives
+	public MIDITools.EBarFraction lockingGranularity = MIDITools.EBarFraction.eighth;//how often locks can be done on this vs each hit it receives
 
 	/// <summary>
 	/// The musical timing for explosions, quarter would indicate that explosions should only play on quarter notes.  
@@ -615,14 +615,14 @@ public class Target : MonoBehaviour {
 				case MIDITools.EBarFraction.quarter:
 					growth = (multiplierToMax * size) * (gameTrack.TimeToNextQuarterMS() / (totalTime * .25f));
 					break;	
-				case MIDITools.EBarFraction.eighth_RENRIVO:
-					growth = (multiplierToMax * size) * (gameTrack.TimeToNextEighthMS_RENRIVO() / (totalTime * .125f));
+				case MIDITools.EBarFraction.eighth:
+					growth = (multiplierToMax * size) * (gameTrack.TimeToNextEighthMS() / (totalTime * .125f));
 					break;	
 				case MIDITools.EBarFraction.twelfth:
 					growth = (multiplierToMax * size) * (gameTrack.TimeToNextTwelfthMS() / (totalTime * (1.0f/12.0f)));
 					break;
 				case MIDITools.EBarFraction.sixteenth:
-					growth = (multiplierToMax * size) * (gameTrack.TimeToNextSixteenthMS_RENRIVO() / (totalTime * (1.0f/16.0f)));
+					growth = (multiplierToMax * size) * (gameTrack.TimeToNextSixteenthMS() / (totalTime * (1.0f/16.0f)));
 					break;	
 				case MIDITools.EBarFraction.twentyfourth:
 					growth = (multiplierToMax * size) * (gameTrack.TimeToNextTwentyfourthMS() / (totalTime * (1.0f/24.0f)));

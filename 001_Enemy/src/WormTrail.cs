@@ -39,7 +39,7 @@ public class WormTrail : MonoBehaviour
 
 	public float			sinkSpeed = 0.02f;
 	public int				eruptionMS = 1000;
-	public MIDITools.EBarFraction		gapBetweenEruptions = MIDITools.EBarFraction.eighth_RENRIVO;
+	public MIDITools.EBarFraction		gapBetweenEruptions = MIDITools.EBarFraction.eighth;
 
 	public int				poolSize = 25;
 	public float			offsetDistance = 10;

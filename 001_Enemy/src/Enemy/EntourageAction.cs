@@ -158,7 +158,7 @@ namespace Enemy
 		/// How long is the entourage member invulnerable for immediately after launch.
 		/// </summary>
 		[Tooltip("How long is the entourage member invulnerable for immediately after launch.")]
-		public EBarFraction launchInvulnerability = EBarFraction.eighth_RENRIVO;
+		public EBarFraction launchInvulnerability = EBarFraction.eighth;
 		/// <summary>
 		/// Stays 0 until Initialise succeeds, and any members created before then would have no
 		/// protection.

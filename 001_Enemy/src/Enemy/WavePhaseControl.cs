@@ -111,7 +111,7 @@ namespace Enemy
                         case MIDITools.EBarFraction.whole: deltaTime = new MIDITools.BarTime(1, 0, 0.0f); break;
                         case MIDITools.EBarFraction.half: deltaTime = new MIDITools.BarTime(0, 2, 0.0f); break;
                         case MIDITools.EBarFraction.quarter: deltaTime = new MIDITools.BarTime(0, 1, 0.0f); break;
-                        case MIDITools.EBarFraction.eighth_RENRIVO: deltaTime = new MIDITools.BarTime(0, 0, 0.5f); break;
+                        case MIDITools.EBarFraction.eighth: deltaTime = new MIDITools.BarTime(0, 0, 0.5f); break;
                         case MIDITools.EBarFraction.sixteenth: deltaTime = new MIDITools.BarTime(0, 0, 0.25f); break;
                         case MIDITools.EBarFraction.thirtysecond: deltaTime = new MIDITools.BarTime(0, 0, 0.125f); break;
                         default: deltaTime = new MIDITools.BarTime(1, 0, 0.0f); break;
@@ -142,7 +142,7 @@ namespace Enemy
                                 nextEventTime.frac = 0;
                             }
                             break;
-                        case MIDITools.EBarFraction.eighth_RENRIVO:
+                        case MIDITools.EBarFraction.eighth:
                             {
                                 // Truncates the fraction of a beat to the grid, for example 0.3
                                 // snaps down to 0.25 on the eighths setting.

@@ -11,7 +11,7 @@ namespace MIDITools
 		whole,
 		half,
 		quarter,
-		eighth_RENRIVO,
+		eighth,
 		sixteenth,
 		thirtysecond,
 		/// <summary>

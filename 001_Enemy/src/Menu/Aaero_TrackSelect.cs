@@ -143,7 +143,7 @@ namespace Menu{
         public MIDITools.EBarFraction highlightBarPulse = MIDITools.EBarFraction.quarter;
 
         [Tooltip("Text pulsing frequency")]
-        public MIDITools.EBarFraction highlightTextPulse = MIDITools.EBarFraction.eighth_RENRIVO;
+        public MIDITools.EBarFraction highlightTextPulse = MIDITools.EBarFraction.eighth;
 
         [Tooltip("Play icon pulsing frequency")]
         public MIDITools.EBarFraction highlightIconPulse = MIDITools.EBarFraction.sixteenth;
@@ -266,12 +266,12 @@ namespace Menu{
             }
 
             // we just set it to the colour
-            Int32 trackSecretsFound = Platform.GetSecretsFound(buttonData.trackID_RENRIVO);
+            Int32 trackSecretsFound = Platform.GetSecretsFound(buttonData.trackID);
 
-            Int32 trackSecretsTotal = Platform.GetTotalSecrets(buttonData.trackID_RENRIVO);
+            Int32 trackSecretsTotal = Platform.GetTotalSecrets(buttonData.trackID);
 
             // split it up into sections
-            Text[] texts = buttonData.buttonObject_RENRIVO.GetComponentsInChildren<Text> (true);
+            Text[] texts = buttonData.buttonObject.GetComponentsInChildren<Text> (true);
 
 			// actually we need to track individual entry types
 			foreach (Text text in texts) {
@@ -290,10 +290,10 @@ namespace Menu{
 				}
 			}
 
-			Image[] images = buttonData.buttonObject_RENRIVO.GetComponentsInChildren<Image> (true);
+			Image[] images = buttonData.buttonObject.GetComponentsInChildren<Image> (true);
 
             // GetTrackBestStars
-            Int32 trackBestStars = Platform.GetTrackBestStars(buttonData.trackID_RENRIVO, Platform.GetCurrentDifficulty());
+            Int32 trackBestStars = Platform.GetTrackBestStars(buttonData.trackID, Platform.GetCurrentDifficulty());
 
             Sprite currentDifficultyStarType = Platform.GetCurrentStarType();
 
@@ -301,7 +301,7 @@ namespace Menu{
             // actually we need to track individual entry types
             foreach (Image image in images) {
 				// we don't actually want to also turn off the root item graphics (as it's displaying the background colour!)
-				if (image.gameObject == buttonData.buttonObject_RENRIVO) {
+				if (image.gameObject == buttonData.buttonObject) {
 					// The root Image is the row's background, which SetButtonColors colours, so it
 					// is skipped here.
 					continue;
@@ -380,7 +380,7 @@ namespace Menu{
             }
 
             // split it up into sections
-            Text[] texts = buttonData.buttonObject_RENRIVO.GetComponentsInChildren<Text>(true);
+            Text[] texts = buttonData.buttonObject.GetComponentsInChildren<Text>(true);
 
             // actually we need to track individual entry types
             foreach (Text text in texts)
@@ -406,13 +406,13 @@ namespace Menu{
                 
             }
 
-            Image[] images = buttonData.buttonObject_RENRIVO.GetComponentsInChildren<Image>(true);
+            Image[] images = buttonData.buttonObject.GetComponentsInChildren<Image>(true);
 
             // actually we need to track individual entry types
             foreach (Image image in images)
             {
                 // we don't actually want to also turn off the root item graphics (as it's displaying the background colour!)
-                if (image.gameObject == buttonData.buttonObject_RENRIVO)
+                if (image.gameObject == buttonData.buttonObject)
                 {
                     continue;
                 }
@@ -466,13 +466,13 @@ namespace Menu{
             }
             
             // split it up into sections
-            Text[] texts = buttonData.buttonObject_RENRIVO.GetComponentsInChildren<Text> (true);
+            Text[] texts = buttonData.buttonObject.GetComponentsInChildren<Text> (true);
 
 			// actually we need to track individual entry types
 			foreach (Text text in texts) {
 				if (text.name == "Requirement") {
 					text.color = col;
-                    text.text = Platform.GetTrackRequiredStars(buttonData.trackID_RENRIVO, Platform.GetCurrentDifficulty()).ToString();
+                    text.text = Platform.GetTrackRequiredStars(buttonData.trackID, Platform.GetCurrentDifficulty()).ToString();
                     text.enabled = true;
 				}
                 else if (text.name == "NewlyAvailable")
@@ -490,12 +490,12 @@ namespace Menu{
                 
             }
 
-			Image[] images = buttonData.buttonObject_RENRIVO.GetComponentsInChildren<Image> (true);
+			Image[] images = buttonData.buttonObject.GetComponentsInChildren<Image> (true);
 
 			// actually we need to track individual entry types
 			foreach (Image image in images) {
 				// we don't actually want to also turn off the root item graphics (as it's displaying the background colour!)
-				if (image.gameObject == buttonData.buttonObject_RENRIVO) {
+				if (image.gameObject == buttonData.buttonObject) {
 					continue;
 				}
 
@@ -541,7 +541,7 @@ namespace Menu{
             }
             
             // split it up into sections
-            Text[] texts = buttonData.buttonObject_RENRIVO.GetComponentsInChildren<Text> (true);
+            Text[] texts = buttonData.buttonObject.GetComponentsInChildren<Text> (true);
 
 			// actually we need to track individual entry types
 			foreach (Text text in texts) {
@@ -557,7 +557,7 @@ namespace Menu{
 						// we get the ID, then compare with ID in the button data
 						// IF these match (which there is a method for) then
 						// we put the percentage here for parse loading
-						if (buttonData.trackID_RENRIVO == dlcLoadingTrackID)
+						if (buttonData.trackID == dlcLoadingTrackID)
 						{
 							text.text = string.Format("{0}%", Platform.GetTrackAssetLoadedPercentage(dlcLoadingTrackID));
 							text.enabled = true;
@@ -576,12 +576,12 @@ namespace Menu{
 				}
 			}
 
-			Image[] images = buttonData.buttonObject_RENRIVO.GetComponentsInChildren<Image> (true);
+			Image[] images = buttonData.buttonObject.GetComponentsInChildren<Image> (true);
 
 			// actually we need to track individual entry types
 			foreach (Image image in images) {
 				// we don't actually want to also turn off the root item graphics (as it's displaying the background colour!)
-				if (image.gameObject == buttonData.buttonObject_RENRIVO) {
+				if (image.gameObject == buttonData.buttonObject) {
 					continue;
 				}
 
@@ -609,7 +609,7 @@ namespace Menu{
                         // we put the percentage here for parse loading
                         if (dlcIsLoading == true)
                         {
-                            if (buttonData.trackID_RENRIVO == dlcLoadingTrackID)
+                            if (buttonData.trackID == dlcLoadingTrackID)
                             {
                                 // https://answers.unity.com/questions/136220/rotating-a-ui-element-continuously.html
 
@@ -657,7 +657,7 @@ namespace Menu{
             }
             
             // split it up into sections
-            Text[] texts = buttonData.buttonObject_RENRIVO.GetComponentsInChildren<Text> (true);
+            Text[] texts = buttonData.buttonObject.GetComponentsInChildren<Text> (true);
 
 			// actually we need to track individual entry types
 			foreach (Text text in texts) {
@@ -677,12 +677,12 @@ namespace Menu{
 				}
 			}
 
-			Image[] images = buttonData.buttonObject_RENRIVO.GetComponentsInChildren<Image> (true);
+			Image[] images = buttonData.buttonObject.GetComponentsInChildren<Image> (true);
 
 			// actually we need to track individual entry types
 			foreach (Image image in images) {
 				// we don't actually want to also turn off the root item graphics (as it's displaying the background colour!)
-				if (image.gameObject == buttonData.buttonObject_RENRIVO) {
+				if (image.gameObject == buttonData.buttonObject) {
 					continue;
 				}
 
@@ -726,22 +726,22 @@ namespace Menu{
             if (buttonData.IsDLC())
             {
                 // so just obtain the track-info for this from the DLC package. No preceeding logic check because this IS a DLC track
-                trackSecretsFound = Platform.GetDLCSecretsFound(buttonData.trackID_RENRIVO);
+                trackSecretsFound = Platform.GetDLCSecretsFound(buttonData.trackID);
 
-                trackSecretsTotal = Platform.GetTotalDLCSecrets(buttonData.trackID_RENRIVO);
+                trackSecretsTotal = Platform.GetTotalDLCSecrets(buttonData.trackID);
             }
             else
 			{
-                trackSecretsFound = Platform.GetSecretsFound(buttonData.trackID_RENRIVO);
+                trackSecretsFound = Platform.GetSecretsFound(buttonData.trackID);
 
-                trackSecretsTotal = Platform.GetTotalSecrets(buttonData.trackID_RENRIVO);
+                trackSecretsTotal = Platform.GetTotalSecrets(buttonData.trackID);
             }
 
 
 
 
             // split it up into sections
-            Text[] texts = buttonData.buttonObject_RENRIVO.GetComponentsInChildren<Text> (true);
+            Text[] texts = buttonData.buttonObject.GetComponentsInChildren<Text> (true);
 
 			// actually we need to track individual entry types
 			foreach (Text text in texts) {
@@ -757,7 +757,7 @@ namespace Menu{
 						// we get the ID, then compare with ID in the button data
 						// IF these match (which there is a method for) then
 						// we put the percentage here for parse loading
-						if (buttonData.trackID_RENRIVO == dlcLoadingTrackID)
+						if (buttonData.trackID == dlcLoadingTrackID)
 						{
 							text.text = string.Format("{0}%", Platform.GetTrackAssetLoadedPercentage(dlcLoadingTrackID));
 							text.enabled = true;
@@ -777,20 +777,20 @@ namespace Menu{
 				}
 			}
 
-			Image[] images = buttonData.buttonObject_RENRIVO.GetComponentsInChildren<Image> (true);
+			Image[] images = buttonData.buttonObject.GetComponentsInChildren<Image> (true);
 
-            Int32 trackBestStars = Platform.GetTrackBestStars(buttonData.trackID_RENRIVO, Platform.GetCurrentDifficulty());
+            Int32 trackBestStars = Platform.GetTrackBestStars(buttonData.trackID, Platform.GetCurrentDifficulty());
 
             Sprite currentDifficultyStarType = Platform.GetCurrentStarType();
 
             // This is false only while this row's own track bundle is loading. In that case its
             // stars are hidden and the buffering wheel is shown instead.
-            bool loaded = !((dlcIsLoading == true) && (buttonData.trackID_RENRIVO == dlcLoadingTrackID));
+            bool loaded = !((dlcIsLoading == true) && (buttonData.trackID == dlcLoadingTrackID));
 
             // actually we need to track individual entry types
             foreach (Image image in images) {
 				// we don't actually want to also turn off the root item graphics (as it's displaying the background colour!)
-				if (image.gameObject == buttonData.buttonObject_RENRIVO) {
+				if (image.gameObject == buttonData.buttonObject) {
 					continue;
 				}
 				if (image.name == "Buffering" && isSelected == true) {
@@ -803,7 +803,7 @@ namespace Menu{
 					// we put the percentage here for parse loading
 					if (dlcIsLoading == true)
 					{
-						if (buttonData.trackID_RENRIVO == dlcLoadingTrackID)
+						if (buttonData.trackID == dlcLoadingTrackID)
 						{
 							// https://answers.unity.com/questions/136220/rotating-a-ui-element-continuously.html
 
@@ -898,7 +898,7 @@ namespace Menu{
 			// first get the data and determine the state
 			if (Platform.IsDemoMode() == true)
 			{
-				if (Platform.IsTrackAvailableForDemo(buttonData.trackID_RENRIVO) == true)
+				if (Platform.IsTrackAvailableForDemo(buttonData.trackID) == true)
 				{
 					SetTrackButtonDemoAvailable(buttonData, col, isSelected);
 				}
@@ -907,10 +907,10 @@ namespace Menu{
 					SetTrackButtonDemoLocked(buttonData, col, isSelected);
 				}
 			}
-			else if (Platform.IsTrackInstalled (buttonData.trackID_RENRIVO)) {
-				if (Platform.IsTrackLocked (buttonData.trackID_RENRIVO, difficulty)) {
+			else if (Platform.IsTrackInstalled (buttonData.trackID)) {
+				if (Platform.IsTrackLocked (buttonData.trackID, difficulty)) {
 					SetTrackButtonLocked (buttonData, col, isSelected);
-				} else if (Platform.GetTrackNumAttempts (buttonData.trackID_RENRIVO, difficulty) > 0) {
+				} else if (Platform.GetTrackNumAttempts (buttonData.trackID, difficulty) > 0) {
 					SetTrackButtonPlayed (buttonData, col, isSelected);
 				} else {
 					SetTrackButtonNew (buttonData, col, isSelected);
@@ -937,7 +937,7 @@ namespace Menu{
             }
             
             // split it up into sections
-            Text[] texts = buttonData.buttonObject_RENRIVO.GetComponentsInChildren<Text> ();
+            Text[] texts = buttonData.buttonObject.GetComponentsInChildren<Text> ();
 
 			// actually we need to track individual entry types
 			foreach (Text text in texts) {
@@ -945,9 +945,9 @@ namespace Menu{
 				// we set the colour from here
 				text.color = col;
 				if (text.gameObject.name == "TrackName") {
-					text.text = GetTrackName (buttonData.trackID_RENRIVO);
+					text.text = GetTrackName (buttonData.trackID);
 				} else if (text.name == "Artist") {
-					text.text = GetArtistName (buttonData.trackID_RENRIVO);
+					text.text = GetArtistName (buttonData.trackID);
 				}
 			}
 		}
@@ -967,8 +967,8 @@ namespace Menu{
             // loop all entries, set colours as needed
             if (buttonDataList != null) {
                 for (Int32 i = 0; i < buttonDataList.Count; i++) {
-                    Button button = buttonDataList[i].buttonObject_RENRIVO.GetComponent<Button>();
-                    Image buttonImage = buttonDataList[i].buttonObject_RENRIVO.GetComponent<Image>();
+                    Button button = buttonDataList[i].buttonObject.GetComponent<Button>();
+                    Image buttonImage = buttonDataList[i].buttonObject.GetComponent<Image>();
 
                     ColorBlock cb = button.colors;
 
@@ -977,7 +977,7 @@ namespace Menu{
 
                     Boolean highlight = (currentHighlight == i);
 
-                    Int32 selectedTrackID = buttonDataList[i].trackID_RENRIVO;
+                    Int32 selectedTrackID = buttonDataList[i].trackID;
 
 
                     // highlight is only relevant for track-panel
@@ -1163,7 +1163,7 @@ namespace Menu{
 					offset = buttonDataList [i].packID;
 
 					// turns out it's quite lame that we don't have the sane number of items here
-					RectTransform rt = buttonDataList [i].buttonObject_RENRIVO.GetComponent<RectTransform> ();
+					RectTransform rt = buttonDataList [i].buttonObject.GetComponent<RectTransform> ();
 					if (rt) {
 						// This pass must apply the same gap rules as the positioning pass below,
 						// otherwise lowerLimit would not match where the last rows actually end
@@ -1208,7 +1208,7 @@ namespace Menu{
 
 
 					// turns out it's quite lame that we don't have the sane number of items here
-					RectTransform rt = buttonDataList [i].buttonObject_RENRIVO.GetComponent<RectTransform> ();
+					RectTransform rt = buttonDataList [i].buttonObject.GetComponent<RectTransform> ();
 					// The target eases from lastVerticalOffset toward the offset of the current
 					// highlight. animateEntryTimer starts at animTime, giving t = 1 (the old
 					// offset), and counts down to 0 (the new offset). Once the timer is zero, the
@@ -1254,9 +1254,9 @@ namespace Menu{
 							// Rows outside the clipTop..clipBottom band of the screen height are
 							// deactivated. They are re-activated on the next pass once they scroll
 							// back into range.
-							buttonDataList [i].buttonObject_RENRIVO.SetActive (false);
+							buttonDataList [i].buttonObject.SetActive (false);
 						} else {
-							buttonDataList [i].buttonObject_RENRIVO.SetActive (true);
+							buttonDataList [i].buttonObject.SetActive (true);
 						}
 
 						// The anchored offsets are folded into the anchors, as fractions of the
@@ -1304,12 +1304,12 @@ namespace Menu{
             }
 
             // this selects the corresponding track as a new current track item
-            if (Platform.IsTrackLocked (buttonData.trackID_RENRIVO,Platform.GetCurrentDifficulty()) == false 
-				&& Platform.IsTrackInstalled(buttonData.trackID_RENRIVO) == true) {
+            if (Platform.IsTrackLocked (buttonData.trackID,Platform.GetCurrentDifficulty()) == false 
+				&& Platform.IsTrackInstalled(buttonData.trackID) == true) {
 				// next we get the track filename
 				// obtain the data from the dictionary
 				// select the scene using built-in unity methods
-				String scene = GetTrackSceneName(buttonData.trackID_RENRIVO);
+				String scene = GetTrackSceneName(buttonData.trackID);
 
                 if (buttonData.IsDLC())
                 {
@@ -1320,11 +1320,11 @@ namespace Menu{
                     }
 
                     // we weren't going to start playing this just yet
-                    Platform.LoadDLCTrackAssetBundle_Async(buttonData.trackID_RENRIVO);
+                    Platform.LoadDLCTrackAssetBundle_Async(buttonData.trackID);
                     
                     // we want to run this loop in our Update() function, basically checking the status to see is AssetLoading has completed yet
                     dlcIsLoading = true;
-                    dlcLoadingTrackID = buttonData.trackID_RENRIVO;
+                    dlcLoadingTrackID = buttonData.trackID;
                 }
                 else
                 {
@@ -1332,7 +1332,7 @@ namespace Menu{
                     // update the attempts
                     Platform.UpdateAttempts(scene);
                     // log the event for Delivery Review
-                    Platform.EVENT_TrackStarted(buttonData.trackID_RENRIVO);
+                    Platform.EVENT_TrackStarted(buttonData.trackID);
 
                     // now load the scene as defined
                     SelectScene(scene);
@@ -1367,7 +1367,7 @@ namespace Menu{
             // back to the first row.
             for (int i = 0; i < buttonDataList.Count; ++i)
             {
-                if (buttonDataList[i].trackID_RENRIVO == trackID)
+                if (buttonDataList[i].trackID == trackID)
                 {
                     trackIDResult = i;
                     break;
@@ -1416,7 +1416,7 @@ namespace Menu{
 
                 // Selecting the object here lets Update pick up the index and scroll the list on
                 // the next frame.
-                eventSystem.SetSelectedGameObject(buttonDataList[lastSelected].buttonObject_RENRIVO);
+                eventSystem.SetSelectedGameObject(buttonDataList[lastSelected].buttonObject);
 
 			}
 
@@ -1553,8 +1553,8 @@ namespace Menu{
                 {
                     if (dataItem != null)
                     {
-                        dataItem.buttonObject_RENRIVO.SetActive(false);
-                        Destroy(dataItem.buttonObject_RENRIVO);
+                        dataItem.buttonObject.SetActive(false);
+                        Destroy(dataItem.buttonObject);
                     }
                 }
             }
@@ -1654,9 +1654,9 @@ namespace Menu{
 
                 // Reselects the last played track once every row exists. This overrides the
                 // selection made during creation by index.
-                if(buttonDataList[lastSelected].buttonObject_RENRIVO != null)
+                if(buttonDataList[lastSelected].buttonObject != null)
                 {
-                    eventSystem.SetSelectedGameObject(buttonDataList[lastSelected].buttonObject_RENRIVO);
+                    eventSystem.SetSelectedGameObject(buttonDataList[lastSelected].buttonObject);
                 }
 
 
@@ -1689,15 +1689,15 @@ namespace Menu{
                     // keyed off the buttondata index
                     if (i > 0)
                     {
-                        buttonBuffer = buttonDataList[i - 1].buttonObject_RENRIVO.GetComponent<Button>();
+                        buttonBuffer = buttonDataList[i - 1].buttonObject.GetComponent<Button>();
                     }
 
                     // this is the current entry
-                    buttonBuffer2 = buttonDataList[i].buttonObject_RENRIVO.GetComponent<Button>();
+                    buttonBuffer2 = buttonDataList[i].buttonObject.GetComponent<Button>();
                     
                     if(i+1 < buttonDataList.Count)
                     {
-                        buttonBuffer3 = buttonDataList[i + 1].buttonObject_RENRIVO.GetComponent<Button>();
+                        buttonBuffer3 = buttonDataList[i + 1].buttonObject.GetComponent<Button>();
                     }
 
                     // we only need to skip up and down through the list and link up accordingly
@@ -1770,7 +1770,7 @@ namespace Menu{
             {
                 for (Int32 i = 0; i < buttonDataList.Count; ++i)
                 {
-                    if (buttonDataList[i].trackID_RENRIVO == trackID)
+                    if (buttonDataList[i].trackID == trackID)
                     {
                         buttonID = i;
                         break;
@@ -1878,13 +1878,13 @@ namespace Menu{
 
                     int i = 0;
                     for (i = 0; i < buttonDataList.Count; i++) {
-                        if (selected == buttonDataList [i].buttonObject_RENRIVO) {
+                        if (selected == buttonDataList [i].buttonObject) {
 
                             // apply display of (optionally non-existent) leaderboard!
                             if (leaderboardDisplay != null && buttonDataList[i].dlcAvailableButton == false)
                             {
                                 // Track ID 0 is passed for the store button.
-                                leaderboardDisplay.SetTrackID(buttonDataList[i].trackID_RENRIVO);
+                                leaderboardDisplay.SetTrackID(buttonDataList[i].trackID);
                             }
                             else if (leaderboardDisplay != null)
                             {
@@ -2029,8 +2029,8 @@ namespace Menu{
 
 		// container for track & button tracking
 		public class ButtonData {
-			public Int32 trackID_RENRIVO;
-			public GameObject buttonObject_RENRIVO;
+			public Int32 trackID;
+			public GameObject buttonObject;
 			public Int32 packID;			// this is used to know where to insert larger gaps in the vertical menu setting
             public Boolean dlcAvailableButton;         // we create a single button to indicate installable packs from the store available
 
@@ -2048,8 +2048,8 @@ namespace Menu{
             /// bDLCAvailable is true only for the single store button.
             /// </summary>
             public ButtonData( Int32 trackID_in, GameObject buttonObject_in, Int32 packID_in, Boolean bDLCAvailable) {
-                trackID_RENRIVO = trackID_in;
-                buttonObject_RENRIVO = buttonObject_in;
+                trackID = trackID_in;
+                buttonObject = buttonObject_in;
                 packID = packID_in;
                 dlcAvailableButton = bDLCAvailable;
             }
