@@ -37,14 +37,14 @@ public class Leaderboard
 
     private Queue<LeaderboardEntry> midTierQueue;
     private int playersRankFriends = -1;
-    private int playersRankGlobal_YURI = -1;
+    private int playersRankGlobal = -1;
     /// <summary>
     /// A negative rank means it is unknown. A request for it is sent, and the caller gets the
     /// negative value back for now.
     /// </summary>
     public int GetPlayersRank(Filter filter)
     {
-        int retPlayerRank = playersRankGlobal_YURI;
+        int retPlayerRank = playersRankGlobal;
         if (filter == Filter.friends)
         {
             retPlayerRank = playersRankFriends;
@@ -65,7 +65,7 @@ public class Leaderboard
         }
         else
         {
-            playersRankGlobal_YURI = rank;
+            playersRankGlobal = rank;
         }
     }
     public int totalEntries = -1;
@@ -89,7 +89,7 @@ public class Leaderboard
         retLeaderboard.filter = Filter.global;
         // Friends rank starts at 0 here, so no request is sent for it until Reset sets it to -1.
         retLeaderboard.playersRankFriends = 0;  // presume 0 until asked
-        retLeaderboard.playersRankGlobal_YURI = -1;
+        retLeaderboard.playersRankGlobal = -1;
 
         return retLeaderboard;
     }
@@ -184,7 +184,7 @@ public class Leaderboard
         Platform_SetLeaderboardInvalid();
         hasRefreshedSinceLastAsked = true;
         playersRankFriends = -1;
-        playersRankGlobal_YURI = -1;
+        playersRankGlobal = -1;
         for (int i = 0; i < topTierArray.Length; i++)
         {
             topTierArray[i] = null;

@@ -33,7 +33,7 @@ public class LeaderboardDisplay : MonoBehaviour
     /// The selected rank is 1-based. The window keeps it in the fifth row (mainTier[4]) unless it
     /// is below 5, where the window starts at rank 1.
     /// </summary>
-    private int currentSelectedRank_YURI = 5;
+    private int currentSelectedRank = 5;
     private bool initialised;
     private ZenraVik.LogAccess log;
     private bool haveDisplayedUsersRank;
@@ -120,7 +120,7 @@ public class LeaderboardDisplay : MonoBehaviour
         haveDisplayedUsersRank = false;
         // 8 places the default selection in the middle of the window, rows 4 to 12. When the
         // player's rank is known, the first UpdateDisplay replaces it.
-        currentSelectedRank_YURI = 8; 
+        currentSelectedRank = 8; 
     }
 
     public void SetTrackID(int id)
@@ -169,7 +169,7 @@ public class LeaderboardDisplay : MonoBehaviour
         {
             // Only the up arrow depends on position. It hides at rank 1, and the down arrow is
             // never hidden for reaching the end.
-            if (currentSelectedRank_YURI == 1)
+            if (currentSelectedRank == 1)
                 upArrowImage.SetActive(false);
             else
                 upArrowImage.SetActive(true);
@@ -219,23 +219,23 @@ public class LeaderboardDisplay : MonoBehaviour
             if (missingRank > 0 && !haveDisplayedUsersRank)
             {
                 haveDisplayedUsersRank = true;
-                currentSelectedRank_YURI = missingRank;
+                currentSelectedRank = missingRank;
             }
 
-            currentSelectedRank_YURI = Mathf.Min(lb.totalEntries, currentSelectedRank_YURI);
+            currentSelectedRank = Mathf.Min(lb.totalEntries, currentSelectedRank);
         }
-        currentSelectedRank_YURI = Mathf.Max(1, currentSelectedRank_YURI);
+        currentSelectedRank = Mathf.Max(1, currentSelectedRank);
         // For example, selection 20 shows ranks 16-24 with the highlight on rank 20, and selection
         // 3 shows ranks 1-9.
-        int startMedialRank = Mathf.Max(1, currentSelectedRank_YURI - 4);
+        int startMedialRank = Mathf.Max(1, currentSelectedRank - 4);
 
 
-        if (currentSelectedRank_YURI < 5)
+        if (currentSelectedRank < 5)
         {
             if (highlightBar != null)
             {
-                image.rectTransform.anchorMin = mainTier[currentSelectedRank_YURI - 1].GetAnchorMin();
-                image.rectTransform.anchorMax = mainTier[currentSelectedRank_YURI - 1].GetAnchorMax();
+                image.rectTransform.anchorMin = mainTier[currentSelectedRank - 1].GetAnchorMin();
+                image.rectTransform.anchorMax = mainTier[currentSelectedRank - 1].GetAnchorMax();
             }
         }
         else
@@ -313,9 +313,9 @@ public class LeaderboardDisplay : MonoBehaviour
                 Vector2 stick = con.RightStick_RAW;
                 if (stick.y > 0.5f)
                 {
-                    if (currentSelectedRank_YURI > 1 && debounce < 0.01f)
+                    if (currentSelectedRank > 1 && debounce < 0.01f)
                     {
-                        currentSelectedRank_YURI -= 1;
+                        currentSelectedRank -= 1;
                         UpdateDisplay();
                         debounce = scrollRepeat;
                     }
@@ -326,7 +326,7 @@ public class LeaderboardDisplay : MonoBehaviour
                     {
                         // There is no upper bound here; UpdateDisplay caps the selection at the
                         // board's total entries.
-                        currentSelectedRank_YURI += 1;
+                        currentSelectedRank += 1;
                         UpdateDisplay();
                         debounce = scrollRepeat;
                     }
@@ -356,7 +356,7 @@ public class LeaderboardDisplay : MonoBehaviour
         var lb = ZenraVik.Platform.GetLeaderboard(trackID, ZenraVik.Platform.GetCurrentDifficulty(), currentFilter);
         if (lb != null)
         {
-            var entry = lb.FindFromRank(currentSelectedRank_YURI);
+            var entry = lb.FindFromRank(currentSelectedRank);
             if (entry != null)
             {
                 ZenraVik.Platform.ShowUserInfo(entry);

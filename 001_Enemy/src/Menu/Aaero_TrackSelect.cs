@@ -1531,7 +1531,7 @@ namespace Menu{
             // so this basically forces age/patch restrictions to be re-assessed.
             Platform p = Platform.Get();
             if (p) {
-                p.RetestAgeRestrictionYURI();
+                p.RetestAgeRestriction();
                 p.RetestPatchRestriction();
             }
 

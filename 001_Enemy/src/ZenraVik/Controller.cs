@@ -301,7 +301,7 @@ namespace ZenraVik
             /// lasts one poll after that. Returns true only when the held state flipped on this
             /// call.
             /// </summary>
-            public bool UpdateYURI(bool latestState)
+            public bool Update(bool latestState)
             {              
                 bool buttonChanged = false;
                 if (resetPressedOnNextFrame)
@@ -332,7 +332,7 @@ namespace ZenraVik
             }
 
             /// <summary>
-            /// Reading this is not free of side effects: it arms the clear for the next UpdateYURI.
+            /// Reading this is not free of side effects: it arms the clear for the next Update.
             /// Two readers in the same frame both see true, but a reader after the next poll sees
             /// false.
             /// </summary>
@@ -817,57 +817,57 @@ namespace ZenraVik
                     //------------//
                     //    F I R E //
                     //------------//
-                    button_changed |= fireButton.UpdateYURI(fire); //Automatically returns true of false regarding if state was updated
+                    button_changed |= fireButton.Update(fire); //Automatically returns true of false regarding if state was updated
 
                     //---------------//
                     // D I S E N G A G E //
                     //---------------//
-                    button_changed |= disengageButton.UpdateYURI(disengage);
+                    button_changed |= disengageButton.Update(disengage);
                     //---------------//
                     // L E F T   S H O U L D E R //
                     //---------------//  
-                    button_changed |= leftShoulderButton.UpdateYURI(inputDevice.LeftBumper);
+                    button_changed |= leftShoulderButton.Update(inputDevice.LeftBumper);
                     //---------------//
                     // R I G H T   S H O U L D E R //
                     //---------------// 
-                    button_changed |= rightShoulderButton.UpdateYURI(inputDevice.RightBumper);
+                    button_changed |= rightShoulderButton.Update(inputDevice.RightBumper);
         
                     //---------------//
                     // DPAD U P  //
                     //---------------//
-                    button_changed |= dpadUp.UpdateYURI(controls_DPadUp);
+                    button_changed |= dpadUp.Update(controls_DPadUp);
                     //---------------//
                     // DPAD D O W N  //
                     //---------------// 
-                    button_changed |= dpadDown.UpdateYURI(controls_DPadDown);
+                    button_changed |= dpadDown.Update(controls_DPadDown);
                     //---------------//
                     // DPAD L E F T  //
                     //---------------// 
-                    button_changed |= dpadLeft.UpdateYURI(controls_DPadLeft); 
+                    button_changed |= dpadLeft.Update(controls_DPadLeft); 
                     //---------------//
                     // DPAD R I G H T  //
                     //---------------// 
-                    button_changed |= dpadRight.UpdateYURI(controls_DPadRight); 
+                    button_changed |= dpadRight.Update(controls_DPadRight); 
 
                     //---------------//
                     // MENU SELECT   //
                     //---------------//
-                    button_changed |= selectButton.UpdateYURI(controls_SELECT);
+                    button_changed |= selectButton.Update(controls_SELECT);
 
                     //---------------//
                     // MENU BACK     //
                     //---------------//
-                    button_changed |= backButton.UpdateYURI(controls_BACK);
+                    button_changed |= backButton.Update(controls_BACK);
 
                     //---------------//
                     // S W I T C H   S E T T I N G    //
                     //---------------//
-                    button_changed |= switchSettingButton.UpdateYURI(controls_X); 
+                    button_changed |= switchSettingButton.Update(controls_X); 
 
                     //---------------//
                     // S P E C I A L   O P T I O N    //
                     //---------------//
-                    button_changed |= specialOptionButton.UpdateYURI(controls_Y); 
+                    button_changed |= specialOptionButton.Update(controls_Y); 
 
 
                     //hard-code start
@@ -877,7 +877,7 @@ namespace ZenraVik
                     InputControl iC_Touch = inputDevice.GetControl(InputControlType.Options);
 
                     //start specifically - for when the start button takes over.
-                    button_changed |= menuButton.UpdateYURI(controls_MENU || (iC_Start != null && iC_Start.WasPressed) || (iC_Touch != null && iC_Touch.WasPressed));  //START BUTTON....
+                    button_changed |= menuButton.Update(controls_MENU || (iC_Start != null && iC_Start.WasPressed) || (iC_Touch != null && iC_Touch.WasPressed));  //START BUTTON....
 
                     // Any button edge or stick deflection resets the idle time. Time keeps
                     // counting only through UpdateInactivityTimer.

@@ -451,9 +451,9 @@ namespace ZenraVik
 			networkMaintenance=maintenance;
 		}
 		
-		public void RetestAgeRestrictionYURI()
+		public void RetestAgeRestriction()
 		{
-			Platform_RetestAgeRestrictionYURI();
+			Platform_RetestAgeRestriction();
 		}
 		public void RetestPatchRestriction()
 		{
@@ -2123,7 +2123,7 @@ namespace ZenraVik
 			return (true);
 		}
 
-        public void Platform_RetestAgeRestrictionYURI()
+        public void Platform_RetestAgeRestriction()
         {
         }
         
