@@ -2978,7 +2978,7 @@ namespace ZenraVik
 		int bossesDestroyed=0;
 		float ribbonAccuracyCumulativeTotalBar=0f;
 		int ribbonAccuracyIterationsBar=0;
-		float ribbonAccuracribbonAccuracyCumulativeTotal=0f;
+		float ribbonAccuracyCumulativeTotal=0f;
 		int ribbonAccuracyIterations=0;
 		bool isOnRibbon=false;
 		
@@ -2997,7 +2997,7 @@ namespace ZenraVik
 				var avgAccPC=0.0f;
 				if(globalPlatform && globalPlatform.ribbonAccuracyIterations>0)
 				{
-					avgAccPC=globalPlatform.ribbonAccuracribbonAccuracyCumulativeTotal/(float)globalPlatform.ribbonAccuracyIterations;
+					avgAccPC=globalPlatform.ribbonAccuracyCumulativeTotal/(float)globalPlatform.ribbonAccuracyIterations;
 				}
 				// Truncates rather than rounds: 0.999 shows 99.
 				return((int)(100.0f*avgAccPC));
@@ -3152,7 +3152,7 @@ namespace ZenraVik
 				globalPlatform.bossesEncountered=0;
 				globalPlatform.bossesDestroyed=0;
 				globalPlatform.totalBaseScoreSoFar=0;
-				globalPlatform.ribbonAccuracribbonAccuracyCumulativeTotal=1.0f;
+				globalPlatform.ribbonAccuracyCumulativeTotal=1.0f;
 				globalPlatform.ribbonAccuracyIterations=1;
 				ResetRibbonAccuracyBar();
 			}
@@ -3456,7 +3456,7 @@ namespace ZenraVik
 		{
 			if(globalPlatform)
 			{
-				globalPlatform.ribbonAccuracribbonAccuracyCumulativeTotal+=accuracy;
+				globalPlatform.ribbonAccuracyCumulativeTotal+=accuracy;
 				globalPlatform.ribbonAccuracyIterations++;
 				// bar is local
 				globalPlatform.ribbonAccuracyCumulativeTotalBar+=accuracy;
