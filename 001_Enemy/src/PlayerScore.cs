@@ -1022,9 +1022,7 @@ public class PlayerScore : MonoBehaviour
                  //Porgress Slider
 				DrawBox (scoreOffsetRect, backgroundCol, scoreBackgroundTex);
 
-				float C23Xmaxvalue = scoreOffsetRect.xMax;
-				Vector2 scoffy = scoreOffsetRect.position;
-				finalPos = new Vector2 (C23Xmaxvalue, scoffy.y + scoreOffsetRect.height * 0.5f);
+				finalPos = new Vector2 (scoreOffsetRect.xMax, scoreOffsetRect.position.y + scoreOffsetRect.height * 0.5f);
 				finalSize = new Vector2 (score_row_spacing, scoreOffsetRect.height * 0.5f);
 
 				Rect multiplierOffsetRect = new Rect (finalPos, finalSize);

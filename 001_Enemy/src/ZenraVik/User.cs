@@ -29,8 +29,7 @@ public class User
 
     static User Platform_GetDefaultUser()
 	{
-		var tUsery = new User();
-		return tUsery;
+		return new User();
 	}
 
     static void Platform_InstallCallbacks()
