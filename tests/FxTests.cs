@@ -29,8 +29,8 @@ public class FxTests : EngineTest
 		Assert.Single(pool, bang => bang.activeSelf && bang.transform.position.x == 5f);
 	}
 
-	[Fact]
-	public void AnObjectTrailRunsThroughTheLatestPositions()
+	// A missile with a trail, and the settings the trail reads its look from.
+	static GameObject Missile()
 	{
 		var holder = new GameObject("Settings");
 		holder.SetActive(false);
@@ -41,6 +41,13 @@ public class FxTests : EngineTest
 
 		var missile = new GameObject("Missile");
 		missile.AddComponent<ObjectTrail>();
+		return missile;
+	}
+
+	[Fact]
+	public void AnObjectTrailRunsThroughTheLatestPositions()
+	{
+		var missile = Missile();
 		for (int z = 0; z < 12; z++)
 		{
 			missile.transform.position = new Vector3(0, 0, z);
@@ -51,6 +58,20 @@ public class FxTests : EngineTest
 		Assert.Equal(2f, line.GetPosition(0).z, 3);
 		Assert.Equal(11f, line.GetPosition(9).z, 3);
 		Assert.Equal(0.15f, line.endWidth, 3);
+	}
+
+	[Fact]
+	public void AYoungObjectTrailRunsOnlyThroughThePositionsItHasSeen()
+	{
+		var missile = Missile();
+		for (int z = 10; z < 15; z++)
+		{
+			missile.transform.position = new Vector3(0, 0, z);
+			EngineHost.RunFrame();
+		}
+		var line = missile.GetComponentInChildren<LineRenderer>();
+		Assert.Equal(10f, line.GetPosition(0).z, 3);
+		Assert.Equal(14f, line.GetPosition(9).z, 3);
 	}
 
 	static float[] Facing(Faces faces)
@@ -122,27 +143,5 @@ public class FxTests : EngineTest
 		stone.AddComponent<ReflectAllRenderers>();
 		EngineHost.RunFrames(3);
 		Assert.Equal(4, Object.FindObjectsOfType<MeshRenderer>().Length);
-	}
-
-	[Fact]
-	public void AYoungObjectTrailRunsOnlyThroughThePositionsItHasSeen()
-	{
-		var holder = new GameObject("Settings");
-		holder.SetActive(false);
-		var settings = holder.AddComponent<Settings>();
-		settings.menuSettings = new MenuSettings();
-		settings.playerOne = new ZenraVik.PlayerSettings();
-		holder.SetActive(true);
-
-		var missile = new GameObject("Missile");
-		missile.AddComponent<ObjectTrail>();
-		for (int z = 10; z < 15; z++)
-		{
-			missile.transform.position = new Vector3(0, 0, z);
-			EngineHost.RunFrame();
-		}
-		var line = missile.GetComponentInChildren<LineRenderer>();
-		Assert.Equal(10f, line.GetPosition(0).z, 3);
-		Assert.Equal(14f, line.GetPosition(9).z, 3);
 	}
 }
