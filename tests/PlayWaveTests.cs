@@ -109,6 +109,22 @@ public class PlayWaveTests : EngineTest
 		Assert.Empty(EngineHost.Errors);
 	}
 
+	// A VIP who is shielded only while escorted, and has no escorts at all, is open to fire once its action runs.
+	[Fact]
+	public void AVipWithoutEscortsIsOpenToFireOnceItHolds()
+	{
+		Play.Start();
+		var drone = Drone();
+		var escorts = Play.Add<EntourageAction>("Escorts", drone.transform);
+		escorts.vulnerableIfAlone = true;
+		escorts.endingVulnerableTime = new BarTime(0, 0, 0);
+		escorts.gameObject.AddComponent<OnHoldingAction>().actionToTrigger = escorts;
+		var wave = Wave<Conga>("Wave", Play.Add<WaveManager>("Manager", new GameObject("Level").transform).transform, 2, drone);
+		EngineHost.RunSeconds(4.5f);
+		Assert.NotEqual(Target.TargetState.underProtection, wave.GetComponentInChildren<Target>().State);
+		Assert.Empty(EngineHost.Errors);
+	}
+
 	[Fact]
 	public void AnEmptySlotInACongaLeavesAGapInItsTiming()
 	{

@@ -102,7 +102,7 @@ namespace Enemy
 		/// CircularLaunchAction.
 		/// </summary>
 		public Entourage[] theEntouragePrefabArray;
-		private List<EntourageEntry> theEntourageEntries;
+		private List<EntourageEntry> theEntourageEntries = new List<EntourageEntry>();
 		
 		/// <summary>
 		/// Offset applied to enemy unit's position to account for weapon pods, or unusual enemy
