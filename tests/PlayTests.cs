@@ -253,4 +253,60 @@ public class PlayTargetTests : EngineTest
 		Assert.Equal(Target.TargetState.destroyed, target.State);
 		Assert.Empty(EngineHost.Errors);
 	}
+
+	static void Acquire(Target target)
+	{
+		for (int i = 0; i < 50 && target.State != Target.TargetState.aquiring; i++)
+		{
+			EngineHost.RunFrame();
+		}
+	}
+
+	// Protected or switched off while being acquired, a target is not locked on the beat; switched on again, it is.
+	[Fact]
+	public void ATargetProtectedOrSwitchedOffWhileBeingAcquiredIsNotLockedOnTheBeat()
+	{
+		Play.Start();
+		var target = Play.Target(4000);
+		Play.Aim();
+		Acquire(target);
+		target.SetProtected(true);
+		EngineHost.RunSeconds(0.5f);
+		Assert.Equal(Target.TargetState.underProtection, target.State);
+		Assert.Equal(0, Play.ship.CountLocks(target));
+
+		target.SetProtected(false);
+		Acquire(target);
+		target.gameObject.SetActive(false);
+		EngineHost.RunSeconds(0.5f);
+		Assert.Equal(Target.TargetState.aquiring, target.State);
+		target.gameObject.SetActive(true);
+		EngineHost.RunSeconds(0.5f);
+		Assert.Equal(Target.TargetState.locked, target.State);
+		Assert.Equal(1, Play.ship.CountLocks(target));
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// A target switched off while locked is not fired on with the other locks, and one destroyed before its shot lands takes no hit.
+	[Fact]
+	public void AVolleyPassesOverATargetSwitchedOffWhileLockedAndMissesOneDestroyedInFlight()
+	{
+		Play.Start();
+		var gone = Play.Target(5000);
+		var target = Play.Target(5500);
+		Play.Aim();
+		EngineHost.RunSeconds(1.5f);
+		Assert.Equal(new[] { Target.TargetState.locked, Target.TargetState.locked }, new[] { gone.State, target.State });
+		gone.gameObject.SetActive(false);
+		EngineHost.TapKey(KeyCode.Space);
+		Assert.Equal(new[] { Target.TargetState.locked, Target.TargetState.waitingForExplosion }, new[] { gone.State, target.State });
+		Assert.Equal(1, Play.ship.DeathRowCount);
+
+		bool hit = false;
+		target.DestroyedByPlayerEvents += t => hit = true;
+		Object.Destroy(target.gameObject);
+		EngineHost.RunSeconds(0.5f);
+		Assert.False(hit);
+		Assert.Empty(EngineHost.Errors);
+	}
 }

@@ -798,6 +798,17 @@ public class Target : MonoBehaviour {
 		{
 			thePlayer.TargetRemoved(this);	
 		}		
+		
+		// A switched-off target is not locked or fired on; the lock and fire handlers are installed
+		// again when it is next acquired and locked.
+		GameTrack.UninstallEventHandler(lockingGranularity, Locked);
+		lockingCallbackInstalled = false;
+		PlayerMovement.UninstallWeaponFiredEvent(MissileLaunch);
+	}
+	
+	void OnDestroy()
+	{
+		GameTrack.UninstallEventHandler(explosionGranularity, WeaponImpact);
 	}
 	
 	void MissileLaunch()
@@ -884,8 +895,14 @@ public class Target : MonoBehaviour {
 		if (oldState != newState)
 		{
 			
+			// Leaving acquisition cancels the pending lock. Locked() itself has already removed
+			// the handler.
 			if (oldState == TargetState.aquiring)
+			{
 				aquisitionLocked = false;
+				GameTrack.UninstallEventHandler(lockingGranularity, Locked);
+				lockingCallbackInstalled = false;
+			}
 			
 			// A lock is released when the target leaves locked for anything other than vulnerable,
 			// or when a shot is committed. Going from locked back to vulnerable is the pull-off
