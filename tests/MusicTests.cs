@@ -98,6 +98,24 @@ public class MusicTests : DataFolderTest
 		Assert.Equal("4.1.000", map.AddBarTimeToBarTime(new BarTime(3, 3), new BarTime(0, 1)).ToString());
 		Assert.Equal("3.2.000", map.SubtractBarTimeFromBarTime(new BarTime(4, 1), new BarTime(0, 2)).ToString());
 		Assert.Equal(new[] { 2000, 3000, 1000 }, new[] { map.GetDeltaTimeMS(new BarTime(2, 1), new BarTime(1, 0)), map.GetDeltaTimeMS(new BarTime(3, 1), new BarTime(1, 0)), map.GetBackwardsDeltaTimeMS(new BarTime(4, 1), new BarTime(0, 1)) });
+		var onBeat = new BarTime(3, 2);
+		map.SnapTo(onBeat, EBarFraction.quarter);
+		Assert.Equal("3.2.000", onBeat.ToString());
+	}
+
+	// 120 BPM in 4/4; at bar 3 beat 3 (5000 ms) 60 BPM, and two beats later (7000 ms, bar 4) 120 BPM again.
+	[Fact]
+	public void ATempoChangeBetweenBarsCountsOnFromItsBeat()
+	{
+		var parser = new MIDIParser();
+		Assert.True(parser.ProcessMIDI(MusicRig.Midi(dir, "midbar.mid", 0x00, 0xFF, 0x51, 0x03, 0x07, 0xA1, 0x20, 0x00, 0xFF, 0x58, 0x04, 0x04, 0x02, 0x18, 0x08,
+			0xA5, 0x40, 0xFF, 0x51, 0x03, 0x0F, 0x42, 0x40, 0x87, 0x40, 0xFF, 0x51, 0x03, 0x07, 0xA1, 0x20, 0x00, 0xFF, 0x2F, 0x00), 120));
+		var map = new TempoMap();
+		map.Create(parser.eventList, 120);
+
+		Assert.Equal("3.4.000", map.GetBarTimeAtMicroseconds(6000000).ToString());
+		Assert.Equal("4.2.000", map.GetBarTimeAtMicroseconds(7500000).ToString());
+		Assert.Equal(7000, map.GetMillisecondTimeFromBarTime(new BarTime(4, 1)));
 	}
 
 	[Fact]

@@ -65,16 +65,15 @@ namespace MIDITools
 					// large gaps can overflow int.
 					int deltaMS = 1000 * (newTiming.eventTimeMS - currentTiming.eventTimeMS);
 					// Bar and beat advance with the timing that was active before this event, so
-					// beatDurationUS must only be updated after this step.
-					int deltaBeat = deltaMS/beatDurationUS;
+					// beatDurationUS must only be updated after this step. The count starts from the
+					// previous event's beat within its bar.
+					int deltaBeat = currentTiming.currentBeatZeroBased + deltaMS/beatDurationUS;
 					// Whole bars use the previous signature's beat count; e.g. 10 beats in 4/4
 					// gives 2 bars and 2 residual beats.
 					int deltaBar = deltaBeat/currentTiming.currentTimeSignatureNoteCount;
 					int residualBeat = deltaBeat - (deltaBar * currentTiming.currentTimeSignatureNoteCount);
 					
 					newTiming.currentBarZeroBased = currentTiming.currentBarZeroBased + deltaBar;
-					// The residual beat replaces rather than adds to the previous beat offset, so
-					// an event that is not on a beat boundary loses the earlier offset.
 					newTiming.currentBeatZeroBased = residualBeat;
 					timingList.Add(newTiming);
 					
@@ -145,11 +144,6 @@ namespace MIDITools
             if (source.frac < 0.005f)
             {
                 source.frac = 0;
-                // At bar 1 nothing is decremented so the result cannot go before the start.
-                if (source.bar > 1)
-                {
-                    BarTimeDecrementBeats(source);
-                }
             }
         }
 
@@ -343,8 +337,8 @@ namespace MIDITools
 					int beatDurationUS = (currentTime.microsecondsPerQtrNote * 4) / currentTime.currentTimeSignatureNoteFraction;
 					int deltaBeat = deltaMS/beatDurationUS;
 					int residualMS = deltaMS - (deltaBeat*beatDurationUS);
-					int deltaBar = deltaBeat/currentTime.currentTimeSignatureNoteCount;
-					int residualBeat = deltaBeat - (deltaBar * currentTime.currentTimeSignatureNoteCount);
+					int deltaBar = (currentTime.currentBeatZeroBased + deltaBeat)/currentTime.currentTimeSignatureNoteCount;
+					int residualBeat = currentTime.currentBeatZeroBased + deltaBeat - (deltaBar * currentTime.currentTimeSignatureNoteCount);
 					
 					bbRet.bar = 1 + currentTime.currentBarZeroBased + deltaBar;
 					bbRet.beat = 1 + residualBeat;
