@@ -232,6 +232,28 @@ public class MusicTests : DataFolderTest
 		Assert.Equal(2, fired);
 	}
 
+	// The manager starts first and takes its message over before the message's own Start.
+	[Fact]
+	public void AMessageShowsFromItsStartBarUntilItsEndBar()
+	{
+		MusicRig.Track();
+		EngineHost.RunFrame();
+		var manager = new GameObject("Messages").AddComponent<MessageManager>();
+		var message = new GameObject("Message");
+		message.transform.parent = manager.transform;
+		var m = message.AddComponent<Message>();
+		m.startTime = new BarTime(2, 1);
+		m.endTime = new BarTime(3, 1);
+		var text = m.objectMessage = new GameObject("Text");
+
+		EngineHost.RunSeconds(1.9f);
+		Assert.False(text.activeSelf);
+		EngineHost.RunSeconds(0.2f);
+		Assert.True(text.activeSelf);
+		EngineHost.RunSeconds(2f);
+		Assert.False(text.activeSelf);
+	}
+
 	[Fact]
 	public void ALightingEventFadesTheLightAcrossItsBars()
 	{

@@ -35,8 +35,8 @@ public class Message : MonoBehaviour
 	
 	public bool Initialise()
 	{
-		// The first call only finds the manager, so the times are computed on a later call from
-		// Update.
+		// The manager is found on the first call, and the times are computed as soon as its track
+		// is ready.
 		if (theManager == null)
 		{
 			theManager = GetComponentInParent<MessageManager>();
@@ -45,7 +45,7 @@ public class Message : MonoBehaviour
 				Debug.LogError(this.name + ": This message hasn't got a parent of type MessageManager");
 			}
 		}
-		else
+		if (theManager != null)
 		{
 			if (theManager.gameTrack && theManager.gameTrack.IsInitialised)
 			{
