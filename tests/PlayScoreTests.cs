@@ -37,6 +37,26 @@ public class PlayScoreTests : EngineTest
 		Assert.Empty(EngineHost.Errors);
 	}
 
+	// A secret with its own explosion blows up once, when it is shot down, and scores its base.
+	[Fact]
+	public void ASecretShotDownExplodesOnceAndScores()
+	{
+		Play.Start();
+		var secret = Play.Target(4000).gameObject.AddComponent<Secret>();
+		var bangs = secret.explosionManager = Play.Add<ExplosionManager>("SecretBangs");
+		bangs.maximumExplosions = 3;
+		bangs.visualEffectSources = new[] { new ExplosionManager.VisualEffectSource { lifeSpan = 5f, prefab = new GameObject("Bang") } };
+		System.Func<int> exploding = () => bangs.GetComponentsInChildren<Transform>().Length - 1;
+		Play.Aim();
+		EngineHost.RunSeconds(0.5f);
+		Assert.Equal(0, exploding());
+		EngineHost.TapKey(KeyCode.Space);
+		EngineHost.RunSeconds(0.5f);
+		Assert.Equal(1, exploding());
+		Assert.True(Play.ship.GetScore() > 0);
+		Assert.Empty(EngineHost.Errors);
+	}
+
 	[Fact]
 	public void ACoinDroppedByAHoldingWaveUnitFliesIntoTheShipAndScoresTheCollectableBase()
 	{

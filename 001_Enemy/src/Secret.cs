@@ -59,11 +59,6 @@ public class Secret : MonoBehaviour
   
   void Update ()
   {
-    if(explosionManager != null)
-    {
-      // Called every frame for as long as a manager is set, before the initialised check.
-      explosionManager.CreateExplosion(transform.position, Vector3.forward);
-    }
     if(initialised == false)
     {
       if(Initialise() == false)
@@ -80,6 +75,11 @@ public class Secret : MonoBehaviour
   {
     // Detached at once so the score and report happen once per subscription.
     theTarget.DestroyedByPlayerEvents -= Destroyed;
+    
+    if(explosionManager != null)
+    {
+      explosionManager.CreateExplosion(transform.position, Vector3.forward);
+    }
     
     if((stupidSecretFoundSound != null) && (stupidSecretFoundSound.clip != null))
     {
