@@ -80,6 +80,26 @@ public class FlowTests : FrontEndTest
 		return pause;
 	}
 
+	// A player without an account during play is asked for one; once picked, the picker closes and the song plays on.
+	[Fact]
+	public void PickingAnAccountDuringPlayClosesThePickerAndPlaysOn()
+	{
+		var track = Play.Start();
+		Transform events = Events();
+		Settings.Get().menuSettings.pauseMenu = Menu<Aaero_PauseMenu>(events, "Resume", "Quit");
+		var picker = Settings.Get().menuSettings.aquireUserMenu = Menu<AquireUserMenu>(events);
+		EngineHost.RunSeconds(1);
+		Platform.Get().defaultPlayer.playerUser = null;
+		Platform.Get().StartAccountPickerDialog();
+		Assert.True(picker.gameObject.activeSelf && track.IsPaused());
+		EngineHost.RunSeconds(1);
+		Assert.False(picker.gameObject.activeSelf);
+		Assert.False(track.IsPaused());
+		Assert.Equal(GamePhase.trackPlaying, Platform.GetCurrentPhase());
+		Assert.InRange(track.musicTime, 1500, 2100);
+		Assert.Empty(EngineHost.Errors);
+	}
+
 	[Fact]
 	public void PauseFreezesTheTrackAndAConfirmedQuitReturnsToTheFrontEnd()
 	{

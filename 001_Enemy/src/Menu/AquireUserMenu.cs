@@ -18,6 +18,7 @@ namespace Menu
 
         public void OnDisable()
         {
+            ResumeTrack();
             TurnOnMenuInputs();
         }
 
