@@ -238,10 +238,8 @@ public class MusicTests : DataFolderTest
 	{
 		MusicRig.Track();
 		EngineHost.RunFrame();
-		var manager = new GameObject("Messages").AddComponent<MessageManager>();
-		var message = new GameObject("Message");
-		message.transform.parent = manager.transform;
-		var m = message.AddComponent<Message>();
+		var manager = Play.Add<MessageManager>("Messages");
+		var m = Play.Add<Message>("Message", manager.transform);
 		m.startTime = new BarTime(2, 1);
 		m.endTime = new BarTime(3, 1);
 		var text = m.objectMessage = new GameObject("Text");
